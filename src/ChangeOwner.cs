@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using UnityEngine;
+using CodeStage.AntiCheat.ObscuredTypes;
+
+[RequireComponent(typeof(PhotonView))]
+public class ChangeOwner : Photon.MonoBehaviour {
+
+	public float delay;
+	[HideInInspector]
+	public List<LerpCar> listCars;
+	private float timer;
+	bool allowToChange = true;
+
+	void Update () {
+		LerpCar myCar = listCars[0];
+
+		float dist = Vector3.Distance(myCar.transform.position, this.transform.position);
+		foreach (LerpCar car in listCars)
+		{
+			float tempDist = Vector3.Distance(car.transform.position, this.transform.position);
+			if(tempDist < dist)
+			{
+				dist = tempDist;
+				myCar = car;
+			}
+		}
+
+		int findOwner = myCar.GetComponent<PhotonView>().owner.ID;
+		if(allowToChange && PhotonNetwork.player.ID == findOwner && !this.photonView.isMine)
+		{
+			this.photonView.TransferOwnership(findOwner);
+			this.photonView.RPC("OwnerChanged", PhotonTargets.AllBuffered);
+		}
+
+		timer += Time.deltaTime;
+		if(timer >= delay)
+		{
+			allowToChange = true;
+		}
+	}
+
+	[PunRPC]
+	void OwnerChanged()
+	{
+		timer = 0;
+		allowToChange = false;
+	}
+
+	public void AddToListCars(LerpCar lerp)
+	{
+		listCars.Add(lerp);
+	}
+}
