@@ -6,6 +6,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using SimpleJSON;
 using UnityEngine.Purchasing;
 using Assets.Scripts;
+using Clans = Assets.Scripts.Clans;
 
 /// <summary>
 /// This is the main-menu controller. It handles login, profile data, friends, clans, daily rewards

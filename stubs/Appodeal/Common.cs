@@ -1,0 +1,33 @@
+// Stand-in for Appodeal (Unity plug-in): the client interface and the listener interfaces the game implements.
+namespace AppodealAds.Unity.Common
+{
+    public interface IAppodealAdsClient
+    {
+        void initialize(string appKey, int adTypes);
+        void disableNetwork(string network);
+        bool isLoaded(int adTypes);
+        void cache(int adTypes);
+        bool show(int adTypes);
+        bool show(int adTypes, string placement);
+        void setInterstitialCallbacks(IInterstitialAdListener listener);
+        void setRewardedVideoCallbacks(IRewardedVideoAdListener listener);
+    }
+
+    public interface IInterstitialAdListener
+    {
+        void onInterstitialLoaded(bool isPrecache);
+        void onInterstitialFailedToLoad();
+        void onInterstitialShown();
+        void onInterstitialClosed();
+        void onInterstitialClicked();
+    }
+
+    public interface IRewardedVideoAdListener
+    {
+        void onRewardedVideoLoaded();
+        void onRewardedVideoFailedToLoad();
+        void onRewardedVideoShown();
+        void onRewardedVideoFinished(int amount, string name);
+        void onRewardedVideoClosed(bool finished);
+    }
+}

@@ -1,0 +1,198 @@
+// Stand-in for UnityEngine: GameObject with name, tag, layer, active state, components and messages by name.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal Transform transformComponent;
+        internal bool selfActive = true;
+        internal bool dontDestroyOnLoad;
+        string tagValue = "Untagged";
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            transformComponent = new Transform();
+            transformComponent.owner = this;
+            components.Add(transformComponent);
+            EngineHost.Register(this);
+            EngineHost.Register(transformComponent);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type t in components) AddComponent(t);
+        }
+
+        public Transform transform => transformComponent;
+        public GameObject gameObject => this;
+
+        public string tag { get => tagValue; set => tagValue = value; }
+        public int layer { get; set; }
+
+        public bool activeSelf => selfActive;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (Transform t = transformComponent; t != null; t = t.parentTransform)
+                    if (!t.owner.selfActive) return false;
+                return true;
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (selfActive == value) return;
+            selfActive = value;
+            EngineHost.RefreshHierarchy(this);
+        }
+
+        public bool CompareTag(string tag) => tagValue == tag;
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType) => EngineHost.AddComponent(this, componentType);
+
+        public T GetComponent<T>()
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && c is T t) return t;
+            return default;
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && c.GetType().Name == type) return c;
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> list = new List<T>();
+            foreach (Component c in components)
+                if (!c.destroyed && c is T t) list.Add(t);
+            return list.ToArray();
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            foreach (GameObject g in EngineHost.Descendants(this, includeInactive))
+            {
+                T t = g.GetComponent<T>();
+                if (t != null) return t;
+            }
+            return default;
+        }
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> list = new List<T>();
+            foreach (GameObject g in EngineHost.Descendants(this, includeInactive))
+                list.AddRange(g.GetComponents<T>());
+            return list.ToArray();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transformComponent; t != null; t = t.parentTransform)
+            {
+                if (!t.owner.activeInHierarchy) continue;
+                T c = t.owner.GetComponent<T>();
+                if (c != null) return c;
+            }
+            return default;
+        }
+
+        public static GameObject Find(string name)
+        {
+            string[] parts = name.Split('/');
+            bool rooted = name.StartsWith("/");
+            foreach (GameObject g in EngineHost.LiveGameObjects())
+            {
+                if (!g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
+                Transform t = g.transformComponent;
+                bool ok = true;
+                for (int i = parts.Length - 2; i >= 0 && ok; i--)
+                {
+                    if (parts[i].Length == 0) { ok = i == 0 && t.parentTransform == null; break; }
+                    t = t.parentTransform;
+                    ok = t != null && t.owner.name == parts[i];
+                }
+                if (ok && rooted && t.parentTransform != null) ok = false;
+                if (ok) return g;
+            }
+            return null;
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            GameObject[] all = FindGameObjectsWithTag(tag);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            List<GameObject> list = new List<GameObject>();
+            foreach (GameObject g in EngineHost.LiveGameObjects())
+                if (g.tagValue == tag && g.activeInHierarchy) list.Add(g);
+            return list.ToArray();
+        }
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool found = EngineHost.SendToObject(this, methodName, value == null ? Array.Empty<object>() : new[] { value });
+            if (!found && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            object[] args = parameter == null ? Array.Empty<object>() : new[] { parameter };
+            bool found = EngineHost.SendToObject(this, methodName, args);
+            foreach (GameObject g in EngineHost.Descendants(this, false))
+                if (!ReferenceEquals(g, this) && EngineHost.SendToObject(g, methodName, args)) found = true;
+            if (!found && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+
+        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            object[] args = value == null ? Array.Empty<object>() : new[] { value };
+            bool found = false;
+            for (Transform t = transformComponent; t != null; t = t.parentTransform)
+                if (EngineHost.SendToObject(t.owner, methodName, args)) found = true;
+            if (!found && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+        }
+    }
+}
