@@ -4,7 +4,7 @@ using UnityEngine;
 // The Garage scene: the menu object with Menu, PhotonMenu, CarSelect and podpis (they find each other with
 // GetComponent), its panels, labels and buttons, the lobby hub, quality, turbo, ad timer, update notice and the
 // garage camera.
-public static class GarageScene
+public static partial class GarageScene
 {
 	// The match scene of each mode's map, as Menu.modes names them (build indexes from 2 on).
 	public static readonly string[] Levels = { "RaceTrack", "DriftTrack", "CrownArena", "BombArena", "City", "CityChase", "Stadium", "CarnageArena" };
@@ -94,6 +94,16 @@ public static class GarageScene
 		cam.AddComponent<CarCaneraMenu>();
 
 		carSelect.respawnPosition = new GameObject("CarPosition");
+		BuildMenuParts(menu, photonMenu, carSelect);
+		BuildLobbyParts(menu, photonMenu);
+		BuildClanParts(menu, photonMenu);
+		BuildShopParts(menu, photonMenu, carSelect);
 		return menu;
 	}
+
+	// Each area's own scene objects and values, in its own file.
+	static partial void BuildMenuParts(Menu menu, PhotonMenu photonMenu, CarSelect carSelect);
+	static partial void BuildLobbyParts(Menu menu, PhotonMenu photonMenu);
+	static partial void BuildClanParts(Menu menu, PhotonMenu photonMenu);
+	static partial void BuildShopParts(Menu menu, PhotonMenu photonMenu, CarSelect carSelect);
 }
