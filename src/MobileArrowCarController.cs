@@ -6,11 +6,11 @@ using UnityEngine;
 /// </summary>
 public class MobileArrowCarController : CarController {
 
-	public TouchButton throttleButton;
-	public TouchButton brakeButton;
-	public TouchButton handbrakeButton;
-	public TouchButton steerLeftButton;
-	public TouchButton steerRightButton;
+	public WheelCarController.TouchButton throttleButton;
+	public WheelCarController.TouchButton brakeButton;
+	public WheelCarController.TouchButton handbrakeButton;
+	public WheelCarController.TouchButton steerLeftButton;
+	public WheelCarController.TouchButton steerRightButton;
 
 	protected override void GetInput(out float throttleInput,out float brakeInput,out float steerInput,out float handbrakeInput,out float clutchInput,out bool startEngineInput, out int targetGear)
 	{
@@ -21,9 +21,6 @@ public class MobileArrowCarController : CarController {
 		brakeInput = 0.0f;
 		handbrakeInput = 0.0f;
 
-		bool steerLeftInput = false;
-		bool steerRightInput = false;
-
 		// This scheme has no gear buttons, so the current gear is always kept.
 		targetGear = drivetrain.gear;
 
@@ -31,144 +28,41 @@ public class MobileArrowCarController : CarController {
 		if (!gameStarted)
 			return;
 
-		for (int n = Input.touchCount,i = 0; i < n; ++i)
-		{
-			Touch touch = Input.GetTouch(i);
-
-			// A touch that has ended presses nothing, so lifting a finger releases the button on
-			// that frame.
-			if (touch.phase != TouchPhase.Ended)
-			{
-				if (throttleButton != null && throttleButton.texture != null)
-				{
-					if (throttleButton.texture.HitTest(touch.position))
-					{
-						throttleInput = 1.0f;
-
-						Color c = throttleButton.texture.color;
-						c.a = throttleButton.alphaButtonDown;
-						throttleButton.texture.color = c;
-					}
-				}
-
-				if (brakeButton != null && brakeButton.texture != null)
-				{
-					if (brakeButton.texture.HitTest(touch.position))
-					{
-						brakeInput = 1.0f;
-
-						Color c = brakeButton.texture.color;
-						c.a = brakeButton.alphaButtonDown;
-						brakeButton.texture.color = c;
-					}
-				}
-
-				if (handbrakeButton != null && handbrakeButton.texture != null)
-				{
-					if (handbrakeButton.texture.HitTest(touch.position))
-					{
-						handbrakeInput = 1.0f;
-
-						Color c = handbrakeButton.texture.color;
-						c.a = handbrakeButton.alphaButtonDown;
-						handbrakeButton.texture.color = c;
-					}
-				}
-
-				if (steerLeftButton != null && steerLeftButton.texture != null)
-				{
-					if (steerLeftButton.texture.HitTest(touch.position))
-					{
-						steerLeftInput = true;
-
-						Color c = steerLeftButton.texture.color;
-						c.a = steerLeftButton.alphaButtonDown;
-						steerLeftButton.texture.color = c;
-					}
-				}
-
-				if (steerRightButton != null && steerRightButton.texture != null)
-				{
-					if (steerRightButton.texture.HitTest(touch.position))
-					{
-						steerRightInput = true;
-
-						Color c = steerRightButton.texture.color;
-						c.a = steerRightButton.alphaButtonDown;
-						steerRightButton.texture.color = c;
-					}
-				}
-			}
-		}
+		bool throttle = Pressed(throttleButton), brake = Pressed(brakeButton), handbrake = Pressed(handbrakeButton);
+		bool steerLeft = Pressed(steerLeftButton), steerRight = Pressed(steerRightButton);
+		throttleInput = throttle ? 1.0f : 0.0f;
+		brakeInput = brake ? 1.0f : 0.0f;
+		handbrakeInput = handbrake ? 1.0f : 0.0f;
 
 		// Full lock either way. Holding both arrows in the same frame cancels out.
-		if (steerLeftInput && !steerRightInput)
+		if (steerLeft && !steerRight)
 		{
 			steerInput = -1.0f;
 		}
-		else if (steerRightInput && !steerLeftInput)
+		else if (steerRight && !steerLeft)
 		{
 			steerInput = 1.0f;
 		}
-
-		// The released alpha is applied only when no touch pressed the button this frame, so a
-		// held button keeps its down alpha.
-		if (throttleButton != null && throttleButton.texture != null)
-		{
-			if (throttleInput < Mathf.Epsilon)
-			{
-				Color c = throttleButton.texture.color;
-				c.a = throttleButton.alphaButtonReleased;
-				throttleButton.texture.color = c;
-			}
-		}
-
-		if (brakeButton != null && brakeButton.texture != null)
-		{
-			if (brakeInput < Mathf.Epsilon)
-			{
-				Color c = brakeButton.texture.color;
-				c.a = brakeButton.alphaButtonReleased;
-				brakeButton.texture.color = c;
-			}
-		}
-
-		if (handbrakeButton != null && handbrakeButton.texture != null)
-		{
-			if (handbrakeInput < Mathf.Epsilon)
-			{
-				Color c = handbrakeButton.texture.color;
-				c.a = handbrakeButton.alphaButtonReleased;
-				handbrakeButton.texture.color = c;
-			}
-		}
-
-		if (steerLeftButton != null && steerLeftButton.texture != null)
-		{
-			if (!steerLeftInput)
-			{
-				Color c = steerLeftButton.texture.color;
-				c.a = steerLeftButton.alphaButtonReleased;
-				steerLeftButton.texture.color = c;
-			}
-		}
-
-		if (steerRightButton != null && steerRightButton.texture != null)
-		{
-			if (!steerRightInput)
-			{
-				Color c = steerRightButton.texture.color;
-				c.a = steerRightButton.alphaButtonReleased;
-				steerRightButton.texture.color = c;
-			}
-		}
 	}
 
-	[System.Serializable]
-	public class TouchButton
+	/// <summary>
+	/// True when a touch that has not ended hits the button; the button shows its down alpha while held and its
+	/// released alpha otherwise.
+	/// </summary>
+	bool Pressed(WheelCarController.TouchButton button)
 	{
-		public GUITexture texture;
-		public float alphaButtonDown = 0.4f;
-		public float alphaButtonReleased = 0.3f;
+		if (button == null || button.texture == null)
+			return false;
+		bool pressed = false;
+		for (int n = Input.touchCount, i = 0; i < n; ++i)
+		{
+			Touch touch = Input.GetTouch(i);
+			if (touch.phase != TouchPhase.Ended && button.texture.HitTest(touch.position))
+				pressed = true;
+		}
+		Color c = button.texture.color;
+		c.a = pressed ? button.alphaButtonDown : button.alphaButtonReleased;
+		button.texture.color = c;
+		return pressed;
 	}
 }
