@@ -14,6 +14,10 @@ public static partial class GarageScene
 
 	public static Menu Build()
 	{
+		templates = null;
+		// Started without the Intro (tests): the analytics object the Intro keeps across scenes.
+		if (GoogleAnalyticsV3.instance == null)
+			UnityEngine.Object.DontDestroyOnLoad(new GameObject("GAv3").AddComponent<GoogleAnalyticsV3>().gameObject);
 		var root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>();
 		var aspect = root.AddComponent<AspectRatioUI>();
@@ -32,19 +36,18 @@ public static partial class GarageScene
 				maps = new[] { new Menu.Map { mapID = i, levelName = Levels[i], mapName = ModeNames[i] + "Map" } } };
 		}
 		menu.levels = new Menu.Level[0];
-		menu.leaderboardButtons = new LeaderboardButton[3];
-		string[] boards = { "races", "wins", "distance" };
+		string[] boards = { "races", "wins", "distance", "Clans" };
+		menu.leaderboardButtons = new LeaderboardButton[boards.Length];
 		for (int i = 0; i < boards.Length; i++)
 		{
 			var b = new GameObject("Leaderboard " + boards[i]).AddComponent<LeaderboardButton>();
 			b.transform.SetParent(go.transform, false);
 			b.name = boards[i];
 			Wire.Fill(b, b.transform);
+			menu.leaderboardButtons[i] = b;
 		}
 		menu.aspectRatio = aspect;
 		photonMenu.version = 1.0f;
-		photonMenu.rewards = new PhotonMenu.Reward[7];
-		for (int i = 0; i < 7; i++) photonMenu.rewards[i] = new PhotonMenu.Reward();
 		string[] items = { "donateadsoff", "donateteturbo", "donateadsbundle", "donatemoney100", "donatemoney250", "donatemoney500", "donatepistons100", "donatepistons250", "nickbold", "nickunderline", "nickitalic", "nickcolor", "allplates" };
 		photonMenu.store = new PhotonMenu.Store[items.Length];
 		for (int i = 0; i < items.Length; i++)
@@ -52,8 +55,11 @@ public static partial class GarageScene
 			bool real = items[i].StartsWith("donate");
 			photonMenu.store[i] = new PhotonMenu.Store { name = items[i], vc = real ? "RM" : "GM", price = real ? 99 : 50, storePrice = real ? 99 : 50, consumable = items[i].Contains("money") || items[i].Contains("pistons") };
 		}
-		Wire.Fill(menu, go.transform, 13);
-		Wire.Fill(photonMenu, go.transform, 13);
+		Wire.Fill(menu, go.transform, 13, ("buttons", 16));
+		Wire.Fill(photonMenu, go.transform, 13, ("rewards", 7));
+		foreach (var s in photonMenu.store) Wire.Fill(s, go.transform);
+		PatchMenu(menu);
+		PatchPhotonMenu(photonMenu);
 		Wire.Fill(carSelect, go.transform, 13, ("plateInput", 2));
 		menu.mainMenu.SetActive(true);
 		menu.scrolMenu[0].SetActive(true);
@@ -68,6 +74,13 @@ public static partial class GarageScene
 		menu.photonConnectManager = hub;
 
 		var quality = new GameObject("QualityControl").AddComponent<QualityControl>();
+		Wire.Fill(quality, quality.transform, 1, ("light", 2));
+		quality.colorLow = 100;
+		quality.colorGood = 150;
+		quality.colorHigh = 200;
+		quality.low = new[] { new QualityControl.Mats { material = new Material(Shader.Find("Standard")), shader = "Mobile/Diffuse" } };
+		quality.good = new[] { new QualityControl.Mats { material = quality.low[0].material, shader = "Mobile/Bumped Specular" } };
+		quality.high = new[] { new QualityControl.Mats { material = quality.low[0].material, shader = "Standard" } };
 		menu.qualityControl = quality;
 
 		var timer = new GameObject("TimerPetrol").AddComponent<TimerPetrol>();
@@ -92,6 +105,7 @@ public static partial class GarageScene
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CarCameras>();
 		cam.AddComponent<CarCaneraMenu>();
+		quality.blur = cam.AddComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
 
 		carSelect.respawnPosition = new GameObject("CarPosition");
 		BuildMenuParts(menu, photonMenu, carSelect);
@@ -99,6 +113,71 @@ public static partial class GarageScene
 		BuildClanParts(menu, photonMenu);
 		BuildShopParts(menu, photonMenu, carSelect);
 		return menu;
+	}
+
+	// The components the scripts read on objects the inspector gave them, the grids inside scroll views on their
+	// panels, and the row templates (active, under an inactive holder, as prefabs outside the scene).
+	static void PatchMenu(Menu menu)
+	{
+		foreach (var label in new[] { menu.control, menu.quality, menu.aa, menu.blur, menu.smoke, menu.sound })
+			label.gameObject.AddComponent<UILocalize>();
+		menu.moneyAddAnimation.gameObject.AddComponent<UILabel>();
+		menu.turboHelp.gameObject.AddComponent<UILabel>();
+		menu.chaseDesc.AddComponent<UILabel>();
+		new GameObject("MapTexture").AddComponent<UITexture>().transform.SetParent(menu.roomMap.transform, false);
+		Grid(menu.gridRooms, menu.menuServerList, menu.scrollRooms);
+		Grid(menu.gridLeaderboard, menu.leaderboardMenu, null);
+		Grid(menu.gridPlayers, menu.menuRoom, null);
+		Grid(menu.gridPlayersFootballNone1, menu.menuRoomFootball, null);
+		Grid(menu.gridPlayersFootballNone2, menu.menuRoomFootball, null);
+		Grid(menu.gridPlayersFootballBlue, menu.menuRoomFootball, null);
+		Grid(menu.gridPlayersFootballRed, menu.menuRoomFootball, null);
+		Template(menu.originalGridCell).AddComponent<UILabel>();
+		var cellButton = Template(menu.originalGridCellButton);
+		cellButton.AddComponent<UILabel>();
+		cellButton.AddComponent<UILocalize>();
+		cellButton.AddComponent<RoomName>();
+		cellButton.AddComponent<UIButton>();
+		var row = Wire.Fill(Template(menu.originalGridLeaderboard).AddComponent<LeaderboardPlayer>(), menu.originalGridLeaderboard.transform);
+		row.lineTop.AddComponent<UISprite>();
+		row.tag = "Temp";
+	}
+
+	static void PatchPhotonMenu(PhotonMenu photonMenu)
+	{
+		photonMenu.nameNA.AddComponent<Animation>();
+		photonMenu.turboMenu.AddComponent<Animation>();
+		photonMenu.purchaseBuy.gameObject.AddComponent<UIButton>();
+		Wire.Fill(photonMenu.offerMenu.AddComponent<Offer>(), photonMenu.offerMenu.transform);
+		Wire.Fill(photonMenu.storeOffer.AddComponent<Offer>(), photonMenu.storeOffer.transform);
+		Grid(photonMenu.gridFriends, photonMenu.friendsMenu, photonMenu.scrollFriends);
+		var cell = Wire.Fill(Template(photonMenu.originalFriendCell).AddComponent<FriendCell>(), photonMenu.originalFriendCell.transform);
+		cell.roomName = cell.gameObject.AddComponent<RoomName>();
+	}
+
+	// Puts an active grid inside a scroll view (the given one, or a new one) on its panel.
+	public static void Grid(GameObject grid, GameObject panel, UIScrollView view)
+	{
+		if (view == null) view = new GameObject(grid.name + "View").AddComponent<UIScrollView>();
+		view.transform.SetParent(panel.transform, false);
+		grid.transform.SetParent(view.transform, false);
+		grid.AddComponent<UIGrid>();
+		grid.SetActive(true);
+	}
+
+	static GameObject templates;
+
+	// A row template: active, under the scene's inactive "Templates" holder, so its clones are active.
+	public static GameObject Template(GameObject original)
+	{
+		if (templates == null)
+		{
+			templates = new GameObject("Templates");
+			templates.SetActive(false);
+		}
+		original.transform.SetParent(templates.transform, false);
+		original.SetActive(true);
+		return original;
 	}
 
 	// Each area's own scene objects and values, in its own file.

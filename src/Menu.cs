@@ -819,9 +819,9 @@ public class Menu : MonoBehaviour {
         scores[12].text = string.Empty + ObscuredPrefs.GetInt("totalundefined");
         float karma;
         if (ObscuredPrefs.GetInt("totalcop") > ObscuredPrefs.GetInt("totalbandit"))
-            karma = (ObscuredPrefs.GetInt("totalcop") + 10) / (ObscuredPrefs.GetInt("totalbandit") + 10);
+            karma = (ObscuredPrefs.GetInt("totalcop") + 10) / (float) (ObscuredPrefs.GetInt("totalbandit") + 10);
         else
-            karma = -(ObscuredPrefs.GetInt("totalbandit") + 10) / (ObscuredPrefs.GetInt("totalcop") + 10);
+            karma = -(ObscuredPrefs.GetInt("totalbandit") + 10) / (float) (ObscuredPrefs.GetInt("totalcop") + 10);
         karmaLine.transform.localPosition = new Vector3(Mathf.Clamp(karma * 2, -50, 50), 0, 0);
         scrolMenu[0].SetActive(false);
         profileMenu.SetActive(true);
@@ -924,7 +924,7 @@ public class Menu : MonoBehaviour {
                     player.GetComponent<LeaderboardPlayer>().playerName.text =
                         String.IsNullOrEmpty(entry.DisplayName) ? entry.PlayFabId : entry.DisplayName;
                     if (leaderboardName == "distance") {
-                        player.GetComponent<LeaderboardPlayer>().playerScore.text = Mathf.RoundToInt(entry.StatValue / 100).ToString();
+                        player.GetComponent<LeaderboardPlayer>().playerScore.text = Mathf.RoundToInt(entry.StatValue / 100f).ToString();
                     } else if (leaderboardName == "bombtime" || leaderboardName == "time") {
                         player.GetComponent<LeaderboardPlayer>().playerScore.text = NiceTime(entry.StatValue);
                     } else {
@@ -942,7 +942,7 @@ public class Menu : MonoBehaviour {
                     player.GetComponent<LeaderboardPlayer>().playerName.text =
                         ObscuredPrefs.GetString("playerName") != string.Empty ? ObscuredPrefs.GetString("playerName") : ObscuredPrefs.GetString("PlayFabId");
                     if (leaderboardName == "distance") {
-                        player.GetComponent<LeaderboardPlayer>().playerScore.text = Mathf.RoundToInt(statValue / 100).ToString();
+                        player.GetComponent<LeaderboardPlayer>().playerScore.text = Mathf.RoundToInt(statValue / 100f).ToString();
                     } else if (leaderboardName == "bombtime" || leaderboardName == "time") {
                         player.GetComponent<LeaderboardPlayer>().playerScore.text = NiceTime(statValue);
                     } else {

@@ -674,6 +674,9 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
                 ObscuredPrefs.DeleteKey("vaz2101skin" + i);
                 ObscuredPrefs.DeleteKey("vaz1111skin" + i);
                 ObscuredPrefs.DeleteKey("vaz2110skin" + i);
+                ObscuredPrefs.DeleteKey("vaz2112skin" + i);
+                ObscuredPrefs.DeleteKey("marussiaskin" + i);
+                ObscuredPrefs.DeleteKey("gaz3102skin" + i);
             }
             // Each inventory item's ItemId becomes a local true flag. Duplicates simply set the
             // same key again.

@@ -82,7 +82,7 @@ public class QualityControl : MonoBehaviour
 
     public void UpdateQuality()
     {
-        int tempAA = ObscuredPrefs.GetInt("aa");
+        int tempAA = ObscuredPrefs.GetInt("aa", 1);
         // The stored value is an exponent: 1 gives 2x MSAA, 2 gives 4x, and 0 turns antialiasing
         // off.
         QualitySettings.antiAliasing = tempAA == 0 ? 0 : (int)Mathf.Pow(2f, tempAA);
