@@ -25,6 +25,7 @@ namespace PlayFab
                 PlayFabError error = null;
                 try
                 {
+                    if (PlayFabTitle.Outage != null) throw new PlayFabFailure(PlayFabTitle.Outage.Value, "The service is unavailable");
                     if (needsSession)
                     {
                         if (session == null) throw new PlayFabFailure(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");

@@ -65,8 +65,11 @@ namespace PlayFab
 
         internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
+        internal static PlayFabErrorCode? Outage; // stand-in only: while set, every call answers with this error
+
         internal static void ResetStandIn()
         {
+            Outage = null;
             Accounts.Clear();
             Session = null;
             TitleData.Clear();

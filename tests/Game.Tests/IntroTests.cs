@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using AppodealAds.Unity.Api;
 using CodeStage.AntiCheat.Detectors;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -278,19 +277,17 @@ public class IntroTests : GameTest
 		Assert.False(ObscuredPrefs.HasKey("PlayFabId"));
 	}
 
-	// J06: the stand-in never fails with a server error, so Intro's error handler gets one as PlayFab would hand it;
-	// the held Google sign-in of J03 keeps any other login from starting.
+	// J06: while the title is down the login fails with a server error; Intro tries again 3 s later.
 	[Theory]
 	[InlineData(PlayFabErrorCode.InternalServerError)]
 	[InlineData(PlayFabErrorCode.ServiceUnavailable)]
 	public void ServerErrorRetriesTheLoginAfterThreeSeconds(PlayFabErrorCode code)
 	{
-		ObscuredPrefs.SetString("googleId", "g-1");
+		PlayFabTitle.Outage = code;
 		var intro = StartIntro();
-		EngineHost.Run(60 * 2);
-		typeof(Intro).GetMethod("OnPlayfabError", BindingFlags.Instance | BindingFlags.NonPublic)
-			.Invoke(intro, new object[] { new PlayFabError { Error = code, ErrorMessage = "down" } });
+		for (int i = 0; i < 60 * 10 && intro.progressLabel.text != "LoadingInternalServerError"; i++) EngineHost.Step();
 		Assert.Equal("LoadingInternalServerError", intro.progressLabel.text);
+		PlayFabTitle.Outage = null;
 		EngineHost.Run(60 * 3 - 10);
 		Assert.Empty(PlayFabTitle.Accounts);
 		EngineHost.Run(20);
