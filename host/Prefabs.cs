@@ -7,9 +7,8 @@ using UnityEngine;
 public static partial class Prefabs
 {
 	public static GameObject Holder;
-	// The skin prefix of each car, in the order of CarSpawner.carPrefabs.
+	// The skin prefix of each car, in the order of CarSpawner.carPrefabs (as many skins as GarageScene.SkinPrices).
 	public static readonly string[] SkinPrefixes = { "vaz2106skin", "ladaprioraskin", "gaz21skin", "moskvichskin", "vaz2114skin", "niva2121skin", "ladavestaskin", "vaz2107skin", "gaz24skin", "vaz2104skin", "vaz21099skin", "vaz2101skin", "vaz1111skin", "vaz2110skin", "vaz2112skin", "marussiaskin", "gaz3102skin" };
-	public const int SkinsPerCar = 4;
 
 	public static void RegisterAll()
 	{
@@ -43,10 +42,11 @@ public static partial class Prefabs
 		var skin = car.AddComponent<CarSkin>();
 		skin.obscuredSkinPrefix = skinPrefix;
 		skin.obscuredSelectedSkin = index.ToString();
-		skin.body = Child(car, "body");
+		var chassis = Child(car, "chassis");
+		skin.body = Child(chassis, "body");
 		skin.carInfo = new float[] { 12.5f, 9.8f, 160, 4, 5, 6, 7 };
-		skin.skins = new CarSkin.Skin[SkinsPerCar];
-		for (int s = 0; s < SkinsPerCar; s++)
+		skin.skins = new CarSkin.Skin[GarageScene.SkinPrices[index].Length];
+		for (int s = 0; s < skin.skins.Length; s++)
 		{
 			var plates = Child(car, "plates" + s).AddComponent<Plates>();
 			plates.plateF = Child(plates.gameObject, "plateF", false);
@@ -83,6 +83,7 @@ public static partial class Prefabs
 			axle.maxSteeringAngle = 33;
 		}
 		car.AddComponent<CarDynamics>();
+		AddTuning(car, chassis, name);
 
 		var lerp = car.AddComponent<LerpCar>();
 		car.AddComponent<PhotonCarConroller>();
@@ -103,8 +104,8 @@ public static partial class Prefabs
 		lerp.trigger = Child(car, "trigger").AddComponent<BoxCollider>();
 		lerp.triggerChase = Child(car, "triggerChase").AddComponent<BoxCollider>();
 		lerp.colliders = new Collider[] { Child(car, "collider").AddComponent<BoxCollider>() };
-		lerp.myCrown = Child(car, "crown");
-		lerp.myBomb = Child(car, "bomb");
+		lerp.myCrown = Child(car, "crown", false);
+		lerp.myBomb = Child(car, "bomb", false);
 		lerp.minigunPos = Child(car, "minigunPos").transform;
 		lerp.flame = Child(car, "flame").AddComponent<ParticleEmitter>();
 		lerp.flame2 = Child(car, "flame2").AddComponent<ParticleEmitter>();

@@ -41,11 +41,11 @@ public class CarSelect : MonoBehaviour {
 	public UILabel plateRegionLabel;
 	public UISlider sliderClearance;
 	Menu mn;
-	public string[] carPrefabs = { "VAZ_2106", "LADA_Priora", "GAZ_21", "Moskvich", "VAZ_2114", "Niva", "LADA_Vesta", "VAZ_2107", "GAZ_24", "VAZ_2104", "VAZ_21099", "VAZ_2101", "VAZ_1111", "VAZ_2110" };
+	public string[] carPrefabs = { "VAZ_2106", "LADA_Priora", "GAZ_21", "Moskvich", "VAZ_2114", "Niva", "LADA_Vesta", "VAZ_2107", "GAZ_24", "VAZ_2104", "VAZ_21099", "VAZ_2101", "VAZ_1111", "VAZ_2110", "VAZ_2112", "Marussia", "GAZ_3102" };
 	string[] carObscured = { "vaz2106skin", "ladaprioraskin", "gaz21skin", "moskvichskin", "vaz2114skin", "niva2121skin", "ladavestaskin", "vaz2107skin", "gaz24skin", "vaz2104skin", "vaz21099skin", "vaz2101skin", "vaz1111skin", "vaz2110skin", "vaz2112skin", "marussiaskin", "gaz3102skin" };
 	[HideInInspector]
 	public CarSkin carSkin;
-	ObscuredInt selectedCar, selectedSkin, cena, gemprice, len, money, nowSelectedCar, nowSelectedSkin;
+	ObscuredInt selectedCar, selectedSkin, cena, gemprice, len, nowSelectedCar, nowSelectedSkin;
 	public string catalogVersion = "2";
 	bool pump_got = false, plates_got = false;
 	string pump_type;
@@ -73,7 +73,6 @@ public class CarSelect : MonoBehaviour {
 	/// </summary>
 	void Init () {
 		len = carPrefabs.Length - 1;
-		money = ObscuredPrefs.GetInt("rcount");
 		selectedCar = ObscuredPrefs.GetInt("selectedCar");
 		selectedSkin = ObscuredPrefs.GetInt("selectedSkin" + selectedCar);
 
@@ -96,8 +95,6 @@ public class CarSelect : MonoBehaviour {
 		if (clone){
 			Destroy(clone);
 		}
-		// carPrefabs has fewer entries than carObscured and the price table, so selectedCar only
-		// reaches cars that have a prefab name here.
 		clone = (GameObject)Instantiate(Resources.Load(carPrefabs[selectedCar]), respawnPosition.transform.position, respawnPosition.transform.rotation);
 		clone.GetComponent<Rigidbody>().freezeRotation = true;
 
@@ -256,8 +253,7 @@ public class CarSelect : MonoBehaviour {
 				PlayFab.PlayFabClientAPI.PurchaseItem(request, (purchaseResult) => {
 					foreach (var item in purchaseResult.Items) {
 						buttons[1].GetComponent<UIButton>().isEnabled = true;
-						money = money - (int)item.UnitPrice;
-						ObscuredPrefs.SetInt("rcount", money);
+						ObscuredPrefs.SetInt("rcount", ObscuredPrefs.GetInt("rcount") - (int)item.UnitPrice);
 						ObscuredPrefs.SetBool(item.ItemId, true);
 						GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("CarMenu").SetEventAction("Buy").SetEventLabel(item.ItemId));
 						
@@ -275,6 +271,7 @@ public class CarSelect : MonoBehaviour {
 		buttons[1].GetComponent<UIButton>().isEnabled = true;
 		pumpPrice[0].GetComponent<UIButton>().isEnabled = true;
 		pumpPrice[1].GetComponent<UIButton>().isEnabled = true;
+		plateButton.isEnabled = true;
 		Dictionary<string, object> obj = new Dictionary<string, object>();
 		obj["error"] = (object)error.ErrorMessage;
 		PlayFab.ClientModels.WriteClientPlayerEventRequest req = new PlayFab.ClientModels.WriteClientPlayerEventRequest { EventName = "exception_car_select", Body = obj };
@@ -864,7 +861,7 @@ public class CarSelect : MonoBehaviour {
 					carBandit.SetActive(true);
 				}
 			}
-		} else if ((gemprice > 0 && ObscuredPrefs.GetInt("gemcount") >= gemprice) || money >= cena) {
+		} else if ((gemprice > 0 && ObscuredPrefs.GetInt("gemcount") >= gemprice) || ObscuredPrefs.GetInt("rcount") >= cena) {
 			buttons[1].SetActive(true);
 			buttons[0].SetActive(false);
 			buttons[2].SetActive(false);
