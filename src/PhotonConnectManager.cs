@@ -82,9 +82,16 @@ public class PhotonConnectManager : MonoBehaviour
 		menu.GetRoomInfo();
 	}
 
-	void OnPhotonPlayerPropertiesChanged()
+	/// <summary>
+	/// Another player's ping or team. The local player's own changes are redrawn by Menu (OnTeamChange); GetRoomInfo
+	/// itself resets the local score, and it is called before joining, so they are not redrawn here.
+	/// </summary>
+	void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
 	{
-		menu.GetRoomInfo();
+		if (!((PhotonPlayer)playerAndUpdatedProps[0]).isLocal)
+		{
+			menu.GetRoomInfo();
+		}
 	}
 
 	public void OnTeamChange()

@@ -1,0 +1,241 @@
+using System;
+using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
+using ExitGames.Client.Photon;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// J19-J21: the online lobby through Menu and PhotonConnectManager on the Photon stand-in.
+public class LobbyTests : GameTest
+{
+	Menu menu;
+
+	// The Garage with a signed-in player "Me", its world menu open, connected and in the lobby, the room list's
+	// refresh cooldown run out.
+	void OpenLobby()
+	{
+		Scenes.Install();
+		UnityEngine.Object.DontDestroyOnLoad(new GameObject("GAv3").AddComponent<GoogleAnalyticsV3>().gameObject);
+		ObscuredPrefs.SetString("Offer", "{\"OfferName\":\"\",\"OfferTime\":0}");
+		PlayFabTitle.AddAccount(SystemInfo.deviceUniqueIdentifier, "Me");
+		SceneManager.LoadScene("Garage");
+		EngineHost.Run(5);
+		menu = UnityEngine.Object.FindObjectOfType<Menu>();
+		menu.OpenWorldMenu();
+		EngineHost.Run(180);
+	}
+
+	// Another player's room, its players with their published ping; the list update arrives at the next step.
+	static Room OtherRoom(string name, int mode, int maxPlayers, int players = 1, string pass = null)
+	{
+		var props = new Hashtable { { "map", mode }, { "mode", mode } };
+		if (pass != null) props["pass"] = pass;
+		var room = PhotonServer.OpenRoom(name, maxPlayers, props, players);
+		foreach (var p in room.players) p.customProperties["ping"] = 40 + p.ID;
+		return room;
+	}
+
+	static string[] Texts(GameObject grid) =>
+		Enumerable.Range(0, grid.transform.childCount).Select(i => grid.transform.GetChild(i).GetComponent<UILabel>().text).ToArray();
+
+	void Join(string roomName)
+	{
+		var row = menu.gridRooms.GetComponentsInChildren<RoomName>().Single(r => r.roomName == roomName);
+		EventDelegate.Execute(row.GetComponent<UIButton>().onClick);
+		EngineHost.Run(2);
+	}
+
+	[Fact]
+	public void WorldMenuJoinsLobbyAndListsRoomsOfSelectedMode()
+	{
+		OpenLobby();
+		Assert.True(PhotonNetwork.insideLobby);
+		Assert.True(menu.menuServerList.activeSelf);
+
+		OtherRoom("Race", 0, 8);
+		OtherRoom("Ride", 4, 10, 3);
+		EngineHost.Run(1);
+
+		Assert.Equal(new[] { "Ride", "FreerideMap", "3/10" }, Texts(menu.gridRooms).Take(3));
+		Assert.Equal(4, menu.gridRooms.transform.childCount);
+
+		PhotonNetwork.Disconnect();
+		EngineHost.Run(3);
+		Assert.True(PhotonNetwork.insideLobby);
+		menu.CloseWorldMenu();
+		EngineHost.Run(3);
+		Assert.False(PhotonNetwork.connected);
+		Assert.Empty(EngineHost.ScriptExceptions);
+	}
+
+	[Fact]
+	public void ServerListHidesFullRoomsAndGatesChaseAndBombModes()
+	{
+		OpenLobby();
+		OtherRoom("Full", 4, 2, 2);
+		EngineHost.Run(1);
+		Assert.Equal(0, menu.gridRooms.transform.childCount);
+		menu.ShowHideFullRooms();
+		Assert.Equal("Full", Texts(menu.gridRooms)[0]);
+		Assert.Equal("FullRoomsHide", menu.showHideRooms.text);
+
+		OtherRoom("Chase", 5, 10);
+		menu.SelectMode5();
+		Assert.True(menu.chaseDesc.activeSelf);
+		Assert.Equal("ChaseDesc", menu.chaseDesc.GetComponent<UILabel>().text);
+		Assert.Equal(0, menu.gridRooms.transform.childCount);
+		ObscuredPrefs.SetInt("selectedCar", 1);
+		ObscuredPrefs.SetInt("selectedSkin1", 0);
+		menu.SelectMode5();
+		Assert.False(menu.chaseDesc.activeSelf);
+		Assert.Equal("Chase", Texts(menu.gridRooms)[0]);
+
+		ObscuredPrefs.SetLong("cooldownmode3", DateTime.Now.AddMinutes(5).ToBinary());
+		menu.SelectMode3();
+		Assert.StartsWith("Cooldown4:5", menu.chaseDesc.GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void CreateNewRoomMakesTheRoomOfTheNewServerPanel()
+	{
+		OpenLobby();
+		menu.SelectMode0();
+		menu.OpenNewServer();
+		Assert.StartsWith("Room", menu.roomName.text);
+		var nameInput = menu.menuNewServer.GetComponentInChildren<UIInput>();
+		nameInput.value = "Mine";
+		nameInput.Submit();
+		menu.ModePlus();
+		menu.PlayersPlus();
+		Assert.Equal("Drift", menu.roomMode.text);
+		Assert.Equal("5", menu.roomPlayers.text);
+		menu.roomPass.text = "1234";
+		menu.CreateNewRoom();
+		EngineHost.Run(2);
+
+		var room = PhotonNetwork.room;
+		Assert.Equal("Mine", room.name);
+		Assert.Equal(5, room.maxPlayers);
+		Assert.Equal(1, room.customProperties["mode"]);
+		Assert.Equal(1, room.customProperties["map"]);
+		Assert.Equal("1234", room.customProperties["pass"]);
+		Assert.True(menu.menuRoom.activeSelf);
+		Assert.Equal("Mine", menu.inRoomName.text);
+		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.ScriptExceptions);
+	}
+
+	[Fact]
+	public void NewServerPanelKeepsPlayersWithinTheModesLimits()
+	{
+		OpenLobby();
+		menu.SelectMode6();
+		menu.OpenNewServer();
+		Assert.Equal("4", menu.roomPlayers.text);
+		menu.PlayersPlus();
+		Assert.Equal("6", menu.roomPlayers.text);
+		Assert.False(menu.buttons[3].isEnabled);
+		menu.PlayersPlus();
+		Assert.Equal("6", menu.roomPlayers.text);
+		for (int i = 0; i < 3; i++) menu.PlayersMinus();
+		Assert.Equal("2", menu.roomPlayers.text);
+		Assert.False(menu.buttons[2].isEnabled);
+		menu.ModePlus();
+		Assert.False(menu.buttons[5].isEnabled);
+		Assert.Equal("Carnage", menu.roomMode.text);
+	}
+
+	[Fact]
+	public void JoinWithPasswordShowsTheWaitingRoomWithPings()
+	{
+		OpenLobby();
+		PhotonServer.SetPing(25);
+		OtherRoom("Locked", 0, 4, 1, "abc");
+		menu.SelectMode0();
+		Join("Locked");
+		Assert.True(menu.menuPassword.activeSelf);
+		var password = menu.menuPassword.GetComponentInChildren<UIInput>();
+		password.value = "xyz";
+		password.Submit();
+		EngineHost.Run(2);
+		Assert.False(PhotonNetwork.inRoom);
+		password.value = "abc";
+		password.Submit();
+		EngineHost.Run(2);
+
+		Assert.True(PhotonNetwork.inRoom);
+		Assert.True(menu.menuRoom.activeSelf);
+		Assert.False(menu.menuPassword.activeSelf);
+		Assert.Equal(new[] { "Player1", "41", "Me", "25" }, Texts(menu.gridPlayers));
+		Assert.Equal("StartWait2StartWaitPlayers", menu.inRoomWait.text);
+		var other = PhotonServer.AddPlayer("Late", null, new Hashtable { { "ping", 70 } });
+		EngineHost.Run(2);
+		PhotonServer.RemovePlayer(other);
+		EngineHost.Run(2);
+		Assert.Equal(4, menu.gridPlayers.transform.childCount);
+		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.ScriptExceptions);
+	}
+
+	[Fact]
+	public void FootballTeamChoiceThenAFullRoomLocksTeamsAndLoadsTheMap()
+	{
+		OpenLobby();
+		OtherRoom("Ball", 6, 4);
+		menu.SelectMode6();
+		Join("Ball");
+		Assert.True(menu.menuRoomFootball.activeSelf);
+		Assert.True(menu.footballChooseSide.activeSelf);
+		menu.SelectTeamBlue();
+		menu.SelectTeamRed();
+		EngineHost.Run(2);
+		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());
+		Assert.Equal(new[] { "Me", "StartPlayerPingSmall 0" }, Texts(menu.gridPlayersFootballBlue));
+		Assert.False(menu.footballChooseSide.activeSelf);
+
+		EngineHost.Run(70);
+		PhotonServer.AddPlayer("Third", null, new Hashtable { { "ping", 50 } });
+		EngineHost.Run(1);
+		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
+		PhotonServer.AddPlayer("Fourth", null, new Hashtable { { "ping", 60 } });
+		EngineHost.Run(1);
+		Assert.True(menu.teamLock);
+		Assert.Equal(1, (int)ObscuredPrefs.GetInt("startPlace"));
+		Assert.Equal("Stadium", SceneManager.GetActiveScene().name);
+		menu.SelectTeamRed();
+		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());
+	}
+
+	[Fact]
+	public void FreeRideStartsOnJoiningAndPublishesTheCar()
+	{
+		OpenLobby();
+		ObscuredPrefs.SetBool("turbo", true);
+		ObscuredPrefs.SetInt("selectedCar", 1);
+		ObscuredPrefs.SetInt("selectedSkin1", 2);
+		ObscuredPrefs.SetFloat("ladaprioraskin2clearance", 0.05f);
+		ObscuredPrefs.SetString("ladaprioraskin2plate", "a123bc");
+		ObscuredPrefs.SetString("ladaprioraskin2region", "77");
+		ObscuredPrefs.SetInt("ladaprioraskin2engine", 3);
+		ObscuredPrefs.SetString("clanId", "TAG");
+		ObscuredPrefs.SetString("clanData", "{\"clanId\":\"TAG\",\"level\":3}");
+		OtherRoom("Ride", 4, 10, 2);
+		EngineHost.Run(1);
+		Join("Ride");
+
+		var props = PhotonNetwork.player.customProperties;
+		Assert.Equal(true, props["turbo"]);
+		Assert.Equal(2, props["skin"]);
+		Assert.Equal("TAG", props["clan"]);
+		Assert.Equal((byte)3, props["clanlevel"]);
+		Assert.Equal(0.05f, props["clearance"]);
+		Assert.Equal("a123bc", props["plate"]);
+		Assert.Equal("77", props["region"]);
+		Assert.Equal(3, props["engine"]);
+		Assert.Equal(0, props["brake"]);
+		Assert.Equal(2, (int)ObscuredPrefs.GetInt("startPlace"));
+		Assert.Equal("City", SceneManager.GetActiveScene().name);
+	}
+}
