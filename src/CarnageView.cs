@@ -114,10 +114,10 @@ public class CarnageView : Photon.MonoBehaviour
 		List<int> listMines = new List<int>();
 		for(var i = 0; i < mines.Length; i++)
 		{
-			var index = UnityEngine.Random.Range(0, mineSpawns.Length - 1);
+			var index = UnityEngine.Random.Range(0, mineSpawns.Length);
 			while(listMines.Contains(index))
 			{
-				index = UnityEngine.Random.Range(0, mineSpawns.Length - 1);
+				index = UnityEngine.Random.Range(0, mineSpawns.Length);
 			}
 			listMines.Add(index);
 		}
@@ -125,16 +125,16 @@ public class CarnageView : Photon.MonoBehaviour
 		List<int> listBarrels = new List<int>();
 		for(var i = 0; i < barrels.Length; i++)
 		{
-			var index = UnityEngine.Random.Range(0, barrelSpawns.Length - 1);
+			var index = UnityEngine.Random.Range(0, barrelSpawns.Length);
 			while(listBarrels.Contains(index))
 			{
-				index = UnityEngine.Random.Range(0, barrelSpawns.Length - 1);
+				index = UnityEngine.Random.Range(0, barrelSpawns.Length);
 			}
 			listBarrels.Add(index);
 		}
 
-		int flameIndex = UnityEngine.Random.Range(0, flameSpawns.Length - 1);
-		int sawIndex = UnityEngine.Random.Range(0, sawSpawns.Length - 1);
+		int flameIndex = UnityEngine.Random.Range(0, flameSpawns.Length);
+		int sawIndex = UnityEngine.Random.Range(0, sawSpawns.Length);
 
 		photonView.RPC("StartGame", PhotonTargets.AllBuffered, listMines.ToArray(), listBarrels.ToArray(), flameIndex, sawIndex);
 	}
@@ -289,8 +289,8 @@ public class CarnageView : Photon.MonoBehaviour
 					{
 						UIObject.instance.playerList.playerLables[i].timeGO.SetActive(false);
 					}
-					UIObject.instance.playerList.playerLables[i].name.GetComponent<PlayerName>().playerName = listCars[i].photonView.owner.NickName;
-					UIObject.instance.playerList.playerLables[i].name.GetComponent<PlayerName>().playerID = listCars[i].photonView.owner.UserId;
+					UIObject.instance.playerList.playerLables[i].GetComponent<PlayerName>().playerName = listCars[i].photonView.owner.NickName;
+					UIObject.instance.playerList.playerLables[i].GetComponent<PlayerName>().playerID = listCars[i].photonView.owner.UserId;
 				}
 			}
 

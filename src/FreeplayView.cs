@@ -335,7 +335,7 @@ public class FreeplayView : Photon.MonoBehaviour
 
         int num2 = spawns.Length;
         while (num == old)
-            num = UnityEngine.Random.Range(0, num2 - 1);
+            num = UnityEngine.Random.Range(0, num2);
 
         old = num;
         spawned = true;

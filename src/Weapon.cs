@@ -225,7 +225,7 @@ public class Weapon: MonoBehaviour
 		else if (hit.collider.tag == "Car" && hit.collider.GetComponentInParent<LerpCar>())
 		{
 			isHit = true;
-			hit.collider.GetComponentInParent<LerpCar>().MakeMinigunDamage(hit.collider.GetComponentInParent<Transform>().InverseTransformPoint(hit.point));
+			hit.collider.GetComponentInParent<LerpCar>().MakeMinigunDamage(hit.collider.GetComponentInParent<LerpCar>().transform.InverseTransformPoint(hit.point));
 		}
 	}
 
