@@ -275,7 +275,7 @@ public class BelazEngine : Photon.MonoBehaviour
         // Lerp with turnDamp 0.5 closes half the gap to the target each physics step. Example: at
         // full lock the target is 10 degrees, giving 5, then 7.5, then 8.75.
         flWheelCollider.steerAngle = Mathf.Lerp(flWheelCollider.steerAngle, turnAngle * steerInput, turnDamp);
-        frWheelCollider.steerAngle = Mathf.Lerp(flWheelCollider.steerAngle, turnAngle * steerInput, turnDamp);
+        frWheelCollider.steerAngle = Mathf.Lerp(frWheelCollider.steerAngle, turnAngle * steerInput, turnDamp);
 
 
         // The yaw is rebuilt from the collider's steer angle every step, so the spin added by

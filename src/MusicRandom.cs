@@ -27,7 +27,7 @@ public class MusicRandom : MonoBehaviour
         }
 
         music = GetComponent<AudioSource>();
-        now = Random.Range(0, tracks.Length - 1);
+        now = Random.Range(0, tracks.Length);
         music.clip = tracks[now];
     }
 	

@@ -120,6 +120,8 @@ public class Xraysystem : Photon.MonoBehaviour
         CarCameras.instance.distance = 15f;
         CarCameras.instance.height = 7f;
         CarCameras.instance.pitchAngle = -6f;
+        CarSpawner.instance.clone = gameObject;
+        CarSpawner.instance._cloneMass = gameObject.GetComponent<Rigidbody>().mass;
         base.photonView.RPC("CallBelazSpawned", PhotonTargets.All, new object[0]);
         GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Quest").SetEventAction("Pit").SetEventLabel("SpawnBelaz"));
     }
