@@ -202,7 +202,7 @@ public class AICarController : CarController {
                 float howMuch = 0;
                 if (hitCross.y < 0) {
                     flag++;
-                    if (hitAngle < 50)
+                    if (hitAngle < 55)
                         howMuch += 0.8f;
                     else
                         howMuch += 0.8f * (1 - ((hitAngle - 55) / 35));

@@ -109,9 +109,7 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 			}
 			if((int)PhotonNetwork.room.customProperties["mode"] == 4 || (int)PhotonNetwork.room.customProperties["mode"] == 5)
 			{
-				// Random.Range with int arguments excludes the upper bound, so the last
-				// respawnPosition entry is never picked here.
-				myRandom = Random.Range(0, respawnPosition.Length - 1);
+				myRandom = Random.Range(0, respawnPosition.Length);
 				clone = PhotonNetwork.Instantiate(carPrefabs[selectedCar], respawnPosition[myRandom].transform.position, respawnPosition[myRandom].transform.rotation, 0);
 			}
 			else 
