@@ -64,7 +64,7 @@ public class BombView : Photon.MonoBehaviour {
         if ((int)hostPlayersReady >= PhotonNetwork.room.playerCount && PhotonNetwork.isMasterClient && !started)
         {
             photonView.RPC("StartGame", PhotonTargets.AllBuffered);
-            photonView.RPC("SetNewOwner", PhotonTargets.AllBuffered, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length - 1)], PhotonNetwork.time);
+            photonView.RPC("SetNewOwner", PhotonTargets.AllBuffered, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length)], PhotonNetwork.time);
         }
     }
 
@@ -73,7 +73,7 @@ public class BombView : Photon.MonoBehaviour {
         if (PhotonNetwork.isMasterClient && !started)
         {
             photonView.RPC("StartGame", PhotonTargets.AllBuffered);
-            photonView.RPC("SetNewOwner", PhotonTargets.AllBuffered, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length - 1)], PhotonNetwork.time);
+            photonView.RPC("SetNewOwner", PhotonTargets.AllBuffered, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length)], PhotonNetwork.time);
         }
     }
 
@@ -122,7 +122,7 @@ public class BombView : Photon.MonoBehaviour {
             CheckPlayers();
             UpdateListCars();
             if (bombOwner == null)
-                photonView.RPC("SetNewOwner", PhotonTargets.All, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length - 1)], PhotonNetwork.time);
+                photonView.RPC("SetNewOwner", PhotonTargets.All, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length)], PhotonNetwork.time);
             Invoke("CheckNullOwner", 2f);
         }
     }
@@ -130,7 +130,7 @@ public class BombView : Photon.MonoBehaviour {
     void CheckNullOwner()
     {
         if (PhotonNetwork.isMasterClient && bombOwner == null)
-            photonView.RPC("SetNewOwner", PhotonTargets.All, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length - 1)], PhotonNetwork.time);
+            photonView.RPC("SetNewOwner", PhotonTargets.All, PhotonNetwork.playerList[UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length)], PhotonNetwork.time);
     }
 
     void OnPhotonPlayerDisconnected(PhotonPlayer player)
@@ -151,7 +151,7 @@ public class BombView : Photon.MonoBehaviour {
 
             if (bombOwner == player && PhotonNetwork.isMasterClient)
             {
-                int i = UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length - 1);
+                int i = UnityEngine.Random.Range(0, PhotonNetwork.playerList.Length);
                 debug4 = "Master sets new owner: " + PhotonNetwork.playerList[i].name;
                 photonView.RPC("SetNewOwner", PhotonTargets.All, PhotonNetwork.playerList[i], PhotonNetwork.time);
             }

@@ -276,7 +276,7 @@ public class CrownView : Photon.MonoBehaviour
 
         if (PhotonNetwork.isMasterClient)
         {
-            int pos = UnityEngine.Random.Range(0, spawns.Length - 1);
+            int pos = UnityEngine.Random.Range(0, spawns.Length);
             photonView.RPC("SetStartPosition", PhotonTargets.AllBuffered, pos);
         }
     }

@@ -39,6 +39,16 @@ public class PhotonConnectManager : MonoBehaviour
 
 	void OnJoinedRoom()
 	{
+		PublishCar();
+		menu.OpenRoom();
+		TryStartMatch();
+	}
+
+	/// <summary>
+	/// The local player's properties that others read: the ping the waiting room lists and the car LerpCar applies.
+	/// </summary>
+	public static void PublishCar()
+	{
 		int car = ObscuredPrefs.GetInt("selectedCar");
 		int skin = ObscuredPrefs.GetInt("selectedSkin" + car);
 		string prefix = Resources.Load<GameObject>(CarSpawner.carPrefabs[car]).GetComponent<CarSkin>().obscuredSkinPrefix + skin;
@@ -67,8 +77,6 @@ public class PhotonConnectManager : MonoBehaviour
 		props["brake"] = (int)ObscuredPrefs.GetInt(prefix + "brake", 0);
 		props["handle"] = (int)ObscuredPrefs.GetInt(prefix + "handle", 0);
 		PhotonNetwork.player.SetCustomProperties(props);
-		menu.OpenRoom();
-		TryStartMatch();
 	}
 
 	void OnPhotonPlayerConnected()

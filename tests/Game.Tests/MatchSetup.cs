@@ -68,7 +68,7 @@ public static class MatchSetup
 				remotes[i].SetCustomProperties(RemoteProps());
 			}
 		}
-		PublishOwnProperties();
+		PhotonConnectManager.PublishCar();
 		int place = 0;
 		foreach (PhotonPlayer p in PhotonNetwork.playerList)
 			if (p.ID < PhotonNetwork.player.ID) place++;
@@ -139,28 +139,5 @@ public static class MatchSetup
 		PlayFabTitle.LoginAs(id);
 		ObscuredPrefs.SetString("PlayFabId", id);
 		if (ObscuredPrefs.GetString("playerName") == string.Empty) ObscuredPrefs.SetString("playerName", PlayFabTitle.Find(id).DisplayName);
-	}
-
-	// PhotonConnectManager.OnJoinedRoom's properties of the selected car.
-	static void PublishOwnProperties()
-	{
-		int car = ObscuredPrefs.GetInt("selectedCar");
-		int skin = ObscuredPrefs.GetInt("selectedSkin" + car);
-		string prefix = Resources.Load<GameObject>(CarSpawner.carPrefabs[car]).GetComponent<CarSkin>().obscuredSkinPrefix + skin;
-		var props = new Hashtable();
-		props["ping"] = PhotonNetwork.GetPing();
-		props["turbo"] = (bool)ObscuredPrefs.GetBool("turbo");
-		props["skin"] = skin;
-		if (ObscuredPrefs.HasKey("clanId")) props["clan"] = (string)ObscuredPrefs.GetString("clanId");
-		if (ObscuredPrefs.HasKey(prefix + "clearance")) props["clearance"] = (float)ObscuredPrefs.GetFloat(prefix + "clearance");
-		if (ObscuredPrefs.HasKey(prefix + "plate") && ObscuredPrefs.HasKey(prefix + "region"))
-		{
-			props["plate"] = (string)ObscuredPrefs.GetString(prefix + "plate");
-			props["region"] = (string)ObscuredPrefs.GetString(prefix + "region");
-		}
-		props["engine"] = (int)ObscuredPrefs.GetInt(prefix + "engine", 0);
-		props["brake"] = (int)ObscuredPrefs.GetInt(prefix + "brake", 0);
-		props["handle"] = (int)ObscuredPrefs.GetInt(prefix + "handle", 0);
-		PhotonNetwork.player.SetCustomProperties(props);
 	}
 }
