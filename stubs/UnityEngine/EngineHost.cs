@@ -34,6 +34,7 @@ namespace UnityEngine
             try
             {
                 Time.deltaTime = dt * Time.timeScale;
+                Time.fixedDeltaTime = Time.deltaTime; // FixedUpdate runs once a step, over the step's time
                 Time.time += Time.deltaTime;
                 Time.realtimeSinceStartup += dt;
                 Time.frameCount++;

@@ -153,7 +153,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 		MatchSetup.RemoteCar(m.Remotes[0], 2, new Vector3(0, 0, 130));
 		EngineHost.Run(60 * 10 + 5);
 		PhotonNetwork.player.SetScore(120);
-		Time.fixedDeltaTime = 0.5f;
 		EngineHost.Run(610, 0.5f);
 		Assert.True(m.UI.finishMenu.activeSelf);
 		Assert.Equal("FinishMyCarnage", m.UI.uiLabels[0].key);

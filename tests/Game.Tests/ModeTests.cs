@@ -213,7 +213,6 @@ public class ModeTests : GameTest
 		Assert.False(m.UI.waitingLabel.activeSelf);
 
 		// After 300 s of play red leads: 2 players x 250, doubled for the win, plus 1 goal x 2 players x 250.
-		Time.fixedDeltaTime = 0.5f;
 		EngineHost.Run(2 * 300, 0.5f);
 		Assert.True(m.UI.finishMenu.activeSelf && ball.win.isPlaying);
 		Assert.Equal(new[] { "FootballTeamred", "1", "[D83131]" + PhotonNetwork.player.name, "1500" }, Enumerable.Range(0, 4).Select(i => Label(m, i)));
