@@ -46,6 +46,7 @@ public static class PhotonNetwork
         queueRunning = true;
         held.Clear();
         lastReceive = 0;
+        PhotonServer.Silent = false;
         autoJoinLobby = true;
         sendRate = 20;
         sendRateOnSerialize = 10;
@@ -524,12 +525,12 @@ public static class PhotonNetwork
 
 public class NetworkingPeer
 {
-    /// <summary>Follows the engine clock (ms) while connected; stops when the connection ends.</summary>
+    /// <summary>Follows the engine clock (ms) while connected; stops when the connection ends or the server falls silent.</summary>
     public int TimestampOfLastSocketReceive
     {
         get
         {
-            if (PhotonNetwork.connected) PhotonNetwork.lastReceive = PhotonNetwork.ServerTimestamp;
+            if (PhotonNetwork.connected && !PhotonServer.Silent) PhotonNetwork.lastReceive = PhotonNetwork.ServerTimestamp;
             return PhotonNetwork.lastReceive;
         }
     }

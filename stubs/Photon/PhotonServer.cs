@@ -4,6 +4,9 @@ using ExitGames.Client.Photon;
 
 public static class PhotonServer // stand-in only
 {
+    /// <summary>While true the server sends nothing: the connection stays open but no data arrives.</summary>
+    public static bool Silent; // stand-in only
+
     /// <summary>An RPC that went to Others, to the master client when remote, or to a remote player.</summary>
     public class Rpc // stand-in only
     {

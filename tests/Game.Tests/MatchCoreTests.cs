@@ -576,4 +576,16 @@ public class MatchCoreTests : GameTest, IDisposable
 		// The 15 s watchdog leaves a connection alone while data keeps arriving.
 		Assert.True(PhotonNetwork.connected);
 	}
+
+	[Fact]
+	public void WatchdogDisconnectsAfterFifteenSecondsWithoutData()
+	{
+		MatchSetup.Enter(4);
+		PhotonServer.Silent = true;
+		EngineHost.Run(60 * 14);
+		Assert.True(PhotonNetwork.connected);
+		EngineHost.Run(60 * 2);
+		Assert.False(PhotonNetwork.connected);
+		ForgetRoomlessFrameErrors();
+	}
 }
