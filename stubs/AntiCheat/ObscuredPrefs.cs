@@ -28,7 +28,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static void SetLong(string key, long value) { values[key] = value; }
 
 		public static double GetDouble(string key) { return Get(key, 0.0); }
-		public static double GetDouble(string key, double defaultValue) { return Get(key, defaultValue); }
 		public static void SetDouble(string key, double value) { values[key] = value; }
 
 		public static bool GetBool(string key) { return Get(key, false); }
@@ -41,8 +40,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void DeleteKey(string key) { values.Remove(key); }
-		public static void DeleteAll() { values.Clear(); }
-		public static void Save() { }
 
 		internal static void ResetStandIn() { values.Clear(); }
 	}

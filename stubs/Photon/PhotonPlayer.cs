@@ -30,11 +30,6 @@ public class PhotonPlayer
 
     public Hashtable customProperties { get; internal set; }
 
-    public bool isMasterClient
-    {
-        get { return PhotonNetwork.room != null && PhotonNetwork.masterClient == this; }
-    }
-
     /// <summary>Merges the properties (a null value removes its key); OnPhotonPlayerPropertiesChanged follows.</summary>
     public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
     {
@@ -96,10 +91,5 @@ public static class ScoreExtensions
     public static void SetScore(this PhotonPlayer player, int newScore)
     {
         player.SetCustomProperties(new Hashtable { { PlayerScoreProp, newScore } });
-    }
-
-    public static void AddScore(this PhotonPlayer player, int scoreToAddToCurrent)
-    {
-        player.SetScore(player.GetScore() + scoreToAddToCurrent);
     }
 }

@@ -5,11 +5,8 @@ public enum PhotonTargets { All, Others, MasterClient, AllBuffered, AllViaServer
 
 public enum ClientState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster, JoinedLobby, Joining, Joined, Leaving, Disconnected }
 
-public enum DisconnectCause { ExceptionOnConnect, Exception, DisconnectByServerTimeout, DisconnectByClientTimeout, DisconnectByServerLogic, InvalidAuthentication, MaxCcuReached }
-
 public class TypedLobby
 {
-    public string Name;
 }
 
 public class AuthenticationValues

@@ -45,12 +45,6 @@ public class PhotonView : UnityEngine.MonoBehaviour
         ownerId = newOwnerId;
         PhotonNetwork.Callback("OnOwnershipTransfered", (object)new object[] { this, owner, oldOwner });
     }
-
-    /// <summary>The owners here run no code to refuse, so the request takes the view over.</summary>
-    public void RequestOwnership()
-    {
-        TransferOwnership(PhotonNetwork.player);
-    }
 }
 
 namespace Photon
@@ -97,19 +91,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
-    public int Count { get { return data.Count; } }
-
-    public void SendNext(object obj)
-    {
-        if (write) data.Add(obj);
-    }
-
-    public object ReceiveNext()
-    {
-        if (write || readPos >= data.Count) return null;
-        return data[readPos++];
-    }
 
     /// <summary>Writes the value, or reads the next one into it (left as is past the end).</summary>
     public void Serialize<T>(ref T value)

@@ -30,12 +30,4 @@ public class Room : RoomInfo
         if (options.customRoomProperties != null)
             foreach (var pair in options.customRoomProperties) customProperties[pair.Key] = pair.Value;
     }
-
-    /// <summary>Merges the properties (a null value removes its key); OnPhotonCustomRoomPropertiesChanged follows.</summary>
-    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
-    {
-        if (propertiesToSet == null) return;
-        PhotonPlayer.Merge(customProperties, propertiesToSet);
-        PhotonNetwork.Callback("OnPhotonCustomRoomPropertiesChanged", propertiesToSet);
-    }
 }

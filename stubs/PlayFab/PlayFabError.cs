@@ -6,7 +6,6 @@ namespace PlayFab
     public enum PlayFabErrorCode
     {
         Unknown,
-        Success,
         // Named by the game.
         AccountAlreadyLinked,
         AccountBanned,

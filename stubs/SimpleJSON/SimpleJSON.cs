@@ -24,7 +24,6 @@ namespace SimpleJSON
 		public virtual JSONNode this[string aKey] { get { return new JSONLazyCreator(); } }
 		public virtual JSONNode this[int aIndex] { get { return new JSONLazyCreator(); } }
 		public virtual string Value { get { return string.Empty; } }
-		public virtual int Count { get { return 0; } }
 		public virtual IEnumerable<string> Keys { get { return Enumerable.Empty<string>(); } }
 		public virtual IEnumerable<JSONNode> Childs { get { return Enumerable.Empty<JSONNode>(); } }
 
@@ -113,7 +112,6 @@ namespace SimpleJSON
 			get { JSONNode n; return items.TryGetValue(aKey, out n) ? n : new JSONLazyCreator(); }
 		}
 
-		public override int Count { get { return items.Count; } }
 		public override IEnumerable<string> Keys { get { return items.Keys; } }
 		public override IEnumerable<JSONNode> Childs { get { return items.Values; } }
 
@@ -132,7 +130,6 @@ namespace SimpleJSON
 			get { return aIndex >= 0 && aIndex < items.Count ? items[aIndex] : new JSONLazyCreator(); }
 		}
 
-		public override int Count { get { return items.Count; } }
 		public override IEnumerable<JSONNode> Childs { get { return items; } }
 
 		public override string ToString()

@@ -51,16 +51,6 @@ namespace UnityEngine
             lastPlayed = animation;
             return true;
         }
-
-        public bool IsPlaying(string name)
-        {
-            return isPlaying && lastPlayed == name;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-        }
     }
 
     public struct AnimatorStateInfo

@@ -29,7 +29,6 @@ namespace UnityEngine
         internal static void ResetStandIn() => rng = new System.Random(12345); // stand-in only
 
         public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
-        public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static float value => (float)rng.NextDouble();
     }
 
@@ -45,7 +44,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
 
-    public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
+    public enum SystemLanguage { English = 10, Russian = 30 }
 
     public static class Application
     {
@@ -81,7 +80,7 @@ namespace UnityEngine
         public static int height => 720;
     }
 
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+    public enum SendMessageOptions { RequireReceiver = 0 }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
@@ -100,7 +99,6 @@ namespace UnityEngine
     public sealed class SpaceAttribute : Attribute
     {
         public readonly float height;
-        public SpaceAttribute() { height = 8f; }
         public SpaceAttribute(float height) { this.height = height; }
     }
 
@@ -111,8 +109,6 @@ namespace UnityEngine
         public Type m_Type1;
         public Type m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 }
 
@@ -124,7 +120,5 @@ namespace UnityEngine
         public float y;
         public float width;
         public float height;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     }
 }

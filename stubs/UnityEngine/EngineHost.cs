@@ -267,19 +267,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static IEnumerator CallForEnumerator(MonoBehaviour mb, string name, object value)
-        {
-            object[] args = value == null ? Array.Empty<object>() : new[] { value };
-            MethodInfo m = Pick(mb.GetType(), name, args);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + name + "' couldn't be started!");
-                return null;
-            }
-            try { return (IEnumerator)m.Invoke(mb, m.GetParameters().Length == 0 ? null : args); }
-            catch (Exception e) { ReportException(e); return null; }
-        }
-
         // ---- lifecycle ----
 
         static bool Runs(MonoBehaviour mb) => !mb.destroyed && !mb.disabled && mb.owner != null && mb.owner.activeInHierarchy;
@@ -381,9 +368,6 @@ namespace UnityEngine
                 if (ReferenceEquals(e.owner, mb) && (name == null || e.name == name)) e.cancelled = true;
             invokes.RemoveAll(e => e.cancelled);
         }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string name) =>
-            invokes.Any(e => !e.cancelled && ReferenceEquals(e.owner, mb) && (name == null || e.name == name));
 
         static void RunInvokes()
         {

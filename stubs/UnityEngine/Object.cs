@@ -54,12 +54,6 @@ namespace UnityEngine
             EngineHost.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            EngineHost.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject g = target as GameObject ?? (target as Component)?.gameObject;
@@ -72,20 +66,12 @@ namespace UnityEngine
             EngineHost.Clone(original, null, false, position, rotation, true);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
             EngineHost.Clone(original, parent, true, position, rotation, true);
-        public static Object Instantiate(Object original, Transform parent) =>
-            EngineHost.Clone(original, parent, false, default, default, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            EngineHost.Clone(original, parent, instantiateInWorldSpace, default, default, false);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Instantiate((Object)original, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Instantiate((Object)original, position, rotation, parent);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Instantiate((Object)original, parent, worldPositionStays);
 
         public static Object[] FindObjectsOfType(Type type) => EngineHost.FindObjects(type);
         public static T[] FindObjectsOfType<T>() where T : Object => (T[])EngineHost.FindObjects(typeof(T));

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
 
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum RigidbodyInterpolation { Interpolate = 1 }
 
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+    public enum CollisionDetectionMode { ContinuousDynamic = 2 }
 
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1 }
 
     public class Rigidbody : Component
     {
@@ -128,11 +128,6 @@ namespace UnityEngine
                 Rigidbody body = collider.GetComponentInParent<Rigidbody>();
                 return body != null ? body.gameObject : collider.gameObject;
             }
-        }
-
-        public Transform transform
-        {
-            get { GameObject go = gameObject; return go != null ? go.transform : null; }
         }
     }
 

@@ -72,12 +72,6 @@ namespace UnityEngine
             keywords.UnionWith(source.keywords);
         }
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture("_MainTex"); }
@@ -109,11 +103,6 @@ namespace UnityEngine
         public void EnableKeyword(string keyword)
         {
             keywords.Add(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword) // stand-in only (src only enables keywords)
-        {
-            return keywords.Contains(keyword);
         }
     }
 
@@ -238,7 +227,6 @@ namespace UnityEngine
     public class GUITexture : Behaviour
     {
         public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-        public Texture texture { get; set; }
         public Rect pixelInset { get; set; }
 
         public bool HitTest(Vector3 screenPosition)

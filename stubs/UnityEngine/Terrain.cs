@@ -14,10 +14,6 @@ namespace UnityEngine
     {
         float[,,] alphamaps = new float[0, 0, 0];
 
-        public TerrainData()
-        {
-        }
-
         public TerrainData(int alphamapWidth, int alphamapHeight, int alphamapLayers) // stand-in only
         {
             alphamaps = new float[alphamapHeight, alphamapWidth, alphamapLayers];
