@@ -1,5 +1,4 @@
 // Stand-in for NGUI: a text widget; keeps its text, font size and alignment.
-using UnityEngine;
 
 public class UILabel : UIWidget
 {

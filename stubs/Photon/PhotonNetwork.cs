@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using ExitGames.Client.Photon;
 using UnityEngine;
 
 public static class PhotonNetwork

@@ -1,5 +1,4 @@
 // Stand-in for PlayFab: the "clan" handler of the ScriptHandler cloud function, a small in-memory clan table.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.Json;
