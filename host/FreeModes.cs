@@ -25,15 +25,6 @@ public static class FreeModes
 		else if (mode == 7) Carnage();
 	}
 
-	static GameObject Part(GameObject parent, string name, Vector3 localPosition, bool active = true)
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = localPosition;
-		go.SetActive(active);
-		return go;
-	}
-
 	static BoxCollider Box(GameObject go, bool trigger, string tag = null)
 	{
 		var box = go.AddComponent<BoxCollider>();
@@ -49,11 +40,11 @@ public static class FreeModes
 
 	static Transform[] Spawns(GameObject parent, string name, int count, float spacing, float z)
 	{
-		var group = Part(parent, name, Vector3.zero);
+		var group = Prefabs.Child(parent, name, Vector3.zero);
 		var spawns = new Transform[count];
 		for (int i = 0; i < count; i++)
 		{
-			spawns[i] = Part(group, name + i, new Vector3((i - count / 2) * spacing, 0, z)).transform;
+			spawns[i] = Prefabs.Child(group, name + i, new Vector3((i - count / 2) * spacing, 0, z)).transform;
 			spawns[i].localRotation = Quaternion.Euler(0, 30 * i, 0);
 		}
 		return spawns;
@@ -70,10 +61,10 @@ public static class FreeModes
 		var chat = go.AddComponent<PhotonChat>();
 		chat.originalChatCell = Prefabs.ChatRow;
 
-		view.coin = Part(go, "Coin", Vector3.zero, false);
-		view.jerrycan = Part(go, "Jerrycan", Vector3.zero, false);
-		view.coinWaypoint = Part(go, "CoinWaypoint", Vector3.up * 3, false);
-		view.jerrycanWaypoint = Part(go, "JerrycanWaypoint", Vector3.up * 3, false);
+		view.coin = Prefabs.Child(go, "Coin", Vector3.zero, false);
+		view.jerrycan = Prefabs.Child(go, "Jerrycan", Vector3.zero, false);
+		view.coinWaypoint = Prefabs.Child(go, "CoinWaypoint", Vector3.up * 3, false);
+		view.jerrycanWaypoint = Prefabs.Child(go, "JerrycanWaypoint", Vector3.up * 3, false);
 		view.coinDrop = Clip("coinDrop");
 		view.policeSiren = Clip("policeSiren");
 		view.maxfuel = 50;
@@ -82,7 +73,7 @@ public static class FreeModes
 		view.spawns = Spawns(map, "Spawns", CoinSpawns, 40, 60);
 		int mapId = PhotonNetwork.room.customProperties["map"] is int id ? id : mode;
 		view.maps = new[] { new FreeplayView.MapConfig { mapID = mapId, modeID = mode, spawnGroup = view.spawns[0].parent,
-			GO = new[] { Part(map, mode == 4 ? "CoinSigns" : "PoliceStations", Vector3.zero, false) } } };
+			GO = new[] { Prefabs.Child(map, mode == 4 ? "CoinSigns" : "PoliceStations", Vector3.zero, false) } } };
 
 		view.originalGridFragCell = Asset("GridFragCell");
 		view.originalGridFragCell.AddComponent<UILabel>();
@@ -123,7 +114,7 @@ public static class FreeModes
 		view.mines = new GameObject[Mines];
 		for (int i = 0; i < Mines; i++)
 		{
-			view.mines[i] = Part(arena, "Mine" + i, new Vector3(0, -50, 0));
+			view.mines[i] = Prefabs.Child(arena, "Mine" + i, new Vector3(0, -50, 0));
 			Box(view.mines[i], true).size = new Vector3(2, 1, 2);
 			var d = view.mines[i].AddComponent<Damager>();
 			d.damagerType = Damager.DamagerType.mine;
@@ -132,7 +123,7 @@ public static class FreeModes
 		view.barrels = new GameObject[Barrels];
 		for (int i = 0; i < Barrels; i++)
 		{
-			view.barrels[i] = Part(arena, "Barrel" + i, new Vector3(0, -50, 0));
+			view.barrels[i] = Prefabs.Child(arena, "Barrel" + i, new Vector3(0, -50, 0));
 			Box(view.barrels[i], false, "barrel");
 			view.barrels[i].AddComponent<Rigidbody>().mass = 50;
 			var d = view.barrels[i].AddComponent<Damager>();
@@ -140,13 +131,13 @@ public static class FreeModes
 			d.damagerId = 101 + i;
 			d.radius = 7;
 		}
-		view.saw = Part(arena, "Saw", new Vector3(0, -50, 0));
+		view.saw = Prefabs.Child(arena, "Saw", new Vector3(0, -50, 0));
 		view.saw.AddComponent<Animation>();
 		Box(view.saw, false);
 		view.saw.AddComponent<Damager>().damagerType = Damager.DamagerType.saw;
-		view.flame = Part(arena, "FlameThrower", new Vector3(0, -50, 0));
-		view.flameMoved = Part(view.flame, "Rotor", Vector3.zero).transform;
-		var jet = Part(view.flameMoved.gameObject, "Jet", new Vector3(0, 1, 4));
+		view.flame = Prefabs.Child(arena, "FlameThrower", new Vector3(0, -50, 0));
+		view.flameMoved = Prefabs.Child(view.flame, "Rotor", Vector3.zero).transform;
+		var jet = Prefabs.Child(view.flameMoved.gameObject, "Jet", new Vector3(0, 1, 4));
 		Box(jet, true).size = new Vector3(1, 1, 8);
 		jet.AddComponent<Damager>().damagerType = Damager.DamagerType.flame;
 

@@ -35,32 +35,32 @@ public static partial class GarageScene
 	{
 		// menu[0] garage, menu[1] the main menu it returns to, menu[2] upgrade, menu[3] plates, menu[4] confirm.
 		carSelect.menu[1] = menu.mainMenu;
-		Button(Prefabs.Child(menu.mainMenu, "Cars"), carSelect, "CarSelectMenu");
-		Button(Prefabs.Child(carSelect.menu[0], "Back"), carSelect, "MainMenu");
-		Button(carSelect.carPlus, carSelect, "CarPlus");
-		Button(carSelect.carMinus, carSelect, "CarMinus");
-		Button(carSelect.skinPlus, carSelect, "SkinPlus");
-		Button(carSelect.skinMinus, carSelect, "SkinMinus");
-		Button(carSelect.buttons[0], carSelect, "Select");
-		Button(carSelect.buttons[1], carSelect, "ConfirmPurchase");
-		Button(Prefabs.Child(carSelect.menu[4], "Buy"), carSelect, "BuySkin");
-		Button(Prefabs.Child(carSelect.menu[4], "Cancel"), carSelect, "CancelPurchase");
+		Wire.Button(Prefabs.Child(menu.mainMenu, "Cars"), carSelect, "CarSelectMenu");
+		Wire.Button(Prefabs.Child(carSelect.menu[0], "Back"), carSelect, "MainMenu");
+		Wire.Button(carSelect.carPlus, carSelect, "CarPlus");
+		Wire.Button(carSelect.carMinus, carSelect, "CarMinus");
+		Wire.Button(carSelect.skinPlus, carSelect, "SkinPlus");
+		Wire.Button(carSelect.skinMinus, carSelect, "SkinMinus");
+		Wire.Button(carSelect.buttons[0], carSelect, "Select");
+		Wire.Button(carSelect.buttons[1], carSelect, "ConfirmPurchase");
+		Wire.Button(Prefabs.Child(carSelect.menu[4], "Buy"), carSelect, "BuySkin");
+		Wire.Button(Prefabs.Child(carSelect.menu[4], "Cancel"), carSelect, "CancelPurchase");
 		carSelect.pumpPlus = new GameObject[PumpTypes.Length];
 		for (int i = 0; i < PumpTypes.Length; i++)
 		{
 			carSelect.pumpPlus[i] = Prefabs.Child(carSelect.carBaughtButtons, PumpTypes[i], false);
-			Button(carSelect.pumpPlus[i], carSelect, "OpenPumpMenu", carSelect.pumpPlus[i]);
+			Wire.Button(carSelect.pumpPlus[i], carSelect, "OpenPumpMenu", carSelect.pumpPlus[i]);
 		}
 		carSelect.pumpPrice[0].name = "RU";
 		carSelect.pumpPrice[1].name = "GM";
-		Button(carSelect.pumpPrice[0].gameObject, carSelect, "Pump", carSelect.pumpPrice[0].gameObject);
-		Button(carSelect.pumpPrice[1].gameObject, carSelect, "Pump", carSelect.pumpPrice[1].gameObject);
-		Button(Prefabs.Child(carSelect.menu[2], "Close"), carSelect, "ClosePumpMenu");
-		Button(Prefabs.Child(carSelect.carBaughtButtons, "Plates"), carSelect, "OpenPlateMenu");
+		Wire.Button(carSelect.pumpPrice[0].gameObject, carSelect, "Pump", carSelect.pumpPrice[0].gameObject);
+		Wire.Button(carSelect.pumpPrice[1].gameObject, carSelect, "Pump", carSelect.pumpPrice[1].gameObject);
+		Wire.Button(Prefabs.Child(carSelect.menu[2], "Close"), carSelect, "ClosePumpMenu");
+		Wire.Button(Prefabs.Child(carSelect.carBaughtButtons, "Plates"), carSelect, "OpenPlateMenu");
 		carSelect.plateButton.onClick.Add(new EventDelegate(carSelect, "Plate"));
-		Button(Prefabs.Child(carSelect.menu[3], "Close"), carSelect, "ClosePumpMenu");
+		Wire.Button(Prefabs.Child(carSelect.menu[3], "Close"), carSelect, "ClosePumpMenu");
 		carSelect.sliderClearance.onChange.Add(new EventDelegate(carSelect, "UpdateClearance"));
-		Button(Prefabs.Child(menu.mainMenu, "Turbo"), UnityEngine.Object.FindObjectOfType<TimerPetrol>(), "ActivateTurbo");
+		Wire.Button(Prefabs.Child(menu.mainMenu, "Turbo"), UnityEngine.Object.FindObjectOfType<TimerPetrol>(), "ActivateTurbo");
 
 		if (!PlayFabTitle.Catalogs.ContainsKey(carSelect.catalogVersion))
 		{
@@ -71,17 +71,6 @@ public static partial class GarageScene
 						PlayFabTitle.AddCatalogItem(carSelect.catalogVersion, Prefabs.SkinPrefixes[car] + skin, SkinPrices[car][skin] > 0 ? "RU" : "GM", Math.Abs(SkinPrices[car][skin]));
 			PlayFabTitle.PrimaryCatalogVersion = primary;
 		}
-	}
-
-	// A button on the object that runs target.method when clicked; a method with a parameter gets arg's name.
-	static UIButton Button(GameObject go, MonoBehaviour target, string method, GameObject arg = null)
-	{
-		var button = go.GetComponent<UIButton>();
-		if (button == null) button = go.AddComponent<UIButton>();
-		var click = new EventDelegate(target, method);
-		if (arg != null) click.parameters[0] = new EventDelegate.Parameter(arg, "name");
-		button.onClick.Add(click);
-		return button;
 	}
 }
 

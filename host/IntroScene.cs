@@ -36,17 +36,12 @@ public static class IntroScene
 		intro.question.AddComponent<UILabel>();
 		intro.accountNotFound.AddComponent<UILabel>();
 		intro.skipButtonText.transform.SetParent(intro.skipButton.transform, false);
-		Button(intro.skipButton, intro, "SkipGoogle");
-		Button(Prefabs.Child(intro.question, "Yes"), intro, "GoogleYes");
-		Button(Prefabs.Child(intro.question, "No"), intro, "GoogleNo");
-		Button(Prefabs.Child(intro.accountAlreadyClaimed, "Skip"), intro, "SkipLink");
-		Button(Prefabs.Child(intro.cheat, "Exit"), intro, "Exit");
+		Wire.Button(intro.skipButton, intro, "SkipGoogle");
+		Wire.Button(Prefabs.Child(intro.question, "Yes"), intro, "GoogleYes");
+		Wire.Button(Prefabs.Child(intro.question, "No"), intro, "GoogleNo");
+		Wire.Button(Prefabs.Child(intro.accountAlreadyClaimed, "Skip"), intro, "SkipLink");
+		Wire.Button(Prefabs.Child(intro.cheat, "Exit"), intro, "Exit");
 		go.SetActive(true);
 		return intro;
-	}
-
-	static void Button(GameObject go, MonoBehaviour target, string method)
-	{
-		go.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
 	}
 }

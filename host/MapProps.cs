@@ -20,14 +20,7 @@ public static partial class MatchScene
 		BuildProps();
 	}
 
-	static GameObject Obj(string name, Vector3 position, GameObject parent = null, bool active = true)
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = position;
-		go.SetActive(active);
-		return go;
-	}
+	static GameObject Obj(string name, Vector3 position, GameObject parent = null, bool active = true) => Prefabs.Child(parent, name, position, active);
 
 	static BoxCollider Trigger(string name, Vector3 position, GameObject parent = null)
 	{

@@ -123,21 +123,21 @@ public static partial class MatchScene
 		}
 		// The HUD buttons call UIObject's methods, as the scene's inspector wires them.
 		var p = UI.pointsMenu;
-		Button(p.GO, "SwitchPointsMenu");
-		Button(p.camBtn, "ChangeCamera");
-		Button(p.tcsBtn, "SwitchTCS");
-		Button(p.sirenBtn, "SwitchPoliceSiren");
-		Button(p.shotBtm, "MakeScreenShot");
-		Button(p.chatBtn, "OpenChat");
-		Button(p.exitBtn, "AskForExit");
-		Button(Child(UI.exitMenu, "Yes"), "ExitGame");
-		Button(Child(UI.exitMenu, "No"), "DontExit");
-		Button(Child(UI.newScreenshot, "PostVK"), "PostVK");
-		Button(Child(UI.newScreenshot, "Close"), "CloseShotMenu");
-		Button(UI.x2, "AddX2");
-		Button(Child(UI.rulesMenu, "Close"), "CloseRules");
-		Button(UI.sendButton.gameObject, "GuiSendsMsg");
-		Button(UI.playerSpikesBlock.button, "ThrowSpikes");
+		Wire.Button(p.GO, UI, "SwitchPointsMenu");
+		Wire.Button(p.camBtn, UI, "ChangeCamera");
+		Wire.Button(p.tcsBtn, UI, "SwitchTCS");
+		Wire.Button(p.sirenBtn, UI, "SwitchPoliceSiren");
+		Wire.Button(p.shotBtm, UI, "MakeScreenShot");
+		Wire.Button(p.chatBtn, UI, "OpenChat");
+		Wire.Button(p.exitBtn, UI, "AskForExit");
+		Wire.Button(Prefabs.Child(UI.exitMenu, "Yes"), UI, "ExitGame");
+		Wire.Button(Prefabs.Child(UI.exitMenu, "No"), UI, "DontExit");
+		Wire.Button(Prefabs.Child(UI.newScreenshot, "PostVK"), UI, "PostVK");
+		Wire.Button(Prefabs.Child(UI.newScreenshot, "Close"), UI, "CloseShotMenu");
+		Wire.Button(UI.x2, UI, "AddX2");
+		Wire.Button(Prefabs.Child(UI.rulesMenu, "Close"), UI, "CloseRules");
+		Wire.Button(UI.sendButton.gameObject, UI, "GuiSendsMsg");
+		Wire.Button(UI.playerSpikesBlock.button, UI, "ThrowSpikes");
 		go.SetActive(true);
 	}
 
@@ -147,23 +147,9 @@ public static partial class MatchScene
 		button.transform.localScale = new Vector3(0.1f, 0.2f, 1);
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
-	static void Button(GameObject go, string method)
-	{
-		var button = go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>();
-		button.onClick.Add(new EventDelegate(UI, method));
-	}
-
 	static T Part<T>(GameObject parent, string name) where T : Component
 	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
+		var go = Prefabs.Child(parent, name);
 		return Wire.Fill(go.AddComponent<T>(), go.transform);
 	}
 

@@ -24,10 +24,13 @@ public static partial class Prefabs
 
 	static partial void RegisterMore();
 
-	public static GameObject Child(GameObject parent, string name, bool active = true)
+	public static GameObject Child(GameObject parent, string name, bool active = true) => Child(parent, name, Vector3.zero, active);
+
+	public static GameObject Child(GameObject parent, string name, Vector3 localPosition, bool active = true)
 	{
 		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = localPosition;
 		go.SetActive(active);
 		return go;
 	}

@@ -76,4 +76,15 @@ public static class Wire
 	static bool Wireable(Type t) =>
 		t == typeof(GameObject) || t == typeof(Transform) || !t.IsAbstract && typeof(Component).IsAssignableFrom(t)
 			&& (t.Namespace == "UnityEngine" || t.Name.StartsWith("UI") && t != typeof(UIObject));
+
+	// A button on the object that runs target.method when clicked; a method with a parameter gets arg's name.
+	public static UIButton Button(GameObject go, MonoBehaviour target, string method, GameObject arg = null)
+	{
+		var button = go.GetComponent<UIButton>();
+		if (button == null) button = go.AddComponent<UIButton>();
+		var click = new EventDelegate(target, method);
+		if (arg != null) click.parameters[0] = new EventDelegate.Parameter(arg, "name");
+		button.onClick.Add(click);
+		return button;
+	}
 }
