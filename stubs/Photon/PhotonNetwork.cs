@@ -46,6 +46,7 @@ public static class PhotonNetwork
         held.Clear();
         lastReceive = 0;
         PhotonServer.Silent = false;
+        PhotonServer.ResetClock();
         autoJoinLobby = true;
         sendRate = 20;
         sendRateOnSerialize = 10;
@@ -154,8 +155,8 @@ public static class PhotonNetwork
 
     public static void FetchServerTimestamp() { }
 
-    /// <summary>Server time in ms, on the engine's real-time clock.</summary>
-    public static int ServerTimestamp { get { return (int)(Time.realtimeSinceStartup * 1000.0); } }
+    /// <summary>Server time in ms: the engine's real-time clock, at PhotonServer.ClockRate.</summary>
+    public static int ServerTimestamp { get { return (int)(PhotonServer.ServerSeconds * 1000.0); } }
     public static double time { get { return (uint)ServerTimestamp / 1000.0; } }
 
     public static int countOfPlayers

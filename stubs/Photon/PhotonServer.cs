@@ -1,11 +1,30 @@
 // Stand-in for Photon PUN: the host's and tests' hand on the local server, where the other players live.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
+using UnityEngine;
 
 public static class PhotonServer // stand-in only
 {
     /// <summary>While true the server sends nothing: the connection stays open but no data arrives.</summary>
     public static bool Silent; // stand-in only
+
+    static double serverBase, deviceBase;
+    static float clockRate = 1;
+
+    /// <summary>How fast the server's clock runs against the device's (1: together); from now on.</summary>
+    public static float ClockRate // stand-in only
+    {
+        get { return clockRate; }
+        set { serverBase = ServerSeconds; deviceBase = Time.realtimeSinceStartup; clockRate = value; }
+    }
+
+    internal static double ServerSeconds { get { return serverBase + (Time.realtimeSinceStartup - deviceBase) * clockRate; } }
+
+    internal static void ResetClock()
+    {
+        serverBase = deviceBase = 0;
+        clockRate = 1;
+    }
 
     /// <summary>An RPC that went to Others, to the master client when remote, or to a remote player.</summary>
     public class Rpc // stand-in only

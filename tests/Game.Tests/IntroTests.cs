@@ -307,21 +307,20 @@ public class IntroTests : GameTest
 		Assert.True(EngineHost.QuitRequested);
 	}
 
-	// J07: the stand-in's server clock is the device clock, so the test moves the detector's device sample as a
-	// sped-up (+) or slowed (-) device clock would over the 10 server seconds between two checks.
+	// J07: a sped-up device sees the server's clock run slow against its own (rate < 1), a slowed one the reverse.
 	[Theory]
-	[InlineData(0f, false)]
-	[InlineData(2f, true)]
-	[InlineData(-3f, true)]
-	public void SpeedhackDetectorDisconnectsOutsideTheAllowedClockRatio(float extraDeviceSeconds, bool disconnects)
+	[InlineData(1f, false)]
+	[InlineData(0.8f, true)]
+	[InlineData(1.4f, true)]
+	public void SpeedhackDetectorDisconnectsOutsideTheAllowedClockRatio(float serverClockRate, bool disconnects)
 	{
 		var intro = StartIntro();
 		intro.gameObject.SetActive(false);
 		PlayFabTitle.LoginAs(PlayFabTitle.AddAccount("device-x"));
+		PhotonServer.ClockRate = serverClockRate;
 		PhotonNetwork.ConnectUsingSettings("1");
 		EngineHost.Run(60 * 5);
 		Assert.Equal(ClientState.JoinedLobby, PhotonNetwork.connectionStateDetailed);
-		SpeedhackDetector.instance.last_time_on_device -= extraDeviceSeconds;
 		EngineHost.Run(60 * 7);
 		Assert.Equal(!disconnects, PhotonNetwork.connected);
 		Assert.Equal(disconnects, PlayFabTitle.PlayerEvents.Any(e => e.EventName == "player_speedhack"));
