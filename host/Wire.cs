@@ -70,7 +70,7 @@ public static class Wire
 	}
 
 	static bool IsSerializableClass(Type t) =>
-		t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null && t != typeof(string);
+		t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null && t != typeof(string);
 
 	// Objects a scene holds for a script: GameObjects, engine components and NGUI widgets, never another game script.
 	static bool Wireable(Type t) =>
