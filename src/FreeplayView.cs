@@ -263,7 +263,7 @@ public class FreeplayView : Photon.MonoBehaviour
                         playersBandit++;
 
                     float timeCop = 0f;
-                    foreach (CollidedCar cars in collidedCars)
+                    foreach (CollidedCar cars in new List<CollidedCar>(collidedCars))
                     {
                         if (lerp.photonView.owner == cars.player)
                         {

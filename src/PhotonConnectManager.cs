@@ -15,12 +15,23 @@ public class PhotonConnectManager : MonoBehaviour
 	[HideInInspector]
 	public bool needConnection;
 	private bool matchStarted;
+	private bool roomListOwed;
+
+	void Start()
+	{
+		PhotonNetwork.isMessageQueueRunning = true;
+	}
 
 	void Update()
 	{
 		if (needConnection && !PhotonNetwork.connected)
 		{
 			photonMenu.Connect();
+		}
+		if (roomListOwed && menu.roomsTimeout <= 0)
+		{
+			roomListOwed = false;
+			menu.GetServerList();
 		}
 	}
 
@@ -29,11 +40,18 @@ public class PhotonConnectManager : MonoBehaviour
 		PhotonNetwork.JoinLobby();
 	}
 
+	/// <summary>
+	/// A list that arrives while the menu's own request still runs is shown once that has run out.
+	/// </summary>
 	void OnReceivedRoomListUpdate()
 	{
 		if (menu.roomsTimeout <= 0)
 		{
 			menu.GetServerList();
+		}
+		else
+		{
+			roomListOwed = true;
 		}
 	}
 

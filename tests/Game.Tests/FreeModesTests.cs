@@ -267,10 +267,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 			EngineHost.Step();
 		}
 		Assert.True(bandit.isGhost);
-		// Busted (an RPC to All, run at once as PUN does) drops the entry from collidedCars while Update still
-		// walks that list: the walk throws and the engine logs it, after the arrest is done.
-		Assert.IsType<System.InvalidOperationException>(EngineHost.ScriptExceptions.Single());
-		EngineHost.ScriptExceptions.Clear();
+		Assert.Empty(EngineHost.ScriptExceptions);
 		Assert.Equal("10", m.UI.freeplayLable.score.text);
 		Assert.Equal(10, m.Lerp.currentPathObj);
 		EngineHost.Step();

@@ -50,13 +50,11 @@ public class LobbyTests : GameTest
 	[Fact]
 	public void WorldMenuJoinsLobbyAndListsRoomsOfSelectedMode()
 	{
+		OtherRoom("Race", 0, 8);
+		OtherRoom("Ride", 4, 10, 3);
 		OpenLobby();
 		Assert.True(PhotonNetwork.insideLobby);
 		Assert.True(menu.menuServerList.activeSelf);
-
-		OtherRoom("Race", 0, 8);
-		OtherRoom("Ride", 4, 10, 3);
-		EngineHost.Run(1);
 
 		Assert.Equal(new[] { "Ride", "FreerideMap", "3/10" }, Texts(menu.gridRooms).Take(3));
 		Assert.Equal(4, menu.gridRooms.transform.childCount);
