@@ -9,8 +9,9 @@ public static partial class GarageScene
 	// The match scene of each mode's map, as Menu.modes names them (build indexes from 2 on).
 	public static readonly string[] Levels = { "RaceTrack", "DriftTrack", "CrownArena", "BombArena", "City", "CityChase", "Stadium", "CarnageArena" };
 	static readonly string[] ModeNames = { "Race", "Drift", "Crown", "Bomb", "Freeride", "Chase", "Football", "Carnage" };
-	static readonly int[] MinPlayers = { 2, 2, 2, 2, 1, 2, 2, 2 };
-	static readonly int[] MaxPlayers = { 8, 8, 8, 8, 10, 10, 6, 8 };
+	// Race, drift, crown, bomb and carnage pay their results in rooms of 4 to 6 players.
+	static readonly int[] MinPlayers = { 4, 4, 4, 4, 1, 2, 2, 4 };
+	static readonly int[] MaxPlayers = { 6, 6, 6, 6, 10, 10, 6, 6 };
 
 	public static Menu Build()
 	{
@@ -35,12 +36,11 @@ public static partial class GarageScene
 			menu.modes[i] = new Menu.Mode { modeID = i, name = ModeNames[i], minPlayers = MinPlayers[i], maxPlayers = MaxPlayers[i],
 				maps = new[] { new Menu.Map { mapID = i, levelName = Levels[i], mapName = ModeNames[i] + "Map" } } };
 		}
-		menu.levels = new Menu.Level[0];
 		string[] boards = { "races", "wins", "distance", "Clans" };
 		menu.leaderboardButtons = new LeaderboardButton[boards.Length];
 		for (int i = 0; i < boards.Length; i++)
 		{
-			var b = new GameObject("Leaderboard " + boards[i]).AddComponent<LeaderboardButton>();
+			var b = new GameObject(boards[i]).AddComponent<LeaderboardButton>();
 			b.transform.SetParent(go.transform, false);
 			b.name = boards[i];
 			Wire.Fill(b, b.transform);

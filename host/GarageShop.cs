@@ -69,6 +69,8 @@ public static partial class GarageScene
 				for (int skin = 0; skin < SkinPrices[car].Length; skin++)
 					if (SkinPrices[car][skin] != 0)
 						PlayFabTitle.AddCatalogItem(carSelect.catalogVersion, Prefabs.SkinPrefixes[car] + skin, SkinPrices[car][skin] > 0 ? "RU" : "GM", Math.Abs(SkinPrices[car][skin]));
+			// The skin SputnikCollider unlocks on the map, bought for nothing.
+			PlayFabTitle.AddCatalogItem(carSelect.catalogVersion, "vaz2106skin12", "FR", 0);
 			PlayFabTitle.PrimaryCatalogVersion = primary;
 		}
 	}

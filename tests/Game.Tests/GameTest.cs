@@ -10,4 +10,14 @@ public abstract class GameTest
 	{
 		EngineHost.Reset();
 	}
+
+	// A player's tap on a scene's button: it must be on screen, and a disabled one ignores it, as in NGUI.
+	protected static void Tap(GameObject button)
+	{
+		Assert.True(button.activeInHierarchy, button.name + " is not shown");
+		var b = button.GetComponent<UIButton>();
+		if (b.isEnabled) EventDelegate.Execute(b.onClick);
+	}
+
+	protected static void Tap(GameObject panel, string button) => Tap(panel.transform.Find(button).gameObject);
 }

@@ -136,16 +136,16 @@ public class GarageMenuTests : GameTest
 		ObscuredPrefs.SetInt("quality", 1);
 		ObscuredPrefs.SetInt("upravlenie", 1);
 		Garage();
-		menu.OpenSettings();
+		Tap(menu.scrolMenu[0], "Settings");
 		Assert.True(menu.settings.activeSelf);
 		Assert.Equal("SettingsCont1", menu.control.text);
 
-		menu.ControlPlus();
+		Tap(menu.buttons[7].gameObject);
 		Assert.Equal(2, ObscuredPrefs.GetInt("upravlenie"));
 		Assert.Equal("SettingsCont2", menu.control.text);
 		Assert.False(menu.buttons[7].isEnabled);
 
-		menu.QualityPlus();
+		Tap(menu.buttons[9].gameObject);
 		var quality = menu.qualityControl;
 		Assert.Equal("SettingsQ2", menu.quality.text);
 		Assert.False(menu.buttons[9].isEnabled);
@@ -153,26 +153,26 @@ public class GarageMenuTests : GameTest
 		Assert.True(quality.light.All(l => l.activeSelf));
 		Assert.Equal(200 / 256f, RenderSettings.ambientLight.r);
 		Assert.Equal("Standard", quality.high[0].material.shader.name);
-		menu.QualityMinus();
-		menu.QualityMinus();
+		Tap(menu.buttons[8].gameObject);
+		Tap(menu.buttons[8].gameObject);
 		Assert.DoesNotContain(quality.light, l => l.activeSelf);
 		Assert.Equal("Mobile/Diffuse", quality.low[0].material.shader.name);
 
-		menu.AAPlus();
+		Tap(menu.buttons[13].gameObject);
 		Assert.Equal("SettingsA2", menu.aa.text);
 		Assert.Equal(4, QualitySettings.antiAliasing);
 
-		menu.SmokeMinus();
+		Tap(menu.buttons[14].gameObject);
 		Assert.Equal(0, ObscuredPrefs.GetInt("smoke"));
 		Assert.Equal("SettingsS0", menu.smoke.text);
 		Assert.False(menu.buttons[14].isEnabled);
 
-		menu.BlurChange();
+		Tap(menu.settings, "Blur");
 		Assert.Equal("SettingsBlurTrue", menu.blur.text);
-		menu.languageChange();
+		Tap(menu.settings, "Language");
 		Assert.Equal("Russian", ObscuredPrefs.GetString("lang"));
 		Assert.Equal("Russian", Localization.language);
-		menu.soundChange();
+		Tap(menu.settings, "Sound");
 		Assert.False(menu.music.isPlaying);
 		Assert.Equal("SettingsMusicOff", menu.sound.text);
 		Assert.Contains(GoogleAnalyticsV3.LoggedEvents, e => e.ToString() == "Settings/Quality/2/0");
@@ -184,7 +184,7 @@ public class GarageMenuTests : GameTest
 	{
 		Account();
 		Garage();
-		menu.OpenSettings();
+		Tap(menu.scrolMenu[0], "Settings");
 		Assert.Equal("SettingsA1", menu.aa.text);
 		Assert.Equal(2, QualitySettings.antiAliasing);
 	}
@@ -201,7 +201,7 @@ public class GarageMenuTests : GameTest
 		ObscuredPrefs.SetInt("totalcop", 15);
 		ObscuredPrefs.SetBool("vaz2106skin1", true);
 		ObscuredPrefs.SetBool("gaz21skin0", true);
-		menu.OpenProfileMenu();
+		Tap(menu.scrolMenu[0], "Profile");
 
 		Assert.True(menu.profileMenu.activeSelf);
 		Assert.True(menu.linkIcon.activeSelf);
@@ -214,7 +214,8 @@ public class GarageMenuTests : GameTest
 
 		ObscuredPrefs.SetInt("totalcop", 0);
 		ObscuredPrefs.SetInt("totalbandit", 15);
-		menu.OpenProfileMenu();
+		Tap(menu.profileMenu, "Close");
+		Tap(menu.scrolMenu[0], "Profile");
 		Assert.Equal(-5f, menu.karmaLine.transform.localPosition.x);
 	}
 
@@ -227,9 +228,9 @@ public class GarageMenuTests : GameTest
 		Garage();
 		ObscuredPrefs.SetString("googleId", "g1");
 		ObscuredPrefs.SetBool("AccountAlreadyLinked", true);
-		menu.OpenProfileMenu();
-		menu.UnlinkAccountAsk();
-		menu.UnlinkAccount();
+		Tap(menu.scrolMenu[0], "Profile");
+		Tap(menu.profileMenu, "Unlink");
+		Tap(menu.unlinkAccountMenu, "Yes");
 		EngineHost.Run(3);
 
 		Assert.Equal("device2", a.AndroidDeviceId);
@@ -255,7 +256,7 @@ public class GarageMenuTests : GameTest
 		Garage();
 		ObscuredPrefs.SetInt("monthraces", 5);
 		ObscuredPrefs.SetInt("totaldistance", 270);
-		menu.OpenLeaderboardMenu();
+		Tap(menu.scrolMenu[0], "Leaderboard");
 		EngineHost.Run(2);
 
 		Assert.True(menu.leaderboardMenu.activeSelf);
@@ -265,8 +266,8 @@ public class GarageMenuTests : GameTest
 		Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.playerPlace.text));
 		Assert.Equal("orangeButton", rows[2].background.spriteName);
 
-		menu.LeaderboardPeriod();
-		menu.LeaderboardName("distance");
+		Tap(menu.leaderboardArrowRight);
+		Tap(menu.leaderboardMenu, "distance");
 		EngineHost.Run(2);
 		Assert.Equal("LeaderboardTitletotal", menu.leaderboardTitle.text);
 		Assert.Equal("3", Assert.Single(LeaderRows()).playerScore.text);
@@ -283,8 +284,8 @@ public class GarageMenuTests : GameTest
 		Garage();
 		ObscuredPrefs.SetInt("monthwins", 1);
 		ObscuredPrefs.SetString("playerName", "Ivan");
-		menu.OpenLeaderboardMenu();
-		menu.LeaderboardName("wins");
+		Tap(menu.scrolMenu[0], "Leaderboard");
+		Tap(menu.leaderboardMenu, "wins");
 		EngineHost.Run(2);
 
 		var rows = LeaderRows();
@@ -301,8 +302,8 @@ public class GarageMenuTests : GameTest
 		PlayFabTitle.TitleData["clans_top"] = "[{\"id\":\"AAA\",\"score\":50},{\"id\":\"BBB\",\"score\":20}]";
 		Garage();
 		ObscuredPrefs.SetString("clanId", "BBB");
-		menu.OpenLeaderboardMenu();
-		menu.LeaderboardName("Clans");
+		Tap(menu.scrolMenu[0], "Leaderboard");
+		Tap(menu.leaderboardMenu, "Clans");
 		EngineHost.Run(2);
 
 		var rows = LeaderRows();
@@ -325,15 +326,15 @@ public class GarageMenuTests : GameTest
 		Assert.Equal("Vasya b Pu", ObscuredPrefs.GetString("playerName"));
 		Assert.Equal("Vasya b Pu", pm.chooseNameLabel.text);
 
-		pm.ChooseName();
+		Tap(pm.chooseName, "OK");
 		Assert.True(ObscuredPrefs.GetBool("nameSet"));
 		Assert.False(pm.chooseName.activeSelf);
 		Assert.True(pm.help1.activeSelf);
-		pm.ShowMoreHelp("2");
+		Tap(pm.help1, "2");
 		Assert.Equal(2, ObscuredPrefs.GetInt("upravlenie"));
 		Assert.True(pm.help2.activeSelf);
 		Assert.Equal("AppearTurbo", pm.turboMenu.GetComponent<Animation>().lastPlayed);
-		pm.HideHelp();
+		Tap(pm.help2, "OK");
 		Assert.False(pm.helpMenu.activeSelf);
 		Assert.True(menu.mainMenu.activeSelf);
 		Assert.True(pm.moneyMenu.activeSelf);
@@ -384,7 +385,7 @@ public class GarageMenuTests : GameTest
 		PhotonServer.OpenRoom("R1", 4, new ExitGames.Client.Photon.Hashtable { { "mode", 4 }, { "map", 4 }, { "pass", "123" } });
 		PhotonServer.SetFriend(online, true, "R1");
 		Garage();
-		pm.OpenFriendsMenu();
+		Tap(menu.mainMenu, "Friends");
 		EngineHost.Run(120);
 
 		Assert.True(pm.friendsMenu.activeSelf);
@@ -417,7 +418,7 @@ public class GarageMenuTests : GameTest
 	{
 		Account();
 		Garage();
-		pm.OpenFriendsMenu();
+		Tap(menu.mainMenu, "Friends");
 		EngineHost.Run(120);
 		Assert.True(pm.noFriends.activeSelf);
 		Assert.Empty(FriendRows());
@@ -428,7 +429,7 @@ public class GarageMenuTests : GameTest
 	{
 		var a = Account();
 		Garage();
-		pm.OpenRewardsMenu();
+		Tap(pm.topMenu, "Rewards");
 		EngineHost.Run(3);
 
 		Assert.True(pm.rewardsMenu.activeSelf);
@@ -441,8 +442,8 @@ public class GarageMenuTests : GameTest
 		Assert.InRange(ObscuredPrefs.GetInt("NextEligibleGrant") - (int)(NowMs / 1000), 86390, 86400);
 		Assert.Equal("AwardOffICO", pm.rewardIcon.spriteName);
 
-		pm.CloseRewardsMenu();
-		pm.OpenRewardsMenu();
+		Tap(pm.rewardsMenu, "Close");
+		Tap(pm.topMenu, "Rewards");
 		EngineHost.Run(3);
 		Assert.Single(LocalNotifications.Sent);
 		Assert.Empty(EngineHost.ScriptExceptions);
@@ -455,7 +456,7 @@ public class GarageMenuTests : GameTest
 		a.CheckInDays = 3;
 		a.LastCheckIn = DateTime.UtcNow.Date.AddDays(-1);
 		Garage();
-		pm.OpenRewardsMenu();
+		Tap(pm.topMenu, "Rewards");
 		EngineHost.Run(3);
 
 		Assert.Equal(4, ObscuredPrefs.GetInt("rewarddays"));
@@ -471,7 +472,7 @@ public class GarageMenuTests : GameTest
 		a.VirtualCurrency["GM"] = 100;
 		PlayFabTitle.AddStoreItem("Store", "Main", "nickcolor", "GM", 40);
 		Garage();
-		pm.OpenStore();
+		Tap(pm.topMenu, "Store");
 		EngineHost.Run(2);
 		var item = pm.store.Single(s => s.name == "nickcolor");
 		Assert.True(pm.storeMenu.activeSelf);
@@ -479,11 +480,11 @@ public class GarageMenuTests : GameTest
 		Assert.Equal("40", item.saleLbl.text);
 		Assert.True(item.sale.activeSelf);
 
-		pm.PrepareToBuy("nickcolor");
+		Tap(pm.storeMenu, "nickcolor");
 		Assert.True(pm.purchaseMenu.activeSelf);
 		Assert.Equal("Buy", pm.purchaseBuy.text);
 		Assert.Equal("PurchaseTitle\"Titlenickcolor\"", pm.purchaseTitle.text);
-		pm.BuyProductID();
+		Tap(pm.purchaseBuy.gameObject);
 		EngineHost.Run(2);
 
 		Assert.Equal(60, a.VirtualCurrency["GM"]);
@@ -493,9 +494,9 @@ public class GarageMenuTests : GameTest
 		Assert.True(pm.storeMenu.activeSelf);
 		Assert.False(pm.purchaseMenu.activeSelf);
 
-		pm.PrepareToBuy("nickcolor");
+		Tap(pm.storeMenu, "nickcolor");
 		Assert.Equal("Baught", pm.purchaseBuy.text);
-		pm.BuyProductID();
+		Tap(pm.purchaseBuy.gameObject);
 		EngineHost.Run(2);
 		Assert.Single(a.Inventory);
 	}
@@ -506,7 +507,8 @@ public class GarageMenuTests : GameTest
 		var a = Account();
 		a.VirtualCurrency["GM"] = 10;
 		Garage();
-		pm.PrepareToBuy("nickitalic");
+		Tap(pm.topMenu, "Store");
+		Tap(pm.storeMenu, "nickitalic");
 		Assert.Equal("NotEnoughMoney", pm.purchaseBuy.text);
 	}
 
@@ -516,16 +518,16 @@ public class GarageMenuTests : GameTest
 		var a = Account();
 		PlayFabTitle.AddStoreItem("Store", "Main", "donatemoney100", "RM", 99);
 		Garage();
-		pm.OpenStore();
+		Tap(pm.topMenu, "Store");
 		EngineHost.Run(2);
-		pm.PrepareToBuy("donatemoney100");
-		pm.BuyProductID();
+		Tap(pm.storeMenu, "donatemoney100");
+		Tap(pm.purchaseBuy.gameObject);
 		EngineHost.Run(3);
 		Assert.Equal(new[] { "donatemoney100" }, UnityPurchasing.PurchasesForTest);
 		Assert.Empty(a.Inventory);
 
 		UnityPurchasing.ApprovePaymentsForTest = true;
-		pm.BuyProductID();
+		Tap(pm.purchaseBuy.gameObject);
 		EngineHost.Run(4);
 		Assert.Contains(a.Inventory, i => i.ItemId == "donatemoney100");
 		Assert.True(ObscuredPrefs.GetBool("donatemoney100"));
@@ -543,7 +545,7 @@ public class GarageMenuTests : GameTest
 		ObscuredPrefs.SetString("Offer", "{\"OfferName\":\"offer3\",\"OfferTime\":" + a.OfferTime + "}");
 		UnityPurchasing.ApprovePaymentsForTest = true;
 		Garage();
-		pm.OpenStore();
+		Tap(pm.topMenu, "Store");
 		EngineHost.Run(2);
 		var offer = pm.storeOffer.GetComponent<Offer>();
 		Assert.True(pm.storeOffer.activeSelf);
@@ -563,11 +565,12 @@ public class GarageMenuTests : GameTest
 		var a = Account();
 		a.VirtualCurrency["RU"] = 100;
 		Garage();
-		for (int i = 0; i < 9; i++) menu.EasterClick();
+		Tap(menu.scrolMenu[0], "AboutMe");
+		for (int i = 0; i < 9; i++) Tap(menu.aboutMe, "Easter");
 		EngineHost.Run(2);
 		Assert.DoesNotContain(PlayFabTitle.CloudCalls, c => c.FunctionName == "EasterGet");
 
-		menu.EasterClick();
+		Tap(menu.aboutMe, "Easter");
 		EngineHost.Run(2);
 		Assert.Equal(10100, a.VirtualCurrency["RU"]);
 		Assert.Equal(10100, ObscuredPrefs.GetInt("rcount"));
@@ -583,7 +586,7 @@ public class GarageMenuTests : GameTest
 	{
 		var a = Account();
 		Garage();
-		menu.podpiskaVK();
+		Tap(menu.VK);
 		EngineHost.Run(3);
 		Assert.Equal(new[] { "login" }, VkApi.RequestsForTest);
 
@@ -595,8 +598,6 @@ public class GarageMenuTests : GameTest
 		Assert.True(ObscuredPrefs.GetBool("podpiskaNew"));
 		Assert.False(menu.VK.activeSelf);
 		Assert.Equal("+5000", menu.moneyAddAnimation.GetComponent<UILabel>().text);
-
-		menu.podpiskaVK();
 		EngineHost.Run(3);
 		Assert.Single(PlayFabTitle.CloudCalls, c => c.FunctionName == "PodpiskaNewGet");
 	}
@@ -631,7 +632,7 @@ public class GarageMenuTests : GameTest
 		Assert.False(menu.mainMenu.activeSelf);
 		Assert.Equal("UpdateHeader1.5\nUpdateHelp\nNew cars", online.updaterText.text);
 
-		online.UpdateGP();
+		Tap(online.updater, "Update");
 		Assert.Contains(online.updateURL, Application.openedURLs);
 		Assert.True(menu.mainMenu.activeSelf);
 		Assert.False(online.updater.activeSelf);

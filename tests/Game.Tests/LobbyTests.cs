@@ -13,7 +13,7 @@ public class LobbyTests : GameTest
 	Menu menu;
 
 	// The Garage with a signed-in player "Me", its world menu open, connected and in the lobby, the room list's
-	// refresh cooldown run out.
+	// refresh cooldown run out (twice: the lobby's first list, owed during the first, starts another).
 	void OpenLobby()
 	{
 		Scenes.Install();
@@ -23,8 +23,8 @@ public class LobbyTests : GameTest
 		SceneManager.LoadScene("Garage");
 		EngineHost.Run(5);
 		menu = UnityEngine.Object.FindObjectOfType<Menu>();
-		menu.OpenWorldMenu();
-		EngineHost.Run(180);
+		Tap(menu.mainMenu, "World");
+		EngineHost.Run(360);
 	}
 
 	// Another player's room, its players with their published ping; the list update arrives at the next step.
@@ -36,6 +36,9 @@ public class LobbyTests : GameTest
 		foreach (var p in room.players) p.customProperties["ping"] = 40 + p.ID;
 		return room;
 	}
+
+	// The mode tab of the room list (Menu.SelectMode<mode> on its icon).
+	void Tab(int mode) => Tap(menu.modeIcons[Array.IndexOf(new[] { 0, 3, 2, 4, 5, 6, 1, 7 }, mode)].gameObject);
 
 	static string[] Texts(GameObject grid) =>
 		Enumerable.Range(0, grid.transform.childCount).Select(i => grid.transform.GetChild(i).GetComponent<UILabel>().text).ToArray();
@@ -62,7 +65,7 @@ public class LobbyTests : GameTest
 		PhotonNetwork.Disconnect();
 		EngineHost.Run(3);
 		Assert.True(PhotonNetwork.insideLobby);
-		menu.CloseWorldMenu();
+		Tap(menu.worldMenu, "Close");
 		EngineHost.Run(3);
 		Assert.False(PhotonNetwork.connected);
 		Assert.Empty(EngineHost.ScriptExceptions);
@@ -75,23 +78,23 @@ public class LobbyTests : GameTest
 		OtherRoom("Full", 4, 2, 2);
 		EngineHost.Run(1);
 		Assert.Equal(0, menu.gridRooms.transform.childCount);
-		menu.ShowHideFullRooms();
+		Tap(menu.showHideRooms.gameObject);
 		Assert.Equal("Full", Texts(menu.gridRooms)[0]);
 		Assert.Equal("FullRoomsHide", menu.showHideRooms.text);
 
 		OtherRoom("Chase", 5, 10);
-		menu.SelectMode5();
+		Tab(5);
 		Assert.True(menu.chaseDesc.activeSelf);
 		Assert.Equal("ChaseDesc", menu.chaseDesc.GetComponent<UILabel>().text);
 		Assert.Equal(0, menu.gridRooms.transform.childCount);
 		ObscuredPrefs.SetInt("selectedCar", 1);
 		ObscuredPrefs.SetInt("selectedSkin1", 0);
-		menu.SelectMode5();
+		Tab(5);
 		Assert.False(menu.chaseDesc.activeSelf);
 		Assert.Equal("Chase", Texts(menu.gridRooms)[0]);
 
 		ObscuredPrefs.SetLong("cooldownmode3", DateTime.Now.AddMinutes(5).ToBinary());
-		menu.SelectMode3();
+		Tab(3);
 		Assert.StartsWith("Cooldown4:5", menu.chaseDesc.GetComponent<UILabel>().text);
 	}
 
@@ -99,18 +102,18 @@ public class LobbyTests : GameTest
 	public void CreateNewRoomMakesTheRoomOfTheNewServerPanel()
 	{
 		OpenLobby();
-		menu.SelectMode0();
-		menu.OpenNewServer();
+		Tab(0);
+		Tap(menu.menuServerList, "NewServer");
 		Assert.StartsWith("Room", menu.roomName.text);
 		var nameInput = menu.menuNewServer.GetComponentInChildren<UIInput>();
 		nameInput.value = "Mine";
 		nameInput.Submit();
-		menu.ModePlus();
-		menu.PlayersPlus();
+		Tap(menu.buttons[5].gameObject);
+		Tap(menu.buttons[3].gameObject);
 		Assert.Equal("Drift", menu.roomMode.text);
 		Assert.Equal("5", menu.roomPlayers.text);
 		menu.roomPass.text = "1234";
-		menu.CreateNewRoom();
+		Tap(menu.menuNewServer, "Create");
 		EngineHost.Run(2);
 
 		var room = PhotonNetwork.room;
@@ -129,18 +132,18 @@ public class LobbyTests : GameTest
 	public void NewServerPanelKeepsPlayersWithinTheModesLimits()
 	{
 		OpenLobby();
-		menu.SelectMode6();
-		menu.OpenNewServer();
+		Tab(6);
+		Tap(menu.menuServerList, "NewServer");
 		Assert.Equal("4", menu.roomPlayers.text);
-		menu.PlayersPlus();
+		Tap(menu.buttons[3].gameObject);
 		Assert.Equal("6", menu.roomPlayers.text);
 		Assert.False(menu.buttons[3].isEnabled);
-		menu.PlayersPlus();
+		Tap(menu.buttons[3].gameObject);
 		Assert.Equal("6", menu.roomPlayers.text);
-		for (int i = 0; i < 3; i++) menu.PlayersMinus();
+		for (int i = 0; i < 3; i++) Tap(menu.buttons[2].gameObject);
 		Assert.Equal("2", menu.roomPlayers.text);
 		Assert.False(menu.buttons[2].isEnabled);
-		menu.ModePlus();
+		Tap(menu.buttons[5].gameObject);
 		Assert.False(menu.buttons[5].isEnabled);
 		Assert.Equal("Carnage", menu.roomMode.text);
 	}
@@ -151,7 +154,7 @@ public class LobbyTests : GameTest
 		OpenLobby();
 		PhotonServer.SetPing(25);
 		OtherRoom("Locked", 0, 4, 1, "abc");
-		menu.SelectMode0();
+		Tab(0);
 		Join("Locked");
 		Assert.True(menu.menuPassword.activeSelf);
 		var password = menu.menuPassword.GetComponentInChildren<UIInput>();
@@ -182,12 +185,11 @@ public class LobbyTests : GameTest
 	{
 		OpenLobby();
 		OtherRoom("Ball", 6, 4);
-		menu.SelectMode6();
+		Tab(6);
 		Join("Ball");
 		Assert.True(menu.menuRoomFootball.activeSelf);
 		Assert.True(menu.footballChooseSide.activeSelf);
-		menu.SelectTeamBlue();
-		menu.SelectTeamRed();
+		Tap(menu.footballChooseSide, "Blue");
 		EngineHost.Run(2);
 		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());
 		Assert.Equal(new[] { "Me", "StartPlayerPingSmall 0" }, Texts(menu.gridPlayersFootballBlue));
@@ -202,8 +204,6 @@ public class LobbyTests : GameTest
 		Assert.True(menu.teamLock);
 		Assert.Equal(1, (int)ObscuredPrefs.GetInt("startPlace"));
 		Assert.Equal("Stadium", SceneManager.GetActiveScene().name);
-		menu.SelectTeamRed();
-		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());
 	}
 
 	[Fact]

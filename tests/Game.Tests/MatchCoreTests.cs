@@ -361,6 +361,14 @@ public class MatchCoreTests : GameTest, IDisposable
 		var call = PlayFabTitle.CloudCalls.Single(c => c.FunctionName == "StatUpdate");
 		Assert.Contains("\"statvalue\":10", call.ParameterJson);
 		Assert.Equal((15, 10), ((int)ObscuredPrefs.GetInt("totaldistance"), (int)ObscuredPrefs.GetInt("monthdistance")));
+
+		// Back in the Garage, the world menu gets online again and lists the lobby's rooms.
+		PhotonServer.OpenRoom("Other", 10, new Hashtable { { "map", 4 }, { "mode", 4 } });
+		var menu = UnityEngine.Object.FindObjectOfType<Menu>();
+		Tap(menu.mainMenu, "World");
+		EngineHost.Run(360);
+		Assert.True(PhotonNetwork.insideLobby);
+		Assert.Equal("Other", menu.gridRooms.GetComponentInChildren<RoomName>().roomName);
 	}
 
 	[Fact]
