@@ -32,8 +32,7 @@ public class ClanTests : GameTest
 		SceneManager.LoadScene("Garage");
 		EngineHost.Run(3);
 		pm = Object.FindObjectOfType<PhotonMenu>();
-		pm.OpenClansMenu();
-		EngineHost.Run(3);
+		Tap(Object.FindObjectOfType<Menu>().scrolMenu[0], "Clans");
 	}
 
 	MemberCell[] Rows => pm.gridMembers.GetComponentsInChildren<MemberCell>();
@@ -44,8 +43,12 @@ public class ClanTests : GameTest
 		EventDelegate.Execute(Rows.Single(r => r.name.text == member).remove.onClick);
 	}
 
+	// A tap on a button the screen shows: the panel's child of that name, or the panel itself when it is the button.
+	void Tap(GameObject panel, string name = null) => Press((name == null ? panel.transform : panel.transform.Find(name)).GetComponent<UIButton>());
+
 	void Press(UIButton button)
 	{
+		Assert.True(button.gameObject.activeInHierarchy);
 		EventDelegate.Execute(button.onClick);
 		EngineHost.Run(3);
 	}
@@ -64,11 +67,10 @@ public class ClanTests : GameTest
 		string ann = Account("Ann", 200), bob = Account("Bob", 150), cid = Account("Cid", 0);
 		Enter(ann);
 		Assert.True(pm.clanMain.activeSelf);
-		pm.OpenCreateClan();
+		Tap(pm.clanMain, "Create");
 		pm.clanCreateTag.text = "TAG";
 		pm.clanCreateName.text = "Tigers";
-		pm.CreateClan();
-		EngineHost.Run(3);
+		Tap(pm.clanCreate, "Create");
 		Assert.Equal("TAG", (string)ObscuredPrefs.GetString("clanId"));
 		Assert.Equal(150, (int)ObscuredPrefs.GetInt("gemcount"));
 		Assert.Equal(new[] { "Ann" }, Names);
@@ -76,10 +78,9 @@ public class ClanTests : GameTest
 		foreach (string joiner in new[] { bob, cid })
 		{
 			Enter(joiner);
-			pm.OpenJoinOrWithdrawClan();
+			Tap(pm.clanMain, "Join");
 			pm.clanJoinTag.text = "TAG";
-			pm.JoinClan();
-			EngineHost.Run(3);
+			Tap(pm.clanJoin, "Join");
 			Assert.Equal("ClanWithdraw", pm.clanJoinLabel.text);
 		}
 
@@ -94,33 +95,29 @@ public class ClanTests : GameTest
 		Press(pm.clanKickButton);
 		Assert.Equal(new[] { "Ann", "Bob" }, Names.OrderBy(n => n));
 		Click("Bob");
-		pm.CLChange();
+		Tap(pm.clanKick, "Change");
 		Press(pm.clanChangeCLButton);
 		Assert.True(pm.clanMemberLeave.activeSelf);
-		pm.OpenLeaveClan();
-		pm.LeaveClan();
-		EngineHost.Run(3);
+		Tap(pm.clanMemberLeave);
+		Tap(pm.clanLeave, "Leave");
 		Assert.False(ObscuredPrefs.GetBool("inClan"));
 		Assert.True(pm.clanMain.activeSelf);
 
 		Enter(bob);
 		Assert.Equal(new[] { "Bob" }, Names);
-		pm.OpenDonateClan();
+		Tap(pm.clanMember, "Donate");
 		pm.clanDonateAmount.text = "100";
-		pm.DonateClan();
-		EngineHost.Run(3);
+		Tap(pm.clanDonate, "Donate");
 		Assert.Equal("100", pm.clanMemberMoney.text);
 		Assert.Equal(50, (int)ObscuredPrefs.GetInt("gemcount"));
-		pm.OpenLevelUpClan();
+		Tap(pm.clanMemberLevelUp);
 		Assert.Equal("ClanLevelUpInfo", pm.clanLevelUpInfo.text);
-		pm.LevelUpClan();
-		EngineHost.Run(3);
+		Tap(pm.clanLevelUp, "LevelUp");
 		Assert.Equal("Tigers [b][[297bf6]TAG[ffffff]][/b]", pm.clanMemberTitle.text);
 		Assert.Equal("0", pm.clanMemberMoney.text);
 		Click("Bob");
 		Assert.True(pm.clanLeave.activeSelf);
-		pm.LeaveClan();
-		EngineHost.Run(3);
+		Tap(pm.clanLeave, "Leave");
 		Assert.Empty(CloudClans.Clans);
 		Assert.True(pm.clanMain.activeSelf);
 		Assert.Empty(EngineHost.ScriptExceptions);
@@ -135,7 +132,7 @@ public class ClanTests : GameTest
 		Assert.True(pm.clanMemberLevelUp.activeSelf);
 		Assert.False(pm.clanMemberLeave.activeSelf);
 		Assert.Equal(new[] { "Action", "DeleteClan" }, Rows.Select(r => r.action.text).OrderBy(a => a));
-		pm.OpenLevelUpClan();
+		Tap(pm.clanMemberLevelUp);
 		Assert.Equal("ClanLevelUpMax", pm.clanLevelUpInfo.text);
 
 		Enter(bob);
@@ -155,12 +152,10 @@ public class ClanTests : GameTest
 		Assert.Equal(new[] { "Cid" }, Names);
 		Assert.Equal("AcceptDiscard", Rows[0].action.text);
 		Assert.True(pm.clanMemberArrowRight.activeSelf);
-		pm.AdminWatchMembers();
-		EngineHost.Run(3);
+		Tap(pm.clanMemberArrowRight);
 		Assert.Equal(new[] { "Ann", "Bob" }, Names.OrderBy(n => n));
 		Assert.True(pm.clanMemberArrowLeft.activeSelf);
-		pm.AdminWatchMembers();
-		EngineHost.Run(3);
+		Tap(pm.clanMemberArrowLeft);
 		Click("Cid");
 		Press(pm.clanDiscardButton);
 		Assert.Empty(CloudClans.Clans["TAG"].pending);
@@ -176,10 +171,9 @@ public class ClanTests : GameTest
 		Enter(cid);
 		Assert.True(pm.clanMain.activeSelf);
 		Assert.Equal("ClanWithdraw", pm.clanJoinLabel.text);
-		pm.OpenJoinOrWithdrawClan();
+		Tap(pm.clanMain, "Join");
 		Assert.True(pm.clanWithdraw.activeSelf);
-		pm.LeaveClan();
-		EngineHost.Run(3);
+		Tap(pm.clanWithdraw, "Withdraw");
 		Assert.Empty(CloudClans.Clans["TAG"].pending);
 		Assert.Equal("ClanJoin", pm.clanJoinLabel.text);
 	}
@@ -190,10 +184,9 @@ public class ClanTests : GameTest
 		string ann = Account("Ann", 0), bob = Account("Bob", 100);
 		Seed(ann, new[] { ann }, new string[0]);
 		Enter(bob);
-		pm.OpenCreateClan();
+		Tap(pm.clanMain, "Create");
 		pm.clanCreateTag.text = "TAG";
-		pm.CreateClan();
-		EngineHost.Run(3);
+		Tap(pm.clanCreate, "Create");
 		Assert.True(pm.clanError.errorMenu.activeSelf);
 		Assert.Equal("ClanErrorTagTaken", pm.clanError.errorMsg.text);
 		Assert.False(ObscuredPrefs.GetBool("inClan"));
