@@ -32,7 +32,7 @@ public class ClanTests : GameTest
 		SceneManager.LoadScene("Garage");
 		EngineHost.Run(3);
 		pm = Object.FindObjectOfType<PhotonMenu>();
-		Tap(Object.FindObjectOfType<Menu>().scrolMenu[0], "Clans");
+		Press(Object.FindObjectOfType<Menu>().scrolMenu[0], "Clans");
 	}
 
 	MemberCell[] Rows => pm.gridMembers.GetComponentsInChildren<MemberCell>();
@@ -43,15 +43,16 @@ public class ClanTests : GameTest
 		EventDelegate.Execute(Rows.Single(r => r.name.text == member).remove.onClick);
 	}
 
-	// A tap on a button the screen shows: the panel's child of that name, or the panel itself when it is the button.
-	void Tap(GameObject panel, string name = null) => Press((name == null ? panel.transform : panel.transform.Find(name)).GetComponent<UIButton>());
-
-	void Press(UIButton button)
+	// A tap on a button the screen shows, and the server's answer.
+	static void Press(GameObject button)
 	{
-		Assert.True(button.gameObject.activeInHierarchy);
-		EventDelegate.Execute(button.onClick);
+		Tap(button);
 		EngineHost.Run(3);
 	}
+
+	static void Press(GameObject panel, string name) => Press(panel.transform.Find(name).gameObject);
+
+	static void Press(UIButton button) => Press(button.gameObject);
 
 	static void Seed(string admin, string[] members, string[] pending, int level = 1)
 	{
@@ -67,10 +68,10 @@ public class ClanTests : GameTest
 		string ann = Account("Ann", 200), bob = Account("Bob", 150), cid = Account("Cid", 0);
 		Enter(ann);
 		Assert.True(pm.clanMain.activeSelf);
-		Tap(pm.clanMain, "Create");
+		Press(pm.clanMain, "Create");
 		pm.clanCreateTag.text = "TAG";
 		pm.clanCreateName.text = "Tigers";
-		Tap(pm.clanCreate, "Create");
+		Press(pm.clanCreate, "Create");
 		Assert.Equal("TAG", (string)ObscuredPrefs.GetString("clanId"));
 		Assert.Equal(150, (int)ObscuredPrefs.GetInt("gemcount"));
 		Assert.Equal(new[] { "Ann" }, Names);
@@ -78,9 +79,9 @@ public class ClanTests : GameTest
 		foreach (string joiner in new[] { bob, cid })
 		{
 			Enter(joiner);
-			Tap(pm.clanMain, "Join");
+			Press(pm.clanMain, "Join");
 			pm.clanJoinTag.text = "TAG";
-			Tap(pm.clanJoin, "Join");
+			Press(pm.clanJoin, "Join");
 			Assert.Equal("ClanWithdraw", pm.clanJoinLabel.text);
 		}
 
@@ -95,29 +96,29 @@ public class ClanTests : GameTest
 		Press(pm.clanKickButton);
 		Assert.Equal(new[] { "Ann", "Bob" }, Names.OrderBy(n => n));
 		Click("Bob");
-		Tap(pm.clanKick, "Change");
+		Press(pm.clanKick, "Change");
 		Press(pm.clanChangeCLButton);
 		Assert.True(pm.clanMemberLeave.activeSelf);
-		Tap(pm.clanMemberLeave);
-		Tap(pm.clanLeave, "Leave");
+		Press(pm.clanMemberLeave);
+		Press(pm.clanLeave, "Leave");
 		Assert.False(ObscuredPrefs.GetBool("inClan"));
 		Assert.True(pm.clanMain.activeSelf);
 
 		Enter(bob);
 		Assert.Equal(new[] { "Bob" }, Names);
-		Tap(pm.clanMember, "Donate");
+		Press(pm.clanMember, "Donate");
 		pm.clanDonateAmount.text = "100";
-		Tap(pm.clanDonate, "Donate");
+		Press(pm.clanDonate, "Donate");
 		Assert.Equal("100", pm.clanMemberMoney.text);
 		Assert.Equal(50, (int)ObscuredPrefs.GetInt("gemcount"));
-		Tap(pm.clanMemberLevelUp);
+		Press(pm.clanMemberLevelUp);
 		Assert.Equal("ClanLevelUpInfo", pm.clanLevelUpInfo.text);
-		Tap(pm.clanLevelUp, "LevelUp");
+		Press(pm.clanLevelUp, "LevelUp");
 		Assert.Equal("Tigers [b][[297bf6]TAG[ffffff]][/b]", pm.clanMemberTitle.text);
 		Assert.Equal("0", pm.clanMemberMoney.text);
 		Click("Bob");
 		Assert.True(pm.clanLeave.activeSelf);
-		Tap(pm.clanLeave, "Leave");
+		Press(pm.clanLeave, "Leave");
 		Assert.Empty(CloudClans.Clans);
 		Assert.True(pm.clanMain.activeSelf);
 		Assert.Empty(EngineHost.ScriptExceptions);
@@ -132,7 +133,7 @@ public class ClanTests : GameTest
 		Assert.True(pm.clanMemberLevelUp.activeSelf);
 		Assert.False(pm.clanMemberLeave.activeSelf);
 		Assert.Equal(new[] { "Action", "DeleteClan" }, Rows.Select(r => r.action.text).OrderBy(a => a));
-		Tap(pm.clanMemberLevelUp);
+		Press(pm.clanMemberLevelUp);
 		Assert.Equal("ClanLevelUpMax", pm.clanLevelUpInfo.text);
 
 		Enter(bob);
@@ -152,10 +153,10 @@ public class ClanTests : GameTest
 		Assert.Equal(new[] { "Cid" }, Names);
 		Assert.Equal("AcceptDiscard", Rows[0].action.text);
 		Assert.True(pm.clanMemberArrowRight.activeSelf);
-		Tap(pm.clanMemberArrowRight);
+		Press(pm.clanMemberArrowRight);
 		Assert.Equal(new[] { "Ann", "Bob" }, Names.OrderBy(n => n));
 		Assert.True(pm.clanMemberArrowLeft.activeSelf);
-		Tap(pm.clanMemberArrowLeft);
+		Press(pm.clanMemberArrowLeft);
 		Click("Cid");
 		Press(pm.clanDiscardButton);
 		Assert.Empty(CloudClans.Clans["TAG"].pending);
@@ -171,9 +172,9 @@ public class ClanTests : GameTest
 		Enter(cid);
 		Assert.True(pm.clanMain.activeSelf);
 		Assert.Equal("ClanWithdraw", pm.clanJoinLabel.text);
-		Tap(pm.clanMain, "Join");
+		Press(pm.clanMain, "Join");
 		Assert.True(pm.clanWithdraw.activeSelf);
-		Tap(pm.clanWithdraw, "Withdraw");
+		Press(pm.clanWithdraw, "Withdraw");
 		Assert.Empty(CloudClans.Clans["TAG"].pending);
 		Assert.Equal("ClanJoin", pm.clanJoinLabel.text);
 	}
@@ -184,9 +185,9 @@ public class ClanTests : GameTest
 		string ann = Account("Ann", 0), bob = Account("Bob", 100);
 		Seed(ann, new[] { ann }, new string[0]);
 		Enter(bob);
-		Tap(pm.clanMain, "Create");
+		Press(pm.clanMain, "Create");
 		pm.clanCreateTag.text = "TAG";
-		Tap(pm.clanCreate, "Create");
+		Press(pm.clanCreate, "Create");
 		Assert.True(pm.clanError.errorMenu.activeSelf);
 		Assert.Equal("ClanErrorTagTaken", pm.clanError.errorMsg.text);
 		Assert.False(ObscuredPrefs.GetBool("inClan"));
