@@ -98,21 +98,32 @@ namespace PlayFab
                     }
                 case "PumpIt":
                     {
+                        object paid = null;
                         if (p.ContainsKey("SkinID"))
                         {
                             string key = Str(p, "SkinID") + Str(p, "Type");
                             s.Upgrades.TryGetValue(key, out int level);
-                            s.Upgrades[key] = level + 1;
+                            paid = Charge(s, Str(p, "VC"), PumpPrice(Str(p, "Type"), level + 1, Str(p, "VC")));
+                            if (paid != null) s.Upgrades[key] = level + 1;
                         }
-                        return new Dictionary<string, int>(s.Upgrades);
+                        var r = new Dictionary<string, object>();
+                        foreach (var u in s.Upgrades) r[u.Key] = u.Value;
+                        if (paid != null) r["vcresult"] = paid;
+                        return r;
                     }
                 case "Plates":
-                    if (p.ContainsKey("SkinID"))
                     {
-                        s.Plates[Str(p, "SkinID") + "plate"] = Str(p, "Plate");
-                        s.Plates[Str(p, "SkinID") + "region"] = Str(p, "Region");
+                        object paid = p.ContainsKey("SkinID") ? Charge(s, "RU", 5000) : null;
+                        if (paid != null)
+                        {
+                            s.Plates[Str(p, "SkinID") + "plate"] = Str(p, "Plate");
+                            s.Plates[Str(p, "SkinID") + "region"] = Str(p, "Region");
+                        }
+                        var r = new Dictionary<string, object>();
+                        foreach (var u in s.Plates) r[u.Key] = u.Value;
+                        if (paid != null) r["vcresult"] = paid;
+                        return r;
                     }
-                    return new Dictionary<string, string>(s.Plates);
                 case "StatUpdate":
                 case "EndRace":
                 case "EndFootball":
@@ -126,6 +137,35 @@ namespace PlayFab
                     return CloudClans.Handle(s, Str(p, "methodName"), Str(p, "parameter"));
             }
             return null;
+        }
+
+        // Takes price from the balance in vc; the answer's "vcresult" (after the levels or plates, which its reader
+        // stores first), or null with nothing taken when the balance is short.
+        static object Charge(TitleAccount s, string vc, int price)
+        {
+            if (vc == null || !s.VirtualCurrency.TryGetValue(vc, out int balance) || balance < price) return null;
+            s.VirtualCurrency[vc] = balance - price;
+            return new Dictionary<string, object> { { "VirtualCurrency", vc }, { "Balance", balance - price } };
+        }
+
+        // CarSelect.OpenPumpMenu's price of level cur of an upgrade type: roubles for RU, else gems.
+        static int PumpPrice(string type, int cur, string vc)
+        {
+            int rub, gem;
+            switch (type)
+            {
+                case "blockmax": rub = 20000 + 125000 * (cur - 1); gem = 2 + 5 * (cur - 1); break;
+                case "blockcd": rub = 20000 + 80000 * (cur - 1); gem = 2 + 4 * (cur - 1); break;
+                case "spikescd": rub = 40000 + 60000 * (cur - 1); gem = 3 + 3 * (cur - 1); break;
+                case "fuel": rub = 20000 + 76000 * (cur - 1); gem = 2 + 4 * (cur - 1); break;
+                case "puncturecd": rub = 10000 + 80000 * (cur - 1); gem = 1 + 4 * (cur - 1); break;
+                case "blockpower": rub = 10000 + 60000 * (cur - 1); gem = 1 + 3 * (cur - 1); break;
+                default:
+                    rub = cur < 12 ? (int)Math.Round(Math.Exp(cur)) * 100 + cur * 500 : (int)(Math.Round(Math.Exp(11)) * 100 + 5500) * (cur - 10);
+                    gem = cur;
+                    break;
+            }
+            return vc == "RU" ? rub : gem;
         }
 
         static Dictionary<string, object> Offer(TitleAccount s)

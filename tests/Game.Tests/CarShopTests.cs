@@ -201,6 +201,9 @@ public class CarShopTests : GameTest
 		Assert.False(shop.pumpPrice[0].GetComponent<UIButton>().isEnabled);
 		EngineHost.Run(1);
 		Assert.Equal(2, ObscuredPrefs.GetInt("vaz2106skin0engine"));
+		Assert.Equal(98300, account.VirtualCurrency["RU"]);
+		Assert.Equal("98300", shop.GetComponent<Menu>().moneyCount.text);
+		Assert.True(shop.pumpSound.isPlaying);
 		Assert.Contains(PlayFabTitle.CloudCalls, c => c.FunctionName == "PumpIt" && c.ParameterJson.Contains("\"VC\":\"RU\""));
 		Assert.True(shop.enginePump[0].activeSelf);
 		Assert.False(shop.enginePump[1].activeSelf);
@@ -244,18 +247,20 @@ public class CarShopTests : GameTest
 		EngineHost.Run(1);
 		Assert.Equal("A123BC", account.Plates["vaz2106skin0plate"]);
 		Assert.Equal("77", ObscuredPrefs.GetString("vaz2106skin0region"));
+		Assert.Equal(5000, account.VirtualCurrency["RU"]);
+		Assert.Equal("5000", shop.GetComponent<Menu>().moneyCount.text);
 		Assert.True(shop.plateButton.isEnabled);
 		Assert.True(shop.menu[0].activeSelf);
-
-		shop.sliderClearance.value = 0.75f;
-		Assert.Equal(0.05f, Preview(shop).body.transform.localPosition.y, 4);
-		Click(shop.menu[0], "Back");
-		Click(shop.menu[1], "Cars");
 		var plates = Preview(shop).skins[0].plates;
 		Assert.True(plates.plateF.activeSelf);
 		Assert.Equal("A123BC", plates.plateF.GetComponent<TextMesh>().text);
 		Assert.Equal("77", plates.plateRReg.GetComponent<TextMesh>().text);
 		Assert.Equal("A123BC", shop.plateLabel.text);
+
+		shop.sliderClearance.value = 0.75f;
+		Assert.Equal(0.05f, Preview(shop).body.transform.localPosition.y, 4);
+		Click(shop.menu[0], "Back");
+		Click(shop.menu[1], "Cars");
 		Assert.Equal(0.75f, shop.sliderClearance.value);
 		Assert.Equal(0.05f, Preview(shop).body.transform.localPosition.y, 4);
 	}
