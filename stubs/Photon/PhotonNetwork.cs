@@ -91,10 +91,11 @@ public static class PhotonNetwork
         if (autoJoinLobby) EnterLobby();
     }
 
+    /// <summary>Joined the lobby; a room request still pending (Joining) goes on.</summary>
     static void EnterLobby()
     {
         inLobby = true;
-        state = ClientState.JoinedLobby;
+        if (state != ClientState.Joining) state = ClientState.JoinedLobby;
         EngineHost.Broadcast("OnJoinedLobby");
         EngineHost.Broadcast("OnReceivedRoomListUpdate");
     }
