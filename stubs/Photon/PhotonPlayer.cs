@@ -30,12 +30,14 @@ public class PhotonPlayer
 
     public Hashtable customProperties { get; internal set; }
 
-    /// <summary>Merges the properties (a null value removes its key); OnPhotonPlayerPropertiesChanged follows.</summary>
+    /// <summary>Merges the properties (a null value removes its key); OnPhotonPlayerPropertiesChanged follows for the
+    /// local player and the players of the local client's room.</summary>
     public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
     {
         if (propertiesToSet == null) return;
         Merge(customProperties, propertiesToSet);
-        PhotonNetwork.Callback("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, propertiesToSet });
+        if (isLocal || (PhotonNetwork.room != null && PhotonNetwork.room.players.Contains(this)))
+            PhotonNetwork.Callback("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, propertiesToSet });
     }
 
     /// <summary>The player of that ID in the current room, else null.</summary>
