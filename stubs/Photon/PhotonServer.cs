@@ -36,14 +36,18 @@ public static class PhotonServer // stand-in only
         public object[] args;
     }
 
-    /// <summary>Opens another player's room: `players` remote players "Player1".. with IDs from 1, the first is master.</summary>
-    public static Room OpenRoom(string name, int maxPlayers, Hashtable properties = null, int players = 1, bool visible = true, bool open = true) // stand-in only
+    /// <summary>Opens another player's room: `players` remote players "Player1".. with IDs from 1, the first is master;
+    /// player i with userIds[i] and playerProperties[i] as its own client publishes them (none where not given).</summary>
+    public static Room OpenRoom(string name, int maxPlayers, Hashtable properties = null, int players = 1, bool visible = true, bool open = true,
+        string[] userIds = null, Hashtable[] playerProperties = null) // stand-in only
     {
         var room = new Room(name, new RoomOptions { MaxPlayers = (byte)maxPlayers, IsVisible = visible, IsOpen = open, customRoomProperties = properties });
         for (int i = 0; i < players; i++)
         {
             var player = new PhotonPlayer(false, room.nextActorId++, null);
             player.name = "Player" + player.ID;
+            if (userIds != null && i < userIds.Length) player.userIdField = userIds[i];
+            if (playerProperties != null && i < playerProperties.Length && playerProperties[i] != null) PhotonPlayer.Merge(player.customProperties, playerProperties[i]);
             room.players.Add(player);
         }
         room.masterClientId = players > 0 ? 1 : 0;

@@ -32,8 +32,7 @@ public class LobbyTests : GameTest
 	{
 		var props = new Hashtable { { "map", mode }, { "mode", mode } };
 		if (pass != null) props["pass"] = pass;
-		var room = PhotonServer.OpenRoom(name, maxPlayers, props, players);
-		foreach (var p in room.players) p.customProperties["ping"] = 40 + p.ID;
+		var room = PhotonServer.OpenRoom(name, maxPlayers, props, players, playerProperties: Enumerable.Range(1, players).Select(id => new Hashtable { { "ping", 40 + id } }).ToArray());
 		return room;
 	}
 

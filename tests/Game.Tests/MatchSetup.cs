@@ -58,15 +58,13 @@ public static class MatchSetup
 		}
 		else
 		{
-			PhotonServer.OpenRoom("Room" + mode, remotePlayers + 1, props, remotePlayers);
+			var ids = new string[remotePlayers];
+			for (int i = 0; i < remotePlayers; i++) ids[i] = RemoteAccount(i + 1);
+			PhotonServer.OpenRoom("Room" + mode, remotePlayers + 1, props, remotePlayers, userIds: ids,
+				playerProperties: System.Array.ConvertAll(ids, id => RemoteProps()));
 			PhotonNetwork.JoinRoom("Room" + mode);
 			for (int i = 0; i < 5 && !PhotonNetwork.inRoom; i++) EngineHost.Step();
-			for (int i = 0; i < remotePlayers; i++)
-			{
-				remotes[i] = PhotonNetwork.room.players.Find(p => p.ID == i + 1);
-				remotes[i].userIdField = RemoteAccount(remotes[i].ID);
-				remotes[i].SetCustomProperties(RemoteProps());
-			}
+			for (int i = 0; i < remotePlayers; i++) remotes[i] = PhotonNetwork.room.players.Find(p => p.ID == i + 1);
 		}
 		PhotonConnectManager.PublishCar();
 		int place = 0;
