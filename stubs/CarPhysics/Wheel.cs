@@ -1,9 +1,9 @@
-// Stand-in for the car physics package: a wheel's flags (ground contact as set by the host or a test, physics switch, puncture).
+// Stand-in for the car physics package: a wheel's flags (on the ground unless the host or a test says otherwise, physics switch, puncture).
 using UnityEngine;
 
 public class Wheel : MonoBehaviour
 {
-	public bool onGroundDown;
+	public bool onGroundDown = true;
 	public bool disablePhysics;
 	public bool tirePuncture;
 }
