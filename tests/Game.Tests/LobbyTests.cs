@@ -32,8 +32,7 @@ public class LobbyTests : GameTest
 	{
 		var props = new Hashtable { { "map", mode }, { "mode", mode } };
 		if (pass != null) props["pass"] = pass;
-		var room = PhotonServer.OpenRoom(name, maxPlayers, props, players, playerProperties: Enumerable.Range(1, players).Select(id => new Hashtable { { "ping", 40 + id } }).ToArray());
-		return room;
+		return PhotonServer.OpenRoom(name, maxPlayers, props, players, playerProperties: Enumerable.Range(1, players).Select(id => new Hashtable { { "ping", 40 + id } }).ToArray());
 	}
 
 	// The mode tab of the room list (Menu.SelectMode<mode> on its icon).
@@ -53,13 +52,16 @@ public class LobbyTests : GameTest
 	public void WorldMenuJoinsLobbyAndListsRoomsOfSelectedMode()
 	{
 		OtherRoom("Race", 0, 8);
-		OtherRoom("Ride", 4, 10, 3);
+		var ride = OtherRoom("Ride", 4, 10, 3);
 		OpenLobby();
 		Assert.True(PhotonNetwork.insideLobby);
 		Assert.True(menu.menuServerList.activeSelf);
 
 		Assert.Equal(new[] { "Ride", "FreerideMap", "3/10" }, Texts(menu.gridRooms).Take(3));
 		Assert.Equal(4, menu.gridRooms.transform.childCount);
+		// A player of that room changes his ping: nothing reaches the browsing client's waiting room.
+		ride.players[0].SetCustomProperties(new Hashtable { { "ping", 90 } });
+		EngineHost.Run(1);
 
 		PhotonNetwork.Disconnect();
 		EngineHost.Run(3);
