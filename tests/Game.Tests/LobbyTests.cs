@@ -130,6 +130,22 @@ public class LobbyTests : GameTest
 	}
 
 	[Fact]
+	public void RoomCreatedWhileTheLobbyIsStillBeingJoinedIsMade()
+	{
+		OpenLobby();
+		Tap(menu.worldMenu, "Close");
+		EngineHost.Run(3);
+		Tap(menu.mainMenu, "World");
+		EngineHost.Step();
+		Assert.False(PhotonNetwork.insideLobby);
+		Tap(menu.menuServerList, "NewServer");
+		Tap(menu.menuNewServer, "Create");
+		EngineHost.Run(3);
+		Assert.True(PhotonNetwork.inRoom);
+		Assert.True(menu.menuRoom.activeSelf);
+	}
+
+	[Fact]
 	public void NewServerPanelKeepsPlayersWithinTheModesLimits()
 	{
 		OpenLobby();
