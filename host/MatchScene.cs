@@ -121,8 +121,10 @@ public static partial class MatchScene
 			row.name.gameObject.AddComponent<UIButton>();
 			UI.playerList.playerLables[i] = row;
 		}
-		// The HUD buttons call UIObject's methods, as the scene's inspector wires them.
+		// The HUD buttons call UIObject's methods, as the scene's inspector wires them. Those no script shows are on
+		// screen from the start; CarSpawner and FreeplayView show shotBtm, chatBtn and sirenBtn.
 		var p = UI.pointsMenu;
+		foreach (var b in new[] { p.GO, p.camBtn, p.tcsBtn, p.exitBtn }) b.SetActive(true);
 		Wire.Button(p.GO, UI, "SwitchPointsMenu");
 		Wire.Button(p.camBtn, UI, "ChangeCamera");
 		Wire.Button(p.tcsBtn, UI, "SwitchTCS");

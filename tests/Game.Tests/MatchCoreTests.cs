@@ -243,6 +243,7 @@ public class MatchCoreTests : GameTest, IDisposable
 	{
 		var m = MatchSetup.Enter(4);
 		var p = m.UI.pointsMenu;
+		Assert.True(p.GO.activeInHierarchy && p.camBtn.activeInHierarchy && p.tcsBtn.activeInHierarchy);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
 		EngineHost.Step();
 		Assert.Equal("25 GameSpeed", m.UI.speedLabel.text);
@@ -350,6 +351,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 60);
 		EngineHost.Run(210);   // 3.5 s at 60 m/s: 210 m, kept as 0.105 and sent as 10
 
+		Assert.True(m.UI.pointsMenu.exitBtn.activeInHierarchy);
 		Click(m.UI.pointsMenu.exitBtn);
 		Assert.Equal((false, true, true), (m.UI.controller.activeSelf, m.UI.exitMenu.activeSelf, m.UI.noMoneyLabel.activeSelf));
 		RollAlways(0.9);
