@@ -87,7 +87,8 @@ public static class FreeModes
 		MatchScene.AddModeObject(mode, go);
 	}
 
-	// The chat panel FreeplayView opens: the message grid, the players' grid, the input and its send button.
+	// The chat panel FreeplayView opens: the message grid, the players' grid, the input, its send button (wired with
+	// the HUD) and the close button.
 	static void ChatPanel(UIObject ui)
 	{
 		foreach (var part in new[] { ui.chatGrid, ui.gridFrags, ui.chatInput.gameObject, ui.sendButton.gameObject, ui.chatBox.gameObject })
@@ -96,7 +97,7 @@ public static class FreeModes
 			part.SetActive(true);
 		}
 		if (ui.gridFrags.GetComponent<UIGrid>() == null) ui.gridFrags.AddComponent<UIGrid>();
-		ui.sendButton.onClick.Add(new EventDelegate(ui, "GuiSendsMsg"));
+		Wire.Button(Prefabs.Child(ui.chatPanel, "Close"), ui, "CloseChat");
 	}
 
 	static void Carnage()

@@ -52,6 +52,10 @@ public static partial class MatchScene
 		Pause = pause.AddComponent<PauseController>();
 		Wire.Fill(Pause, pause.transform);
 		Pause.controller = UI.controller;
+		// The HUD's pause button (hidden with the controls while paused) and the pause menu's resume and exit.
+		Wire.Button(Prefabs.Child(UI.controller, "Pause"), Pause, "PauseSetActive");
+		Wire.Button(Prefabs.Child(Pause.menu, "Resume"), Pause, "PauseSetDeActive");
+		Wire.Button(Prefabs.Child(Pause.menu, "Exit"), Pause, "LoadGarageLevel");
 
 		BuildModeViews(mode);
 		BuildFreeModes(mode);
@@ -137,6 +141,7 @@ public static partial class MatchScene
 		Wire.Button(Prefabs.Child(UI.newScreenshot, "PostVK"), UI, "PostVK");
 		Wire.Button(Prefabs.Child(UI.newScreenshot, "Close"), UI, "CloseShotMenu");
 		Wire.Button(UI.x2, UI, "AddX2");
+		Wire.Button(UI.rocket, UI, "Missile");
 		Wire.Button(Prefabs.Child(UI.rulesMenu, "Close"), UI, "CloseRules");
 		Wire.Button(UI.sendButton.gameObject, UI, "GuiSendsMsg");
 		Wire.Button(UI.playerSpikesBlock.button, UI, "ThrowSpikes");

@@ -149,9 +149,12 @@ public static partial class MatchScene
 	}
 
 	// The labels the modes write: the finish panel's place, own result, best result and money (uiComp) under their
-	// titles (uiLabels), and the waiting label (its text and button while the drift waits for the others).
+	// titles (uiLabels) with the x2 button, and the waiting label (its text and button while the drift waits for the
+	// others).
 	static void ResultPanel(UIObject ui)
 	{
+		ui.x2.transform.SetParent(ui.finishMenu.transform, false);
+		ui.x2.SetActive(true);
 		foreach (var comp in ui.uiComp)
 		{
 			comp.transform.SetParent(ui.finishMenu.transform, false);

@@ -11,6 +11,8 @@ public class FreeModesTests : GameTest, System.IDisposable
 {
 	public void Dispose() => Assert.Empty(EngineHost.ScriptExceptions);
 
+	static void Click(GameObject button) => EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
+
 	// ---- J36 carnage ----
 
 	[Fact]
@@ -49,11 +51,11 @@ public class FreeModesTests : GameTest, System.IDisposable
 		var m = Carnage(out var enemy);
 		var view = CarnageView.instance;
 		var launcher = m.Lerp.rocket.GetComponent<Weapon>();
-		m.UI.Missile();
+		Click(m.UI.rocket);
 		Assert.Null(launcher.movingPart.GetComponent<Rigidbody>());
 		EngineHost.Run(60 * 10 + 2);
 		Assert.True(m.UI.rocketActive.activeSelf && view.rocketCooldownSound.isPlaying);
-		m.UI.Missile();
+		Click(m.UI.rocket);
 		Assert.False(m.UI.rocketActive.activeSelf);
 		Assert.Equal(50f, launcher.movingPart.GetComponent<Rigidbody>().velocity.magnitude, 3);
 		Assert.True(launcher.rocketCol.enabled && launcher.flameParticle.isPlaying && launcher.soundLaunch.isPlaying);
@@ -206,7 +208,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		Assert.True(m.UI.pointsMenu.newMsgs.activeSelf);
 		Assert.Equal("2", m.UI.pointsMenu.newMsgsCount.text);
 
-		m.UI.OpenChat();
+		Click(m.UI.pointsMenu.chatBtn);
 		EngineHost.Step();
 		Assert.True(m.UI.chatPanel.activeSelf);
 		Assert.False(m.UI.controller.activeSelf);
@@ -217,7 +219,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		EventDelegate.Execute(m.UI.sendButton.onClick);
 		Assert.Equal("", m.UI.chatInput.value);
 		Assert.Equal(new[] { "Player2: hi", "Player2: anyone?", "Me: hello" }, Rows(m.UI));
-		m.UI.CloseChat();
+		Click(m.UI.chatPanel.transform.Find("Close").gameObject);
 		EngineHost.Step();
 		Assert.True(m.UI.controller.activeSelf);
 		Assert.False(m.UI.pointsMenu.newMsgs.activeSelf);
@@ -285,7 +287,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		var tools = m.UI.playerSpikesBlock;
 		Assert.Equal("2", tools.blockCount.text);
 		Assert.True(tools.button.GetComponent<UIButton>().isEnabled);
-		m.UI.ThrowSpikes();
+		Click(tools.button);
 		var block = Object.FindObjectOfType<Block>();
 		Assert.NotNull(block);
 		Assert.Equal(m.Car.transform.position - m.Car.transform.forward * 3.5f, block.transform.position);
@@ -294,7 +296,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
 		EngineHost.Run(3);
 		Assert.True(tools.spriteSpikes.activeSelf && !tools.blockCount.gameObject.activeSelf);
-		m.UI.ThrowSpikes();
+		Click(tools.button);
 		Assert.NotNull(Object.FindObjectOfType<Spikes>());
 		Assert.False(tools.button.GetComponent<UIButton>().isEnabled);
 		EngineHost.Run(60 * 6);

@@ -26,6 +26,8 @@ public class MatchCoreTests : GameTest, IDisposable
 
 	static void Click(GameObject button) => EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
 
+	static void ExitYes(UIObject ui) => Click(ui.exitMenu.transform.Find("Yes").gameObject);
+
 	static Touch TouchAt(GUITexture button, TouchPhase phase = TouchPhase.Stationary) =>
 		new Touch { position = new Vector2(button.transform.position.x * Screen.width, button.transform.position.y * Screen.height), phase = phase };
 
@@ -326,12 +328,14 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		var pause = MatchScene.Pause;
-		pause.PauseSetActive();
+		var button = m.UI.controller.transform.Find("Pause").gameObject;
+		Assert.True(button.activeInHierarchy);
+		Click(button);
 		Assert.Equal((0f, true, false), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
-		pause.PauseSetDeActive();
+		Click(pause.menu.transform.Find("Resume").gameObject);
 		Assert.Equal((1f, false, true), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
 
-		pause.LoadGarageLevel();
+		Click(pause.menu.transform.Find("Exit").gameObject);
 		EngineHost.Run(50);
 		Assert.NotEqual("Garage", SceneManager.GetActiveScene().name);
 		EngineHost.Run(15);
@@ -381,7 +385,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		RollAlways(0.1);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		Assert.Equal(AppodealAds.Unity.Api.Appodeal.INTERSTITIAL, Appodeal.Shown.Single().AdType);
 		Assert.Equal("City", SceneManager.GetActiveScene().name);
 		EngineHost.Step();
@@ -394,7 +398,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		RollAlways(0.1);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		Assert.Empty(Appodeal.Shown);
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
 	}
@@ -410,7 +414,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		Assert.Same(PhotonNetwork.player, BombView.instance.bombOwner);
 
 		RollAlways(0.9);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		EngineHost.Step();
 		Assert.Equal(3, (int)ObscuredPrefs.GetInt("exitmode3"));
 		Assert.InRange((DateTime.FromBinary(ObscuredPrefs.GetLong("cooldownmode3")) - DateTime.Now).TotalSeconds, 85, 90);
@@ -429,7 +433,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.Step();
 		Assert.Same(m.Remotes[0], BombView.instance.bombOwner);
 		RollAlways(0.9);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		EngineHost.Step();
 		Assert.False(ObscuredPrefs.HasKey("exitmode3"));
 		Assert.Empty(PlayFabTitle.PlayerEvents);
@@ -527,7 +531,8 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(0, -1, 1);
 		ObscuredPrefs.SetInt("rcount", 30);
 		m.Modes.money = 120;
-		m.UI.x2.SetActive(true);
+		m.UI.finishMenu.SetActive(true);
+		Assert.True(m.UI.x2.activeInHierarchy);
 		Click(m.UI.x2);
 		Assert.Equal((AppodealAds.Unity.Api.Appodeal.REWARDED_VIDEO, "x2"), Appodeal.Shown.Single());
 		EngineHost.Step();
