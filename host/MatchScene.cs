@@ -1,8 +1,9 @@
 using System;
 using UnityEngine;
 
-// A match scene (a map's levelName): CarManager with CarSpawner and PhotonChat, UIObject, ModeController, the view
-// objects of the room's mode, spawn points and the camera. Each mode's own objects are built in its own file.
+// A match scene (a map's levelName): CarManager with CarSpawner and PhotonChat, UIObject, ModeController,
+// PauseController, the view objects of the room's mode, spawn points, the camera and the debug cameras. Each mode's
+// own objects are built in its own file.
 public static partial class MatchScene
 {
 	public const int SpawnPoints = 10;
@@ -56,6 +57,7 @@ public static partial class MatchScene
 		Wire.Button(Prefabs.Child(UI.controller, "Pause"), Pause, "PauseSetActive");
 		Wire.Button(Prefabs.Child(Pause.menu, "Resume"), Pause, "PauseSetDeActive");
 		Wire.Button(Prefabs.Child(Pause.menu, "Exit"), Pause, "LoadGarageLevel");
+		DebugCameras();
 
 		BuildModeViews(mode);
 		BuildFreeModes(mode);
@@ -146,6 +148,28 @@ public static partial class MatchScene
 		Wire.Button(UI.sendButton.gameObject, UI, "GuiSendsMsg");
 		Wire.Button(UI.playerSpikesBlock.button, UI, "ThrowSpikes");
 		go.SetActive(true);
+	}
+
+	// The debug cameras (keypad 0-9, + and -): CameraController switches between the main camera, its own and the
+	// cinematic one, which turns to the player's car once CarSpawner has spawned it.
+	static void DebugCameras()
+	{
+		var debug = new GameObject("DebugCamera");
+		debug.transform.position = new Vector3(0, 30, -60);
+		var cinematic = new GameObject("CinematicCamera");
+		cinematic.transform.position = new Vector3(0, 10, -30);
+		cinematic.AddComponent<Camera>();
+		var look = cinematic.AddComponent<CameraLookAtCinematic>();
+		look.targetPos = new GameObject("CinematicMark").transform;
+		look.targetPos.position = new Vector3(0, 5, -10);
+		look.StartCoroutine(AimAtOwnCar(look));
+		debug.AddComponent<CameraController>().cameras = new[] { CameraObject.GetComponent<Camera>(), debug.AddComponent<Camera>(), cinematic.GetComponent<Camera>() };
+	}
+
+	static System.Collections.IEnumerator AimAtOwnCar(CameraLookAtCinematic look)
+	{
+		while (!Spawner.clone) yield return null;
+		look.target = Spawner.clone.transform;
 	}
 
 	static void Place(GUITexture button, float x)

@@ -1,11 +1,11 @@
 using System;
 using UnityEngine;
 
-// The view objects of the match modes 0 race and 1 drift (the checkpoint with GameArcadeManager, its spawns and
-// the path group), 2 crown (CrownController with its spawns), 3 bomb (BombController) and 6 football (the ball
-// with its gates, spawns, win cameras and HUD parts), with the prefabs LerpCar loads for them (Game/Crown,
-// Game/Bomb). Each view is a scene PhotonView (owned by the master client). They are built inactive and woken
-// once wired, as the scene would load them.
+// The view objects of the match modes 0 race and 1 drift (the checkpoint with GameArcadeManager, its spawns and the
+// path group, and on the race track a bot), 2 crown (CrownController with its spawns), 3 bomb (BombController) and 6
+// football (the ball with its gates, spawns, win cameras and HUD parts), with the prefabs LerpCar loads for them
+// (Game/Crown, Game/Bomb). Each view is a scene PhotonView (owned by the master client). They are built inactive and
+// woken once wired, as the scene would load them.
 public static partial class MatchScene
 {
 	public const int ArcadeViewId = 10, CrownViewId = 20, BombViewId = 30, BallViewId = 60;
@@ -35,6 +35,7 @@ public static partial class MatchScene
 		var path = new GameObject("Path");
 		for (int i = 0; i < TrackPath.Length; i++)
 			PlaceAt(Prefabs.Child(path, "Path" + i), TrackPath[i], 0);
+		if (mode == 0) Bot(path.transform);
 
 		var go = new GameObject("Checkpoint");
 		go.SetActive(false);
@@ -57,6 +58,22 @@ public static partial class MatchScene
 		arcade.driftTimePerPoint = 10;
 
 		go.SetActive(true);
+	}
+
+	// A bot on the race track: a car body driven by AICarController along the path. With no LerpCar or PhotonView
+	// the match does not count it as a player.
+	static void Bot(Transform path)
+	{
+		var bot = new GameObject("Bot");
+		bot.SetActive(false);
+		PlaceAt(bot, new Vector3(-10, 0, -10), 0);
+		bot.AddComponent<Rigidbody>().mass = 1200;
+		var drivetrain = bot.AddComponent<Drivetrain>();
+		drivetrain.maxPower = 150;
+		drivetrain.maxTorque = 200;
+		drivetrain.maxGear = 5;
+		bot.AddComponent<AICarController>().pathGroup = path;
+		bot.SetActive(true);
 	}
 
 	static void BuildCrown()

@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 // The prefabs that the game loads by name (Resources): every car of CarSpawner.carPrefabs with its skins, network
-// view, replica, the three control schemes and the car physics parts. They are kept under an inactive holder, as
-// assets outside the scene: their scripts wake only in the clones.
+// view, replica, the three control schemes, the car physics parts and the blob shadow. They are kept under an
+// inactive holder, as assets outside the scene: their scripts wake only in the clones.
 public static partial class Prefabs
 {
 	public static GameObject Holder;
@@ -90,7 +90,12 @@ public static partial class Prefabs
 
 		var lerp = car.AddComponent<LerpCar>();
 		car.AddComponent<PhotonCarConroller>();
-		car.AddComponent<WheelCarController>();
+		// The wheel sprite and camera of its own; CarSpawner hands the player's car the HUD's instead.
+		var wheel = car.AddComponent<WheelCarController>();
+		wheel.wheelButton = Child(car, "wheelSprite").AddComponent<SpriteRenderer>();
+		wheel.wheelButton.enabled = false;
+		wheel.cam = Child(car, "wheelCamera").AddComponent<Camera>();
+		wheel.cam.enabled = false;
 		car.AddComponent<MobileCarController>();
 		car.AddComponent<MobileArrowCarController>();
 		view.ObservedComponents.Add(lerp);
@@ -113,6 +118,7 @@ public static partial class Prefabs
 		lerp.flame = Child(car, "flame").AddComponent<ParticleEmitter>();
 		lerp.flame2 = Child(car, "flame2").AddComponent<ParticleEmitter>();
 		lerp.camera = new[] { Child(car, "camera0").transform, Child(car, "camera1").transform };
+		Child(car, "BlobShadow").AddComponent<BlobShadowController>();
 		DecorateCar(car, index);
 		return car;
 	}

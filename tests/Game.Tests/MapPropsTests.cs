@@ -26,13 +26,11 @@ public class MapPropsTests : GameTest
 	[Fact]
 	public void BlobShadowFollowsItsCarFromAbove()
 	{
-		var car = new GameObject("Car");
-		var shadow = new GameObject("Shadow");
-		shadow.transform.SetParent(car.transform, false);
-		shadow.AddComponent<BlobShadowController>();
-		car.transform.position = new Vector3(10, 0, 5);
+		var m = MatchSetup.Enter(4);
+		var shadow = m.Car.transform.Find("BlobShadow");
+		m.Car.transform.position = new Vector3(10, 0, 5);
 		EngineHost.Step();
-		Assert.Equal(new Vector3(10, 8.246965f, 5), shadow.transform.position);
+		Assert.Equal(new Vector3(10, 8.246965f, 5), shadow.position);
 	}
 
 	[Fact]
@@ -488,10 +486,10 @@ public class MapPropsTests : GameTest
 	[Fact]
 	public void CameraControllerShowsOnlyTheCameraOfTheKeyHeld()
 	{
-		var cams = Enumerable.Range(0, 3).Select(i => new GameObject("Cam" + i).AddComponent<Camera>()).ToArray();
-		new GameObject("Cameras").AddComponent<CameraController>().cameras = cams;
-		EngineHost.Step();
+		MatchSetup.Enter(4);
+		var cams = Object.FindObjectOfType<CameraController>().cameras;
 		Assert.Equal(new[] { true, false, false }, cams.Select(c => c.enabled));
+		Assert.Equal("Main Camera", cams[0].name);
 		Hold(KeyCode.Keypad3);
 		Assert.Equal(new[] { false, false, true }, cams.Select(c => c.enabled));
 		Hold(KeyCode.Keypad5);
@@ -501,36 +499,34 @@ public class MapPropsTests : GameTest
 	}
 
 	[Fact]
-	public void CinematicCameraTurnsToItsTargetAndDrivesToItsMarkOnKeypadPlus()
+	public void CinematicCameraTurnsToThePlayersCarAndDrivesToItsMarkOnKeypadPlus()
 	{
-		var cam = new GameObject("Cinematic");
-		cam.AddComponent<Camera>();
-		var cinematic = cam.AddComponent<CameraLookAtCinematic>();
-		cinematic.target = new GameObject("Target").transform;
-		cinematic.target.position = new Vector3(10, 0, 0);
-		cinematic.targetPos = new GameObject("Mark").transform;
-		cinematic.targetPos.position = new Vector3(0, 0, 100);
+		var m = MatchSetup.Enter(4);
+		var cinematic = Object.FindObjectOfType<CameraLookAtCinematic>();
+		var cam = cinematic.transform;
+		Assert.Same(m.Car.transform, cinematic.target);
+		cam.rotation = Quaternion.identity;
+		m.Car.transform.position = cam.position + new Vector3(10, 0, 0);
+		var start = cam.position;
 		EngineHost.Step();
 		// A tenth of the way to the 90 degree bearing of the target each frame (rotationDamping 3 * 2 * 1/60).
-		Assert.Equal(9f, cam.transform.eulerAngles.y, 3);
-		Assert.Equal(Vector3.zero, cam.transform.position);
+		Assert.Equal(9f, cam.eulerAngles.y, 3);
+		Assert.Equal(start, cam.position);
 		Hold(KeyCode.KeypadPlus);
 		EngineHost.Run(59);
 		// speed 0.2: a fifth of the way after one second.
-		Assert.Equal(20f, cam.transform.position.z, 3);
+		Assert.Equal(Vector3.Lerp(start, cinematic.targetPos.position, 0.2f).z, cam.position.z, 3);
 	}
 
 	[Fact]
 	public void CinematicCameraTurnsTheShortWayAcrossNorth()
 	{
-		var cam = new GameObject("Cinematic");
-		cam.AddComponent<Camera>();
-		cam.transform.rotation = Quaternion.Euler(0, 350, 0);
-		var cinematic = cam.AddComponent<CameraLookAtCinematic>();
-		cinematic.target = new GameObject("Target").transform;
-		cinematic.target.position = Quaternion.Euler(0, 10, 0) * Vector3.forward * 50;
+		var m = MatchSetup.Enter(4);
+		var cam = Object.FindObjectOfType<CameraLookAtCinematic>().transform;
+		cam.rotation = Quaternion.Euler(0, 350, 0);
+		m.Car.transform.position = cam.position + Quaternion.Euler(0, 10, 0) * Vector3.forward * 50;
 		EngineHost.Step();
-		Assert.Equal(352f, cam.transform.eulerAngles.y, 3);
+		Assert.Equal(352f, cam.eulerAngles.y, 3);
 	}
 
 	static void Hold(KeyCode key)

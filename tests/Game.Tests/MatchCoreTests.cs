@@ -136,7 +136,9 @@ public class MatchCoreTests : GameTest, IDisposable
 	[Fact]
 	public void ArrowsTiltAndWheelSchemesReadTheirHudButtons()
 	{
-		var m = MatchSetup.Enter(4);
+		var m = MatchSetup.Enter(4, -1, 1);
+		// Another player's car: its own schemes start too and read the same touches.
+		MatchSetup.RemoteCar(m.Remotes[0], 0, new Vector3(50, 0, 50));
 		var ui = m.UI;
 		var arrows = m.Car.GetComponent<MobileArrowCarController>();
 		var tilt = m.Car.GetComponent<MobileCarController>();
@@ -205,34 +207,26 @@ public class MatchCoreTests : GameTest, IDisposable
 	[Fact]
 	public void BotDrivesAlongItsPathCountsLapsAndBacksUpWhenStuck()
 	{
-		var path = new GameObject("Path");
-		foreach (var z in new[] { 30f, 60f })
-		{
-			var point = new GameObject("p" + z);
-			point.transform.SetParent(path.transform, false);
-			point.transform.localPosition = new Vector3(30, 0, z);
-		}
-		var bot = new GameObject("Bot");
-		bot.SetActive(false);
-		bot.AddComponent<Rigidbody>();
-		bot.AddComponent<Drivetrain>();
-		var ai = bot.AddComponent<AICarController>();
-		ai.pathGroup = path.transform;
-		bot.SetActive(true);
-
+		var m = MatchSetup.Enter(0, -1, 1);
+		var ai = UnityEngine.Object.FindObjectOfType<AICarController>();
+		Assert.Equal(new[] { m.Lerp }, GameArcadeManager.instance.listCars);
+		var body = ai.GetComponent<Rigidbody>();
+		body.velocity = new Vector3(0, 0, 10);
+		// Path1 at (0, 0, 150): 30 to the right and 30 ahead.
+		ai.currentPathObj = 1;
+		ai.transform.position = new Vector3(-30, 0, 120);
 		EngineHost.Step();
 		Assert.Equal(0.93f, ai.throttleInput);
 		Assert.Equal(MathF.Sqrt(0.5f), ai.steerInput, 4);
 
-		bot.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
-		bot.transform.position = new Vector3(30, 0, 45);
-		EngineHost.Step();
-		bot.transform.position = new Vector3(30, 0, 55);
+		// Within 20 of the last point (Path7 at (150, 0, 0)): on to the first, a lap more.
+		ai.currentPathObj = 7;
+		ai.transform.position = new Vector3(160, 0, 10);
 		EngineHost.Step();
 		Assert.Equal((0, 1), (ai.currentPathObj, ai.lap));
 
-		bot.GetComponent<Rigidbody>().velocity = Vector3.zero;
-		bot.transform.position = Vector3.zero;
+		body.velocity = Vector3.zero;
+		ai.transform.position = new Vector3(-30, 0, -30);
 		EngineHost.Run(121);
 		Assert.Equal((0f, 1f), (ai.throttleInput, ai.brakeInput));
 		Assert.Equal(-MathF.Sqrt(0.5f), ai.steerInput, 4);
