@@ -1,8 +1,9 @@
 using System;
 using UnityEngine;
 
-// A match scene (a map's levelName): CarManager with CarSpawner and PhotonChat, UIObject, ModeController, the view
-// objects of the room's mode, spawn points and the camera. Each mode's own objects are built in its own file.
+// A match scene (a map's levelName): CarManager with CarSpawner and PhotonChat, UIObject, ModeController,
+// PauseController, the view objects of the room's mode, spawn points, the camera and the debug cameras. Each mode's
+// own objects are built in its own file.
 public static partial class MatchScene
 {
 	public const int SpawnPoints = 10;
@@ -52,6 +53,11 @@ public static partial class MatchScene
 		Pause = pause.AddComponent<PauseController>();
 		Wire.Fill(Pause, pause.transform);
 		Pause.controller = UI.controller;
+		// The HUD's pause button (hidden with the controls while paused) and the pause menu's resume and exit.
+		Wire.Button(Prefabs.Child(UI.controller, "Pause"), Pause, "PauseSetActive");
+		Wire.Button(Prefabs.Child(Pause.menu, "Resume"), Pause, "PauseSetDeActive");
+		Wire.Button(Prefabs.Child(Pause.menu, "Exit"), Pause, "LoadGarageLevel");
+		DebugCameras();
 
 		BuildModeViews(mode);
 		BuildFreeModes(mode);
@@ -121,8 +127,10 @@ public static partial class MatchScene
 			row.name.gameObject.AddComponent<UIButton>();
 			UI.playerList.playerLables[i] = row;
 		}
-		// The HUD buttons call UIObject's methods, as the scene's inspector wires them.
+		// The HUD buttons call UIObject's methods, as the scene's inspector wires them. Those no script shows are on
+		// screen from the start; CarSpawner and FreeplayView show shotBtm, chatBtn and sirenBtn.
 		var p = UI.pointsMenu;
+		foreach (var b in new[] { p.GO, p.camBtn, p.tcsBtn, p.exitBtn }) b.SetActive(true);
 		Wire.Button(p.GO, UI, "SwitchPointsMenu");
 		Wire.Button(p.camBtn, UI, "ChangeCamera");
 		Wire.Button(p.tcsBtn, UI, "SwitchTCS");
@@ -135,10 +143,33 @@ public static partial class MatchScene
 		Wire.Button(Prefabs.Child(UI.newScreenshot, "PostVK"), UI, "PostVK");
 		Wire.Button(Prefabs.Child(UI.newScreenshot, "Close"), UI, "CloseShotMenu");
 		Wire.Button(UI.x2, UI, "AddX2");
+		Wire.Button(UI.rocket, UI, "Missile");
 		Wire.Button(Prefabs.Child(UI.rulesMenu, "Close"), UI, "CloseRules");
 		Wire.Button(UI.sendButton.gameObject, UI, "GuiSendsMsg");
 		Wire.Button(UI.playerSpikesBlock.button, UI, "ThrowSpikes");
 		go.SetActive(true);
+	}
+
+	// The debug cameras (keypad 0-9, + and -): CameraController switches between the main camera, its own and the
+	// cinematic one, which turns to the player's car once CarSpawner has spawned it.
+	static void DebugCameras()
+	{
+		var debug = new GameObject("DebugCamera");
+		debug.transform.position = new Vector3(0, 30, -60);
+		var cinematic = new GameObject("CinematicCamera");
+		cinematic.transform.position = new Vector3(0, 10, -30);
+		cinematic.AddComponent<Camera>();
+		var look = cinematic.AddComponent<CameraLookAtCinematic>();
+		look.targetPos = new GameObject("CinematicMark").transform;
+		look.targetPos.position = new Vector3(0, 5, -10);
+		look.StartCoroutine(AimAtOwnCar(look));
+		debug.AddComponent<CameraController>().cameras = new[] { CameraObject.GetComponent<Camera>(), debug.AddComponent<Camera>(), cinematic.GetComponent<Camera>() };
+	}
+
+	static System.Collections.IEnumerator AimAtOwnCar(CameraLookAtCinematic look)
+	{
+		while (!Spawner.clone) yield return null;
+		look.target = Spawner.clone.transform;
 	}
 
 	static void Place(GUITexture button, float x)

@@ -26,6 +26,8 @@ public class MatchCoreTests : GameTest, IDisposable
 
 	static void Click(GameObject button) => EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
 
+	static void ExitYes(UIObject ui) => Click(ui.exitMenu.transform.Find("Yes").gameObject);
+
 	static Touch TouchAt(GUITexture button, TouchPhase phase = TouchPhase.Stationary) =>
 		new Touch { position = new Vector2(button.transform.position.x * Screen.width, button.transform.position.y * Screen.height), phase = phase };
 
@@ -134,7 +136,9 @@ public class MatchCoreTests : GameTest, IDisposable
 	[Fact]
 	public void ArrowsTiltAndWheelSchemesReadTheirHudButtons()
 	{
-		var m = MatchSetup.Enter(4);
+		var m = MatchSetup.Enter(4, -1, 1);
+		// Another player's car: its own schemes start too and read the same touches.
+		MatchSetup.RemoteCar(m.Remotes[0], 0, new Vector3(50, 0, 50));
 		var ui = m.UI;
 		var arrows = m.Car.GetComponent<MobileArrowCarController>();
 		var tilt = m.Car.GetComponent<MobileCarController>();
@@ -203,34 +207,26 @@ public class MatchCoreTests : GameTest, IDisposable
 	[Fact]
 	public void BotDrivesAlongItsPathCountsLapsAndBacksUpWhenStuck()
 	{
-		var path = new GameObject("Path");
-		foreach (var z in new[] { 30f, 60f })
-		{
-			var point = new GameObject("p" + z);
-			point.transform.SetParent(path.transform, false);
-			point.transform.localPosition = new Vector3(30, 0, z);
-		}
-		var bot = new GameObject("Bot");
-		bot.SetActive(false);
-		bot.AddComponent<Rigidbody>();
-		bot.AddComponent<Drivetrain>();
-		var ai = bot.AddComponent<AICarController>();
-		ai.pathGroup = path.transform;
-		bot.SetActive(true);
-
+		var m = MatchSetup.Enter(0, -1, 1);
+		var ai = UnityEngine.Object.FindObjectOfType<AICarController>();
+		Assert.Equal(new[] { m.Lerp }, GameArcadeManager.instance.listCars);
+		var body = ai.GetComponent<Rigidbody>();
+		body.velocity = new Vector3(0, 0, 10);
+		// Path1 at (0, 0, 150): 30 to the right and 30 ahead.
+		ai.currentPathObj = 1;
+		ai.transform.position = new Vector3(-30, 0, 120);
 		EngineHost.Step();
 		Assert.Equal(0.93f, ai.throttleInput);
 		Assert.Equal(MathF.Sqrt(0.5f), ai.steerInput, 4);
 
-		bot.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
-		bot.transform.position = new Vector3(30, 0, 45);
-		EngineHost.Step();
-		bot.transform.position = new Vector3(30, 0, 55);
+		// Within 20 of the last point (Path7 at (150, 0, 0)): on to the first, a lap more.
+		ai.currentPathObj = 7;
+		ai.transform.position = new Vector3(160, 0, 10);
 		EngineHost.Step();
 		Assert.Equal((0, 1), (ai.currentPathObj, ai.lap));
 
-		bot.GetComponent<Rigidbody>().velocity = Vector3.zero;
-		bot.transform.position = Vector3.zero;
+		body.velocity = Vector3.zero;
+		ai.transform.position = new Vector3(-30, 0, -30);
 		EngineHost.Run(121);
 		Assert.Equal((0f, 1f), (ai.throttleInput, ai.brakeInput));
 		Assert.Equal(-MathF.Sqrt(0.5f), ai.steerInput, 4);
@@ -243,6 +239,7 @@ public class MatchCoreTests : GameTest, IDisposable
 	{
 		var m = MatchSetup.Enter(4);
 		var p = m.UI.pointsMenu;
+		Assert.True(p.GO.activeInHierarchy && p.camBtn.activeInHierarchy && p.tcsBtn.activeInHierarchy);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
 		EngineHost.Step();
 		Assert.Equal("25 GameSpeed", m.UI.speedLabel.text);
@@ -325,12 +322,14 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		var pause = MatchScene.Pause;
-		pause.PauseSetActive();
+		var button = m.UI.controller.transform.Find("Pause").gameObject;
+		Assert.True(button.activeInHierarchy);
+		Click(button);
 		Assert.Equal((0f, true, false), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
-		pause.PauseSetDeActive();
+		Click(pause.menu.transform.Find("Resume").gameObject);
 		Assert.Equal((1f, false, true), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
 
-		pause.LoadGarageLevel();
+		Click(pause.menu.transform.Find("Exit").gameObject);
 		EngineHost.Run(50);
 		Assert.NotEqual("Garage", SceneManager.GetActiveScene().name);
 		EngineHost.Run(15);
@@ -350,6 +349,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 60);
 		EngineHost.Run(210);   // 3.5 s at 60 m/s: 210 m, kept as 0.105 and sent as 10
 
+		Assert.True(m.UI.pointsMenu.exitBtn.activeInHierarchy);
 		Click(m.UI.pointsMenu.exitBtn);
 		Assert.Equal((false, true, true), (m.UI.controller.activeSelf, m.UI.exitMenu.activeSelf, m.UI.noMoneyLabel.activeSelf));
 		RollAlways(0.9);
@@ -387,7 +387,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		RollAlways(0.1);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		Assert.Equal(AppodealAds.Unity.Api.Appodeal.INTERSTITIAL, Appodeal.Shown.Single().AdType);
 		Assert.Equal("City", SceneManager.GetActiveScene().name);
 		EngineHost.Step();
@@ -400,7 +400,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		m = MatchSetup.Enter(4);
 		SeedGarageOffer();
 		RollAlways(0.1);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		Assert.Empty(Appodeal.Shown);
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
 	}
@@ -416,7 +416,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		Assert.Same(PhotonNetwork.player, BombView.instance.bombOwner);
 
 		RollAlways(0.9);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		EngineHost.Step();
 		Assert.Equal(3, (int)ObscuredPrefs.GetInt("exitmode3"));
 		Assert.InRange((DateTime.FromBinary(ObscuredPrefs.GetLong("cooldownmode3")) - DateTime.Now).TotalSeconds, 85, 90);
@@ -435,7 +435,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.Step();
 		Assert.Same(m.Remotes[0], BombView.instance.bombOwner);
 		RollAlways(0.9);
-		m.UI.ExitGame();
+		ExitYes(m.UI);
 		EngineHost.Step();
 		Assert.False(ObscuredPrefs.HasKey("exitmode3"));
 		Assert.Empty(PlayFabTitle.PlayerEvents);
@@ -533,7 +533,8 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(0, -1, 1);
 		ObscuredPrefs.SetInt("rcount", 30);
 		m.Modes.money = 120;
-		m.UI.x2.SetActive(true);
+		m.UI.finishMenu.SetActive(true);
+		Assert.True(m.UI.x2.activeInHierarchy);
 		Click(m.UI.x2);
 		Assert.Equal((AppodealAds.Unity.Api.Appodeal.REWARDED_VIDEO, "x2"), Appodeal.Shown.Single());
 		EngineHost.Step();
