@@ -29,19 +29,17 @@ public class CarShopTests : GameTest
 		SceneManager.LoadScene("Garage");
 		EngineHost.Run(3);
 		var shop = Object.FindObjectOfType<CarSelect>();
-		Click(shop.menu[1], "Cars");
+		Tap(shop.menu[1], "Cars");
 		EngineHost.Run(2);
 		return shop;
 	}
 
-	static void Click(GameObject go) => EventDelegate.Execute(go.GetComponent<UIButton>().onClick);
-	static void Click(GameObject parent, string child) => Click(parent.transform.Find(child).gameObject);
 
 	static void Buy(CarSelect shop)
 	{
-		Click(shop.buttons[1]);
+		Tap(shop.buttons[1]);
 		Assert.True(shop.menu[4].activeSelf);
-		Click(shop.menu[4], "Buy");
+		Tap(shop.menu[4], "Buy");
 		EngineHost.Run(1);
 	}
 
@@ -65,22 +63,22 @@ public class CarShopTests : GameTest
 		Assert.True(shop.carMinus.activeSelf);
 		Assert.Equal("Chosen", shop.vibrana.text);
 
-		Click(shop.carMinus);
-		Click(shop.carMinus);
+		Tap(shop.carMinus);
+		Tap(shop.carMinus);
 		EngineHost.Run(1);
 		Assert.True(first == null);
 		Assert.Equal("VAZ_2112(Clone)", shop.clone.name);
 		Assert.Equal("VAZ2112", shop.carInfo[0].text);
 		Assert.Equal("Select", shop.vibrana.text);
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Assert.Equal("Price45000", shop.carInfo[1].text);
 		Assert.True(shop.buttons[2].activeSelf); // not enough roubles
-		Click(shop.skinMinus);
-		Click(shop.buttons[0]);
+		Tap(shop.skinMinus);
+		Tap(shop.buttons[0]);
 		Assert.Equal(14, ObscuredPrefs.GetInt("selectedCar"));
 		Assert.Equal("Chosen", shop.vibrana.text);
 
-		Click(shop.menu[0], "Back");
+		Tap(shop.menu[0], "Back");
 		Assert.True(shop.menu[1].activeSelf);
 		Assert.StartsWith("VAZ_2112", shop.clone.name);
 		Assert.Empty(EngineHost.ScriptExceptions);
@@ -101,22 +99,22 @@ public class CarShopTests : GameTest
 	public void UnlockOnlySkinsStayOutOfReachUntilOwned()
 	{
 		var shop = OpenShop();
-		for (int i = 0; i < 11; i++) Click(shop.skinPlus);
+		for (int i = 0; i < 11; i++) Tap(shop.skinPlus);
 		Assert.False(shop.skinPlus.activeSelf); // skin 12 of the stock car
 		ObscuredPrefs.SetBool("vaz2106skin12", true);
-		Click(shop.skinMinus);
-		Click(shop.skinPlus);
+		Tap(shop.skinMinus);
+		Tap(shop.skinPlus);
 		Assert.True(shop.skinPlus.activeSelf);
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Assert.True(shop.buttons[0].activeSelf); // free
 
-		for (int i = 0; i < 15; i++) Click(shop.carPlus);
+		for (int i = 0; i < 15; i++) Tap(shop.carPlus);
 		Assert.StartsWith("Marussia", shop.clone.name);
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Assert.False(shop.skinPlus.activeSelf); // skin 2
 		ObscuredPrefs.SetBool("marussiaskin2", true);
-		Click(shop.skinMinus);
-		Click(shop.skinPlus);
+		Tap(shop.skinMinus);
+		Tap(shop.skinPlus);
 		Assert.True(shop.skinPlus.activeSelf);
 	}
 
@@ -124,7 +122,7 @@ public class CarShopTests : GameTest
 	public void BuysSkinsForRoublesAndPistons() // J23
 	{
 		var shop = OpenShop(100000, 15);
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Assert.True(shop.buttons[1].activeSelf);
 		Buy(shop);
 		Assert.Equal(88000, ObscuredPrefs.GetInt("rcount"));
@@ -134,7 +132,7 @@ public class CarShopTests : GameTest
 		Assert.True(shop.buttons[1].GetComponent<UIButton>().isEnabled);
 		Assert.True(shop.carBuySound.isPlaying);
 
-		for (int i = 1; i < 10; i++) Click(shop.skinPlus);
+		for (int i = 1; i < 10; i++) Tap(shop.skinPlus);
 		Assert.True(shop.pistonIcon.activeSelf);
 		Assert.Equal("Price10", shop.carInfo[1].text);
 		Buy(shop);
@@ -150,12 +148,12 @@ public class CarShopTests : GameTest
 		// A paid upgrade's answer changes the balance while the panel stays open.
 		account.VirtualCurrency["RU"] = 50000;
 		ObscuredPrefs.SetInt("rcount", 50000);
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Buy(shop);
 		Assert.Equal(38000, ObscuredPrefs.GetInt("rcount"));
 
 		ObscuredPrefs.SetInt("rcount", 5000);
-		Click(shop.skinPlus); // 15000
+		Tap(shop.skinPlus); // 15000
 		Assert.False(shop.buttons[1].activeSelf);
 		Assert.True(shop.buttons[2].activeSelf);
 		shop.ConfirmPurchase();
@@ -167,7 +165,7 @@ public class CarShopTests : GameTest
 	{
 		var shop = OpenShop(100000);
 		account.VirtualCurrency["RU"] = 1000; // the title knows less than the garage
-		Click(shop.skinPlus);
+		Tap(shop.skinPlus);
 		Buy(shop);
 		Assert.True(shop.buttons[1].GetComponent<UIButton>().isEnabled);
 		Assert.False(ObscuredPrefs.GetBool("vaz2106skin1"));
@@ -175,8 +173,8 @@ public class CarShopTests : GameTest
 		EngineHost.Run(1);
 		Assert.Single(PlayFabTitle.PlayerEvents, e => e.EventName == "exception_car_select");
 
-		Click(shop.skinMinus);
-		Click(shop.carBaughtButtons, "Plates");
+		Tap(shop.skinMinus);
+		Tap(shop.carBaughtButtons, "Plates");
 		PlayFabTitle.Ban(account.PlayFabId);
 		shop.plateInput[0].value = "A123BC";
 		shop.plateInput[1].value = "77";
@@ -193,11 +191,11 @@ public class CarShopTests : GameTest
 		account.Upgrades["vaz2106skin0engine"] = 1;
 		var shop = OpenShop(100000, 5);
 		Assert.Equal(1, ObscuredPrefs.GetInt("vaz2106skin0engine"));
-		Click(shop.carBaughtButtons, "engine");
+		Tap(shop.carBaughtButtons, "engine");
 		Assert.True(shop.menu[2].activeSelf);
 		Assert.Equal("1700", shop.pumpPrice[0].text);
 		Assert.Equal("2", shop.pumpPrice[1].text);
-		Click(shop.pumpPrice[0].gameObject);
+		Tap(shop.pumpPrice[0].gameObject);
 		Assert.False(shop.pumpPrice[0].GetComponent<UIButton>().isEnabled);
 		EngineHost.Run(1);
 		Assert.Equal(2, ObscuredPrefs.GetInt("vaz2106skin0engine"));
@@ -218,16 +216,16 @@ public class CarShopTests : GameTest
 		foreach (var (type, level) in new[] { ("engine", 20), ("brake", 11), ("blockmax", 2), ("fuel", 5) })
 			account.Upgrades["vaz2106skin0" + type] = level;
 		var shop = OpenShop(1000, 100);
-		Click(shop.carBaughtButtons, "engine");
-		Click(shop.carBaughtButtons, "fuel");
+		Tap(shop.carBaughtButtons, "engine");
+		Tap(shop.carBaughtButtons, "fuel");
 		Assert.False(shop.menu[2].activeSelf);
 
-		Click(shop.carBaughtButtons, "brake"); // level 12: the level-11 base times 2
+		Tap(shop.carBaughtButtons, "brake"); // level 12: the level-11 base times 2
 		Assert.Equal("11985800", shop.pumpPrice[0].text);
 		Assert.Equal("12", shop.pumpPrice[1].text);
 		Assert.False(shop.pumpPrice[0].GetComponent<UIButton>().isEnabled);
 		Assert.True(shop.pumpPrice[1].GetComponent<UIButton>().isEnabled);
-		Click(shop.carBaughtButtons, "blockmax");
+		Tap(shop.carBaughtButtons, "blockmax");
 		Assert.Equal("270000", shop.pumpPrice[0].text);
 		Assert.Equal("12", shop.pumpPrice[1].text);
 		Assert.Equal(7, shop.blockPump.Take(10).Count(s => s.activeSelf));
@@ -238,7 +236,7 @@ public class CarShopTests : GameTest
 	public void ChangesPlatesAndClearanceShownOnTheCar() // J25
 	{
 		var shop = OpenShop(10000);
-		Click(shop.carBaughtButtons, "Plates");
+		Tap(shop.carBaughtButtons, "Plates");
 		Assert.True(shop.menu[3].activeSelf);
 		Assert.True(shop.plateButton.isEnabled);
 		shop.plateInput[0].value = "A123BC";
@@ -259,8 +257,8 @@ public class CarShopTests : GameTest
 
 		shop.sliderClearance.value = 0.75f;
 		Assert.Equal(0.05f, Preview(shop).body.transform.localPosition.y, 4);
-		Click(shop.menu[0], "Back");
-		Click(shop.menu[1], "Cars");
+		Tap(shop.menu[0], "Back");
+		Tap(shop.menu[1], "Cars");
 		Assert.Equal(0.75f, shop.sliderClearance.value);
 		Assert.Equal(0.05f, Preview(shop).body.transform.localPosition.y, 4);
 	}
@@ -279,7 +277,7 @@ public class CarShopTests : GameTest
 	public void PlateRulesStopBadNumbersBeforeAsking()
 	{
 		var shop = OpenShop(4999);
-		Click(shop.carBaughtButtons, "Plates");
+		Tap(shop.carBaughtButtons, "Plates");
 		Assert.False(shop.plateButton.isEnabled);
 		Assert.False(PlateSent(shop, "AB12", "77"));
 		Assert.False(PlateSent(shop, "A123BC", "7"));
@@ -287,7 +285,7 @@ public class CarShopTests : GameTest
 		Assert.True(PlateSent(shop, "AB1234", "777"));
 
 		ObscuredPrefs.SetBool("allplates", true);
-		Click(shop.carBaughtButtons, "Plates");
+		Tap(shop.carBaughtButtons, "Plates");
 		Assert.Equal(UIInput.Validation.Plates, shop.plateInput[1].validation);
 		Assert.True(PlateSent(shop, "FREE", ""));
 		Assert.False(PlateSent(shop, "TOOLONG1", ""));
@@ -300,15 +298,16 @@ public class CarShopTests : GameTest
 		Appodeal.initialize("key", Appodeal.NON_SKIPPABLE_VIDEO | Appodeal.INTERSTITIAL); // as the Intro does
 		var shop = OpenShop();
 		var timer = Object.FindObjectOfType<TimerPetrol>();
+		Tap(shop.menu[0], "Back");
 		EngineHost.Run(60); // a stamp of second 0 would read as no turbo; the Intro comes first
-		Click(shop.menu[1], "Turbo");
+		Tap(shop.menu[1], "Turbo");
 		Assert.Contains((Appodeal.REWARDED_VIDEO, "turbo"), Appodeal.Shown);
 		EngineHost.Run(60);
 		Assert.Equal("TurboOnICO", timer.turboIcon.spriteName);
 		Assert.True(ObscuredPrefs.GetBool("turbo"));
 		Assert.Equal(1, ObscuredPrefs.GetInt("totalturbo"));
 
-		Click(shop.menu[1], "Turbo");
+		Tap(shop.menu[1], "Turbo");
 		Assert.Single(Appodeal.Shown);
 		Assert.Equal("TurboHelp", shop.GetComponent<Menu>().turboHelp.GetComponent<UILabel>().text);
 
@@ -325,7 +324,8 @@ public class CarShopTests : GameTest
 		ObscuredPrefs.SetInt("turboLocalTime", 100000); // from an earlier run of the app
 		var shop = OpenShop();
 		var timer = Object.FindObjectOfType<TimerPetrol>();
-		Click(shop.menu[1], "Turbo");
+		Tap(shop.menu[0], "Back");
+		Tap(shop.menu[1], "Turbo");
 		EngineHost.Run(120);
 		Assert.Empty(Appodeal.Shown);
 		Assert.Equal(0, ObscuredPrefs.GetInt("turboLocalTime"));

@@ -11,7 +11,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 {
 	public void Dispose() => Assert.Empty(EngineHost.ScriptExceptions);
 
-	static void Click(GameObject button) => EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
 
 	// ---- J36 carnage ----
 
@@ -51,11 +50,11 @@ public class FreeModesTests : GameTest, System.IDisposable
 		var m = Carnage(out var enemy);
 		var view = CarnageView.instance;
 		var launcher = m.Lerp.rocket.GetComponent<Weapon>();
-		Click(m.UI.rocket);
+		Tap(m.UI.rocket);
 		Assert.Null(launcher.movingPart.GetComponent<Rigidbody>());
 		EngineHost.Run(60 * 10 + 2);
 		Assert.True(m.UI.rocketActive.activeSelf && view.rocketCooldownSound.isPlaying);
-		Click(m.UI.rocket);
+		Tap(m.UI.rocket);
 		Assert.False(m.UI.rocketActive.activeSelf);
 		Assert.Equal(50f, launcher.movingPart.GetComponent<Rigidbody>().velocity.magnitude, 3);
 		Assert.True(launcher.rocketCol.enabled && launcher.flameParticle.isPlaying && launcher.soundLaunch.isPlaying);
@@ -150,7 +149,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 	{
 		Later();
 		var m = MatchSetup.Enter(7, remotePlayers: 3);
-		Ground(m.Car);
 		m.Remotes[0].SetScore(300);
 		MatchSetup.RemoteCar(m.Remotes[0], 2, new Vector3(0, 0, 130));
 		EngineHost.Run(60 * 10 + 5);
@@ -171,7 +169,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 	public void FreeRideMasterSpawnsTheCoinAndThePickerIsPaid()
 	{
 		var m = MatchSetup.Enter(4, remotePlayers: 1);
-		Ground(m.Car);
 		var view = FreeplayView.instance;
 		Assert.True(m.UI.freeplayLable.coinsIco.activeSelf);
 		EngineHost.Run(60 * 25);
@@ -208,7 +205,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		Assert.True(m.UI.pointsMenu.newMsgs.activeSelf);
 		Assert.Equal("2", m.UI.pointsMenu.newMsgsCount.text);
 
-		Click(m.UI.pointsMenu.chatBtn);
+		Tap(m.UI.pointsMenu.chatBtn);
 		EngineHost.Step();
 		Assert.True(m.UI.chatPanel.activeSelf);
 		Assert.False(m.UI.controller.activeSelf);
@@ -219,7 +216,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		EventDelegate.Execute(m.UI.sendButton.onClick);
 		Assert.Equal("", m.UI.chatInput.value);
 		Assert.Equal(new[] { "Player2: hi", "Player2: anyone?", "Me: hello" }, Rows(m.UI));
-		Click(m.UI.chatPanel.transform.Find("Close").gameObject);
+		Tap(m.UI.chatPanel.transform.Find("Close").gameObject);
 		EngineHost.Step();
 		Assert.True(m.UI.controller.activeSelf);
 		Assert.False(m.UI.pointsMenu.newMsgs.activeSelf);
@@ -279,6 +276,16 @@ public class FreeModesTests : GameTest, System.IDisposable
 	}
 
 	[Fact]
+	public void CopsHudSwitchesTheSiren()   // J30
+	{
+		var m = Chase(cop: true, out _);
+		Tap(m.UI.pointsMenu.sirenBtn);
+		Assert.True(m.Lerp.policeSirenOn);
+		Tap(m.UI.pointsMenu.sirenBtn);
+		Assert.False(m.Lerp.policeSirenOn);
+	}
+
+	[Fact]
 	public void CopDropsRoadblocksStandingAndSpikesDrivingThenWaitsForTheCooldown()
 	{
 		ObscuredPrefs.SetInt("vaz2101skin2blockmax", 2);
@@ -287,7 +294,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		var tools = m.UI.playerSpikesBlock;
 		Assert.Equal("2", tools.blockCount.text);
 		Assert.True(tools.button.GetComponent<UIButton>().isEnabled);
-		Click(tools.button);
+		Tap(tools.button);
 		var block = Object.FindObjectOfType<Block>();
 		Assert.NotNull(block);
 		Assert.Equal(m.Car.transform.position - m.Car.transform.forward * 3.5f, block.transform.position);
@@ -296,7 +303,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
 		EngineHost.Run(3);
 		Assert.True(tools.spriteSpikes.activeSelf && !tools.blockCount.gameObject.activeSelf);
-		Click(tools.button);
+		Tap(tools.button);
 		Assert.NotNull(Object.FindObjectOfType<Spikes>());
 		Assert.False(tools.button.GetComponent<UIButton>().isEnabled);
 		EngineHost.Run(60 * 6);
@@ -427,7 +434,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 	public void LoneBanditLevelsUpButEarnsNothingWithoutCops()
 	{
 		var m = MatchSetup.Enter(5);
-		Ground(m.Car);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 40);
 		EngineHost.Run(60 * 11);
 		Assert.Equal(1, m.Lerp.currentPathObj);
@@ -468,7 +474,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 	{
 		Later();
 		var m = MatchSetup.Enter(7, remotePlayers: 1);
-		Ground(m.Car);
 		enemy = MatchSetup.RemoteCar(m.Remotes[0], 0, m.Car.transform.position + new Vector3(0, 0, 30));
 		EngineHost.Step();
 		beforeStart?.Invoke(CarnageView.instance);
@@ -484,7 +489,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 		ObscuredPrefs.SetInt("selectedCar", cop ? 11 : 0);
 		ObscuredPrefs.SetInt("selectedSkin11", 2);
 		var m = MatchSetup.Enter(5, remotePlayers: 1);
-		Ground(m.Car);
 		if (!cop) m.Remotes[0].SetCustomProperties(new Hashtable { { "skin", 2 } });
 		other = MatchSetup.RemoteCar(m.Remotes[0], cop ? 0 : 11, m.Car.transform.position + new Vector3(0, 0, 30));
 		EngineHost.Run(2);
@@ -495,14 +499,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 	// In the game the clock has run through the intro and the garage; from 0, CarnageView would take the start for
 	// a flame contact (lastFlameContact 0) and the first frag for a multi-kill (lastKill 0).
 	static void Later() => EngineHost.Step(20f);
-
-	// The wheels stand on the ground, so the car is neither stuck nor respawned.
-	static void Ground(GameObject car)
-	{
-		var axles = car.GetComponent<Axles>();
-		foreach (var axle in new[] { axles.frontAxle, axles.rearAxle })
-			axle.leftWheel.onGroundDown = axle.rightWheel.onGroundDown = true;
-	}
 
 	static void AssertPoints(PhotonPlayer to, int points) =>
 		Assert.Contains(PhotonServer.TakeRpcs(), r => r.method == "AddPoints" && r.player == to && (int)r.args[0] == points);

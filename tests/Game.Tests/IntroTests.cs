@@ -26,7 +26,6 @@ public class IntroTests : GameTest
 		Assert.True(done());
 	}
 
-	static void Click(GameObject go) => EventDelegate.Execute(go.GetComponent<UIButton>().onClick);
 
 	static string Scene => SceneManager.GetActiveScene().name;
 
@@ -114,7 +113,7 @@ public class IntroTests : GameTest
 		Assert.True(intro.skipButton.activeSelf);
 		Assert.Equal("LoadingGoogleFail", intro.skipButtonText.text);
 
-		Click(intro.skipButton);
+		Tap(intro.skipButton);
 		EngineHost.Step();
 		Assert.False(intro.skipButton.activeSelf);
 		Assert.Equal(2f / 3, intro.progressBar.value, 5);
@@ -153,7 +152,7 @@ public class IntroTests : GameTest
 		if (!linkedBefore)
 		{
 			Assert.Equal("LoginLinkQuastionGoogle", intro.question.GetComponent<UILabel>().text);
-			Click(intro.question.transform.Find("Yes").gameObject);
+			Tap(intro.question.transform.Find("Yes").gameObject);
 			Assert.False(intro.question.activeSelf);
 		}
 		EngineHost.Step();
@@ -168,7 +167,7 @@ public class IntroTests : GameTest
 		PlayGamesPlatform.SignInForTest("g-1");
 		var intro = StartIntro();
 		RunUntil(() => intro.question.activeSelf);
-		Click(intro.question.transform.Find("No").gameObject);
+		Tap(intro.question.transform.Find("No").gameObject);
 		EngineHost.Run(4);
 		Assert.Equal("g-1", Session.GoogleId);
 		Assert.Null(Session.AndroidDeviceId);
@@ -183,7 +182,7 @@ public class IntroTests : GameTest
 		PlayGamesPlatform.SignInForTest("g-1");
 		var intro = StartIntro();
 		RunUntil(() => intro.question.activeSelf);
-		Click(intro.question.transform.Find("Yes").gameObject);
+		Tap(intro.question.transform.Find("Yes").gameObject);
 		EngineHost.Step();
 		Assert.True(intro.accountNotFound.activeSelf);
 		Assert.Equal("LoadingGoogleAccountNotFound", intro.progressLabel.text);
@@ -199,12 +198,12 @@ public class IntroTests : GameTest
 		GoogleAccount("g-1");
 		var intro = StartIntro();
 		RunUntil(() => intro.question.activeSelf);
-		Click(intro.question.transform.Find("No").gameObject);
+		Tap(intro.question.transform.Find("No").gameObject);
 		EngineHost.Run(2);
 		Assert.True(intro.accountAlreadyClaimed.activeSelf);
 		Assert.False(ObscuredPrefs.HasKey("PlayFabId"));
 
-		Click(intro.accountAlreadyClaimed.transform.Find("Skip").gameObject);
+		Tap(intro.accountAlreadyClaimed.transform.Find("Skip").gameObject);
 		EngineHost.Step();
 		Assert.False(intro.accountAlreadyClaimed.activeSelf);
 		Assert.False(Social.localUser.authenticated);

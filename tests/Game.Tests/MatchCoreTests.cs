@@ -24,9 +24,12 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.ScriptExceptions.Clear();
 	}
 
-	static void Click(GameObject button) => EventDelegate.Execute(button.GetComponent<UIButton>().onClick);
 
-	static void ExitYes(UIObject ui) => Click(ui.exitMenu.transform.Find("Yes").gameObject);
+	static void ExitYes(UIObject ui)
+	{
+		Tap(ui.pointsMenu.exitBtn);
+		Tap(ui.exitMenu, "Yes");
+	}
 
 	static Touch TouchAt(GUITexture button, TouchPhase phase = TouchPhase.Stationary) =>
 		new Touch { position = new Vector2(button.transform.position.x * Screen.width, button.transform.position.y * Screen.height), phase = phase };
@@ -44,10 +47,11 @@ public class MatchCoreTests : GameTest, IDisposable
 	static void RollAlways(double value) =>
 		typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new FixedRandom(value));
 
-	static void SetWheelsDown(GameObject car, bool down)
+	// A car in the air: no wheel on the ground.
+	static void Airborne(GameObject car)
 	{
 		var axles = car.GetComponent<Axles>();
-		foreach (var w in new[] { axles.frontAxle.leftWheel, axles.frontAxle.rightWheel, axles.rearAxle.leftWheel, axles.rearAxle.rightWheel }) w.onGroundDown = down;
+		foreach (var w in new[] { axles.frontAxle.leftWheel, axles.frontAxle.rightWheel, axles.rearAxle.leftWheel, axles.rearAxle.rightWheel }) w.onGroundDown = false;
 	}
 
 	static void SeedGarageOffer() => ObscuredPrefs.SetString("Offer", "{\"OfferName\":\"\",\"OfferTime\":0}");
@@ -66,12 +70,12 @@ public class MatchCoreTests : GameTest, IDisposable
 		PlayFabTitle.GrantItem(PlayFabTitle.AddAccount(SystemInfo.deviceUniqueIdentifier, "Me"), "donateteturbo");
 		SceneManager.LoadScene("Garage");
 		EngineHost.Run(5);
-		UnityEngine.Object.FindObjectOfType<Menu>().OpenWorldMenu();
+		var menu = UnityEngine.Object.FindObjectOfType<Menu>();
+		Tap(menu.mainMenu, "World");
 		EngineHost.Run(180);
-		var room = PhotonServer.OpenRoom("Race", 2, new Hashtable { { "map", 0 }, { "mode", 0 } });
-		room.players[0].customProperties["turbo"] = false;
-		room.players[0].customProperties["ping"] = 40;
-		PhotonNetwork.JoinRoom("Race");
+		PhotonServer.OpenRoom("Race", 2, new Hashtable { { "map", 0 }, { "mode", 0 } }, playerProperties: new[] { new Hashtable { { "turbo", false }, { "ping", 40 } } });
+		Tap(menu.modeIcons[0].gameObject);
+		Tap(menu.gridRooms.GetComponentInChildren<RoomName>().gameObject);
 		EngineHost.Run(4);
 
 		Assert.Equal("RaceTrack", SceneManager.GetActiveScene().name);
@@ -235,43 +239,38 @@ public class MatchCoreTests : GameTest, IDisposable
 	// ---- J30 HUD ----
 
 	[Fact]
-	public void HudShowsSpeedCyclesCamerasAndSwitchesPointsMenuTcsAndSiren()
+	public void HudShowsSpeedCyclesCamerasAndSwitchesPointsMenuAndTcs()
 	{
 		var m = MatchSetup.Enter(4);
 		var p = m.UI.pointsMenu;
-		Assert.True(p.GO.activeInHierarchy && p.camBtn.activeInHierarchy && p.tcsBtn.activeInHierarchy);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
 		EngineHost.Step();
 		Assert.Equal("25 GameSpeed", m.UI.speedLabel.text);
 		Assert.Equal(6 + 10 / 14f, CarCameras.instance.distance, 4);
 
-		Click(p.camBtn);
+		Tap(p.camBtn);
 		Assert.False(CarCameras.instance.enabled);
 		Assert.Same(m.Lerp.camera[0], CarCameras.instance.transform.parent);
-		Click(p.camBtn);
+		Tap(p.camBtn);
 		Assert.Same(m.Lerp.camera[1], CarCameras.instance.transform.parent);
-		Click(p.camBtn);
+		Tap(p.camBtn);
 		Assert.Equal(CarCameras.Cameras.TouchPinch, CarCameras.instance.mycamera);
 		Assert.True(p.shotBtm.activeSelf);
-		Click(p.camBtn);
+		Tap(p.camBtn);
 		Assert.Equal((true, CarCameras.Cameras.SmoothLookAt, false), (CarCameras.instance.enabled, CarCameras.instance.mycamera, p.shotBtm.activeSelf));
 		Assert.Same(m.Spawner.transform, CarCameras.instance.transform.parent);
 
-		Click(p.GO);
+		Tap(p.GO);
 		Assert.Equal(("menuOpen", true), (p.menuAnimation.lastPlayed, p.isOn));
-		Click(p.GO);
+		Tap(p.GO);
 		Assert.Equal(("menuClose", false), (p.menuAnimation.lastPlayed, p.isOn));
 
-		Click(p.tcsBtn);
+		Tap(p.tcsBtn);
 		Assert.True(m.Car.GetComponent<MobileArrowCarController>().TCS && m.Car.GetComponent<MobileCarController>().TCS && m.Car.GetComponent<WheelCarController>().TCS);
 		Assert.Equal(("TCSOn", "TCSOn"), (p.tcsBtn.GetComponent<UIButton>().normalSprite, p.tcsBtn.GetComponent<UISprite>().spriteName));
-		Click(p.tcsBtn);
+		Tap(p.tcsBtn);
 		Assert.Equal("TCSOff", p.tcsBtn.GetComponent<UISprite>().spriteName);
-
-		Click(p.sirenBtn);
-		Assert.True(m.Lerp.policeSirenOn);
-		Click(p.sirenBtn);
-		Assert.False(m.Lerp.policeSirenOn);
+		Assert.False(p.sirenBtn.activeInHierarchy);
 	}
 
 	[Fact]
@@ -281,11 +280,11 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.Reset();
 		var m = MatchSetup.Enter(6, -1, 1);
 		Assert.Equal(CarCameras.Cameras.LookAtBall, CarCameras.instance.mycamera);
-		Click(m.UI.pointsMenu.camBtn);
+		Tap(m.UI.pointsMenu.camBtn);
 		Assert.Equal(CarCameras.Cameras.SmoothLookAt, CarCameras.instance.mycamera);
-		for (int i = 0; i < 3; i++) Click(m.UI.pointsMenu.camBtn);
+		for (int i = 0; i < 3; i++) Tap(m.UI.pointsMenu.camBtn);
 		Assert.Equal(CarCameras.Cameras.TouchPinch, CarCameras.instance.mycamera);
-		Click(m.UI.pointsMenu.camBtn);
+		Tap(m.UI.pointsMenu.camBtn);
 		Assert.Equal(CarCameras.Cameras.LookAtBall, CarCameras.instance.mycamera);
 		Assert.False(m.UI.pointsMenu.shotBtm.activeSelf);
 	}
@@ -294,7 +293,6 @@ public class MatchCoreTests : GameTest, IDisposable
 	public void StuckOrFallenCarIsPutBackAtTheLastLevelPose()
 	{
 		var m = MatchSetup.Enter(4);
-		SetWheelsDown(m.Car, true);
 		m.Car.transform.position = new Vector3(20, 0, 30);
 		EngineHost.Step();
 		Assert.Equal(new Vector3(20, 0, 30), m.Spawner.resetPosition);
@@ -308,7 +306,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		Assert.Equal(new Vector3(20, 0.1f, 30), m.Car.transform.position);
 		Assert.Equal(Quaternion.identity, m.Car.transform.rotation);
 
-		SetWheelsDown(m.Car, false);
+		Airborne(m.Car);
 		m.Car.transform.position = new Vector3(0, -25, 0);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, -30, 0);
 		EngineHost.Step();
@@ -323,13 +321,13 @@ public class MatchCoreTests : GameTest, IDisposable
 		SeedGarageOffer();
 		var pause = MatchScene.Pause;
 		var button = m.UI.controller.transform.Find("Pause").gameObject;
-		Assert.True(button.activeInHierarchy);
-		Click(button);
+		Tap(button);
 		Assert.Equal((0f, true, false), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
-		Click(pause.menu.transform.Find("Resume").gameObject);
+		Tap(pause.menu.transform.Find("Resume").gameObject);
 		Assert.Equal((1f, false, true), (Time.timeScale, pause.menu.activeSelf, m.UI.controller.activeSelf));
 
-		Click(pause.menu.transform.Find("Exit").gameObject);
+		Tap(button);
+		Tap(pause.menu, "Exit");
 		EngineHost.Run(50);
 		Assert.NotEqual("Garage", SceneManager.GetActiveScene().name);
 		EngineHost.Run(15);
@@ -345,15 +343,13 @@ public class MatchCoreTests : GameTest, IDisposable
 		var m = MatchSetup.Enter(0, -1, 1);
 		SeedGarageOffer();
 		ObscuredPrefs.SetInt("totaldistance", 5);
-		SetWheelsDown(m.Car, true);
 		m.Car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 60);
 		EngineHost.Run(210);   // 3.5 s at 60 m/s: 210 m, kept as 0.105 and sent as 10
 
-		Assert.True(m.UI.pointsMenu.exitBtn.activeInHierarchy);
-		Click(m.UI.pointsMenu.exitBtn);
+		Tap(m.UI.pointsMenu.exitBtn);
 		Assert.Equal((false, true, true), (m.UI.controller.activeSelf, m.UI.exitMenu.activeSelf, m.UI.noMoneyLabel.activeSelf));
 		RollAlways(0.9);
-		Click(m.UI.exitMenu.transform.Find("Yes").gameObject);
+		Tap(m.UI.exitMenu.transform.Find("Yes").gameObject);
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Empty(Appodeal.Shown);
@@ -375,9 +371,9 @@ public class MatchCoreTests : GameTest, IDisposable
 	public void ExitMenuCanBeClosedAndFreeRideShowsNoMoneyNotice()
 	{
 		var m = MatchSetup.Enter(4);
-		Click(m.UI.pointsMenu.exitBtn);
+		Tap(m.UI.pointsMenu.exitBtn);
 		Assert.False(m.UI.noMoneyLabel.activeSelf);
-		Click(m.UI.exitMenu.transform.Find("No").gameObject);
+		Tap(m.UI.exitMenu.transform.Find("No").gameObject);
 		Assert.Equal((true, false), (m.UI.controller.activeSelf, m.UI.exitMenu.activeSelf));
 	}
 
@@ -452,18 +448,18 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.Run(4);
 		var rows = m.UI.playerList.playerLables;
 		var own = rows.First(r => r.GetComponent<PlayerName>().playerID == m.PlayFabId);
-		Click(own.name.gameObject);
+		Tap(own.name.gameObject);
 		Assert.False(m.UI.friendAdd.activeSelf);
 
-		Click(rows.First(r => r.GetComponent<PlayerName>().playerID == rival.UserId).name.gameObject);
+		Tap(rows.First(r => r.GetComponent<PlayerName>().playerID == rival.UserId).name.gameObject);
 		Assert.Equal((true, false, false), (m.UI.friendAdd.activeSelf, m.UI.chatPanel.activeSelf, m.UI.banUserButton.gameObject.activeSelf));
 		Assert.Equal("FriendAddNamePlayer2?", m.UI.friendAddName.text);
-		Click(m.UI.friendAddButton.gameObject);
+		Tap(m.UI.friendAddButton.gameObject);
 		EngineHost.Step();
 		Assert.Equal(new[] { rival.UserId }, PlayFabTitle.Find(m.PlayFabId).Friends);
 		Assert.False(m.UI.friendAdd.activeSelf);
 
-		Click(m.UI.friendAddButton.gameObject);
+		Tap(m.UI.friendAddButton.gameObject);
 		EngineHost.Step();
 		Assert.Equal("FriendUsersAlreadyFriends", m.UI.friendAddName.text);
 	}
@@ -476,12 +472,12 @@ public class MatchCoreTests : GameTest, IDisposable
 		var rival = m.Remotes[0];
 		MatchSetup.RemoteCar(rival, 0, new Vector3(40, 0, 40));
 		EngineHost.Step();
-		Click(m.UI.pointsMenu.chatBtn);
+		Tap(m.UI.pointsMenu.chatBtn);
 		var cell = m.UI.gridFrags.GetComponentsInChildren<PlayerName>().First(n => n.playerID == rival.UserId);
-		Click(cell.gameObject);
+		Tap(cell.gameObject);
 		Assert.True(m.UI.banUserButton.gameObject.activeSelf);
 		PhotonServer.TakeRpcs();
-		Click(m.UI.banUserButton.gameObject);
+		Tap(m.UI.banUserButton.gameObject);
 		EngineHost.Step();
 
 		Assert.True(PlayFabTitle.Find(rival.UserId).Banned);
@@ -506,12 +502,13 @@ public class MatchCoreTests : GameTest, IDisposable
 	public void ScreenshotPreviewIsPostedToTheVkWallOnceTheUserHasLoggedIn()
 	{
 		var m = MatchSetup.Enter(4);
-		Click(m.UI.pointsMenu.shotBtm);
+		for (int i = 0; i < 3; i++) Tap(m.UI.pointsMenu.camBtn);   // the screenshot button shows on the touch camera
+		Tap(m.UI.pointsMenu.shotBtm);
 		Assert.True(m.UI.newScreenshot.activeSelf);
 		Assert.Equal((540, 303), (m.UI.screenshotTexture.width, m.UI.screenshotTexture.height));
 		Assert.NotNull(m.UI.screenshotTexture.mainTexture);
 
-		Click(m.UI.newScreenshot.transform.Find("PostVK").gameObject);
+		Tap(m.UI.newScreenshot.transform.Find("PostVK").gameObject);
 		EngineHost.Run(3);
 		Assert.Equal(new[] { "login" }, VkApi.RequestsForTest);
 		VkApi.LogInForTest("77");
@@ -534,8 +531,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		ObscuredPrefs.SetInt("rcount", 30);
 		m.Modes.money = 120;
 		m.UI.finishMenu.SetActive(true);
-		Assert.True(m.UI.x2.activeInHierarchy);
-		Click(m.UI.x2);
+		Tap(m.UI.x2);
 		Assert.Equal((AppodealAds.Unity.Api.Appodeal.REWARDED_VIDEO, "x2"), Appodeal.Shown.Single());
 		EngineHost.Step();
 		Assert.False(m.UI.x2.activeSelf);
@@ -550,7 +546,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		ObscuredPrefs.SetInt("GameRules4", 2);
 		var m = MatchSetup.Enter(4);
 		Assert.Equal((true, "GameRules4", 3), (m.UI.rulesMenu.activeSelf, m.UI.rulesLabel.text, (int)ObscuredPrefs.GetInt("GameRules4")));
-		Click(m.UI.rulesMenu.transform.Find("Close").gameObject);
+		Tap(m.UI.rulesMenu.transform.Find("Close").gameObject);
 		Assert.False(m.UI.rulesMenu.activeSelf);
 
 		EngineHost.Reset();

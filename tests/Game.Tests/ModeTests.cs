@@ -62,7 +62,6 @@ public class ModeTests : GameTest
 		Ready(arcade, m);
 
 		// One second at 20 m/s, 30 degrees off the car's heading, all wheels down: 1 x 20 x 30 / 50 = 12 points.
-		OnWheels(m.Car);
 		m.Car.GetComponent<Rigidbody>().velocity = Quaternion.Euler(0, 30, 0) * m.Car.transform.forward * 20;
 		EngineHost.Run(60);
 		Assert.Equal("+12", m.UI.driftUI.driftScore.text);
@@ -192,7 +191,6 @@ public class ModeTests : GameTest
 		Assert.True(ball.whistle.isPlaying && !m.UI.waitingLabel.activeSelf);
 
 		// The hit charges for 20 s, then kicks the ball away from the own car within 10 m.
-		OnWheels(m.Car);
 		m.Car.transform.position = ball.transform.position - new Vector3(0, 0, 5);
 		EventDelegate.Execute(ball.hitBallButton.GetComponent<UIButton>().onClick);
 		Assert.Equal(Vector3.zero, ball.GetComponent<Rigidbody>().velocity);
@@ -354,13 +352,6 @@ public class ModeTests : GameTest
 	{
 		foreach (var p in m.Remotes) PhotonServer.DeliverRpc(view.GetComponent<PhotonView>(), p, "PlayerReady");
 		EngineHost.Step();
-	}
-
-	// All four wheels on the ground: the car drives (and is not taken for stuck and put back).
-	static void OnWheels(GameObject car)
-	{
-		var axles = car.GetComponent<Axles>();
-		foreach (var w in new[] { axles.frontAxle.leftWheel, axles.frontAxle.rightWheel, axles.rearAxle.leftWheel, axles.rearAxle.rightWheel }) w.onGroundDown = true;
 	}
 
 	// A remote player's SetNewOwner (crown or bomb), as their contact or their master side sends it.
