@@ -426,14 +426,18 @@ public class MapPropsTests : GameTest
 	[Fact]
 	public void SputnikGivesTheFirstCarSkin12AndKeepsItOnceThePurchaseGoesThrough()
 	{
+		// The skin is the title's, in the catalog the Garage's car shop seeds.
+		Scenes.Install();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Garage");
 		var m = MatchSetup.Enter(4);
 		var sputnik = Object.FindObjectOfType<SputnikCollider>();
 		var hit = new Collision(m.Lerp.colliders[0]);
+		PlayFabTitle.Outage = PlayFabErrorCode.ServiceUnavailable;
 		sputnik.SendMessage("OnCollisionEnter", hit);
 		EngineHost.Step();
 		Assert.Equal(12, m.Car.GetComponent<CarSkin>().selectedSkin);
 		Assert.False(ObscuredPrefs.GetBool("vaz2106skin12"));
-		PlayFabTitle.AddCatalogItem("2", "vaz2106skin12", "FR", 0);
+		PlayFabTitle.Outage = null;
 		sputnik.SendMessage("OnCollisionEnter", hit);
 		EngineHost.Step();
 		Assert.True(ObscuredPrefs.GetBool("vaz2106skin12"));
