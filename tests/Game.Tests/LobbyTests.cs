@@ -162,7 +162,7 @@ public class LobbyTests : GameTest
 		Assert.False(menu.buttons[2].isEnabled);
 		Tap(menu.buttons[5].gameObject);
 		Assert.False(menu.buttons[5].isEnabled);
-		Assert.Equal("Carnage", menu.roomMode.text);
+		Assert.Equal(("Carnage", "4"), (menu.roomMode.text, menu.roomPlayers.text));   // 4 to 6 players, the rooms its results pay for
 	}
 
 	[Fact]
