@@ -34,7 +34,6 @@ public class CarShopTests : GameTest
 		return shop;
 	}
 
-
 	static void Buy(CarSelect shop)
 	{
 		Tap(shop.buttons[1]);
@@ -178,7 +177,7 @@ public class CarShopTests : GameTest
 		PlayFabTitle.Ban(account.PlayFabId);
 		shop.plateInput[0].value = "A123BC";
 		shop.plateInput[1].value = "77";
-		EventDelegate.Execute(shop.plateButton.onClick);
+		Tap(shop.plateButton.gameObject);
 		Assert.False(shop.plateButton.isEnabled);
 		EngineHost.Run(1);
 		Assert.True(shop.plateButton.isEnabled);
@@ -241,7 +240,7 @@ public class CarShopTests : GameTest
 		Assert.True(shop.plateButton.isEnabled);
 		shop.plateInput[0].value = "A123BC";
 		shop.plateInput[1].value = "77";
-		EventDelegate.Execute(shop.plateButton.onClick);
+		Tap(shop.plateButton.gameObject);
 		EngineHost.Run(1);
 		Assert.Equal("A123BC", account.Plates["vaz2106skin0plate"]);
 		Assert.Equal("77", ObscuredPrefs.GetString("vaz2106skin0region"));

@@ -40,7 +40,7 @@ public class ClanTests : GameTest
 
 	void Click(string member)
 	{
-		EventDelegate.Execute(Rows.Single(r => r.name.text == member).remove.onClick);
+		Tap(Rows.Single(r => r.name.text == member).remove.gameObject);
 	}
 
 	// A tap on a button the screen shows, and the server's answer.

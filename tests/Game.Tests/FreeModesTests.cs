@@ -11,7 +11,6 @@ public class FreeModesTests : GameTest, System.IDisposable
 {
 	public void Dispose() => Assert.Empty(EngineHost.ScriptExceptions);
 
-
 	// ---- J36 carnage ----
 
 	[Fact]
@@ -213,7 +212,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		Assert.Equal(4, GameObject.FindGameObjectsWithTag("Temp").Length);
 
 		m.UI.chatInput.value = "hello";
-		EventDelegate.Execute(m.UI.sendButton.onClick);
+		Tap(m.UI.sendButton.gameObject);
 		Assert.Equal("", m.UI.chatInput.value);
 		Assert.Equal(new[] { "Player2: hi", "Player2: anyone?", "Me: hello" }, Rows(m.UI));
 		Tap(m.UI.chatPanel.transform.Find("Close").gameObject);
@@ -368,7 +367,7 @@ public class FreeModesTests : GameTest, System.IDisposable
 		var m = Carnage(out _);
 		var row = m.UI.playerList.playerLables[0];
 		Assert.Equal("Player2", row.name.text);
-		EventDelegate.Execute(row.name.GetComponent<UIButton>().onClick);
+		Tap(row.name.gameObject);
 		Assert.True(m.UI.friendAdd.activeSelf);
 		Assert.Equal("FriendAddNamePlayer2?", m.UI.friendAddName.text);
 		Assert.Equal(m.Remotes[0].UserId, m.UI.friendAdd.GetComponent<PlayerName>().playerID);

@@ -400,13 +400,13 @@ public class GarageMenuTests : GameTest
 		Assert.Equal("FriendFalse", other.status.text);
 		Assert.False(other.join.isEnabled);
 
-		EventDelegate.Execute(petya.join.onClick);
+		Tap(petya.join.gameObject);
 		Assert.True(menu.menuPassword.activeSelf);
 
-		EventDelegate.Execute(other.remove.onClick);
+		Tap(other.remove.gameObject);
 		Assert.True(pm.friendRemove.activeSelf);
 		Assert.Equal("FriendRemoveName?", pm.friendRemoveName.text);
-		EventDelegate.Execute(pm.friendRemoveButton.onClick);
+		Tap(pm.friendRemoveButton.gameObject);
 		EngineHost.Run(5);
 		Assert.Equal(new[] { online }, a.Friends);
 		Assert.False(pm.friendRemove.activeSelf);
@@ -551,7 +551,7 @@ public class GarageMenuTests : GameTest
 		Assert.True(pm.storeOffer.activeSelf);
 		Assert.Equal("599 PurchaseRub", offer.newPrice.text);
 
-		EventDelegate.Execute(offer.buy.onClick);
+		Tap(offer.buy.gameObject);
 		EngineHost.Run(5);
 		Assert.Contains(a.Inventory, i => i.ItemId == "offer3");
 		Assert.Equal("", a.OfferName);

@@ -26,7 +26,6 @@ public class IntroTests : GameTest
 		Assert.True(done());
 	}
 
-
 	static string Scene => SceneManager.GetActiveScene().name;
 
 	static TitleAccount Session => PlayFabTitle.Session;

@@ -44,7 +44,7 @@ public class LobbyTests : GameTest
 	void Join(string roomName)
 	{
 		var row = menu.gridRooms.GetComponentsInChildren<RoomName>().Single(r => r.roomName == roomName);
-		EventDelegate.Execute(row.GetComponent<UIButton>().onClick);
+		Tap(row.gameObject);
 		EngineHost.Run(2);
 	}
 

@@ -24,7 +24,6 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.ScriptExceptions.Clear();
 	}
 
-
 	static void ExitYes(UIObject ui)
 	{
 		Tap(ui.pointsMenu.exitBtn);

@@ -192,10 +192,10 @@ public class ModeTests : GameTest
 
 		// The hit charges for 20 s, then kicks the ball away from the own car within 10 m.
 		m.Car.transform.position = ball.transform.position - new Vector3(0, 0, 5);
-		EventDelegate.Execute(ball.hitBallButton.GetComponent<UIButton>().onClick);
+		Tap(ball.hitBallButton);
 		Assert.Equal(Vector3.zero, ball.GetComponent<Rigidbody>().velocity);
 		EngineHost.Run(60 * 20 + 1);
-		EventDelegate.Execute(ball.hitBallButton.GetComponent<UIButton>().onClick);
+		Tap(ball.hitBallButton);
 		Assert.Equal(new Vector3(0, 0, 1000), ball.GetComponent<Rigidbody>().velocity);
 		Assert.True(ball.ballHit.isPlaying);
 
