@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class GarageScene
 {
 	// The mode each of Menu.modeIcons selects (the icon SelectMode<n> highlights).
-	static readonly int[] IconModes = { 0, 3, 2, 4, 5, 6, 1, 7 };
+	public static readonly int[] IconModes = { 0, 3, 2, 4, 5, 6, 1, 7 };
 
 	static partial void BuildLobbyParts(Menu menu, PhotonMenu photonMenu)
 	{

@@ -106,10 +106,7 @@ namespace PlayFab
                             paid = Charge(s, Str(p, "VC"), PumpPrice(Str(p, "Type"), level + 1, Str(p, "VC")));
                             if (paid != null) s.Upgrades[key] = level + 1;
                         }
-                        var r = new Dictionary<string, object>();
-                        foreach (var u in s.Upgrades) r[u.Key] = u.Value;
-                        if (paid != null) r["vcresult"] = paid;
-                        return r;
+                        return Paid(s.Upgrades, paid);
                     }
                 case "Plates":
                     {
@@ -119,10 +116,7 @@ namespace PlayFab
                             s.Plates[Str(p, "SkinID") + "plate"] = Str(p, "Plate");
                             s.Plates[Str(p, "SkinID") + "region"] = Str(p, "Region");
                         }
-                        var r = new Dictionary<string, object>();
-                        foreach (var u in s.Plates) r[u.Key] = u.Value;
-                        if (paid != null) r["vcresult"] = paid;
-                        return r;
+                        return Paid(s.Plates, paid);
                     }
                 case "StatUpdate":
                 case "EndRace":
@@ -146,6 +140,15 @@ namespace PlayFab
             if (vc == null || !s.VirtualCurrency.TryGetValue(vc, out int balance) || balance < price) return null;
             s.VirtualCurrency[vc] = balance - price;
             return new Dictionary<string, object> { { "VirtualCurrency", vc }, { "Balance", balance - price } };
+        }
+
+        // The levels or plates, with "vcresult" after them when the call was paid.
+        static Dictionary<string, object> Paid<T>(Dictionary<string, T> values, object paid)
+        {
+            var r = new Dictionary<string, object>();
+            foreach (var v in values) r[v.Key] = v.Value;
+            if (paid != null) r["vcresult"] = paid;
+            return r;
         }
 
         // CarSelect.OpenPumpMenu's price of level cur of an upgrade type: roubles for RU, else gems.

@@ -36,7 +36,7 @@ public class LobbyTests : GameTest
 	}
 
 	// The mode tab of the room list (Menu.SelectMode<mode> on its icon).
-	void Tab(int mode) => Tap(menu.modeIcons[Array.IndexOf(new[] { 0, 3, 2, 4, 5, 6, 1, 7 }, mode)].gameObject);
+	void Tab(int mode) => Tap(menu.modeIcons[Array.IndexOf(GarageScene.IconModes, mode)].gameObject);
 
 	static string[] Texts(GameObject grid) =>
 		Enumerable.Range(0, grid.transform.childCount).Select(i => grid.transform.GetChild(i).GetComponent<UILabel>().text).ToArray();
