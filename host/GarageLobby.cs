@@ -30,15 +30,16 @@ public static partial class GarageScene
 		Wire.Button(Prefabs.Child(menu.menuNewServer, "Create"), menu, "CreateNewRoom");
 		Wire.Button(Prefabs.Child(menu.menuNewServer, "Close"), menu, "CloseNewServer");
 		Wire.Button(Prefabs.Child(menu.menuPassword, "Close"), menu, "ClosePasswordWindow");
-		// The waiting rooms' leave buttons (the plain room's shows while the room is not full) and football sides.
+		// The waiting rooms' leave buttons (the plain room's shows while the room is not full) and football sides;
+		// footballChooseSide is the prompt the code shows while nobody has a side.
 		menu.exitButton.transform.SetParent(menu.menuRoom.transform, false);
 		Wire.Button(menu.exitButton, menu, "LeaveRoom");
 		menu.exitButtonFootball.transform.SetParent(menu.menuRoomFootball.transform, false);
 		menu.exitButtonFootball.SetActive(true);
 		Wire.Button(menu.exitButtonFootball, menu, "LeaveRoom");
 		menu.footballChooseSide.transform.SetParent(menu.menuRoomFootball.transform, false);
-		Wire.Button(Prefabs.Child(menu.footballChooseSide, "Blue"), menu, "SelectTeamBlue");
-		Wire.Button(Prefabs.Child(menu.footballChooseSide, "Red"), menu, "SelectTeamRed");
+		Wire.Button(Prefabs.Child(menu.menuRoomFootball, "Blue"), menu, "SelectTeamBlue");
+		Wire.Button(Prefabs.Child(menu.menuRoomFootball, "Red"), menu, "SelectTeamRed");
 	}
 
 	static UIInput LobbyInput(GameObject panel, string name, MonoBehaviour target, string method)

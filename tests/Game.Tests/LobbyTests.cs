@@ -201,18 +201,25 @@ public class LobbyTests : GameTest
 	public void FootballTeamChoiceThenAFullRoomLocksTeamsAndLoadsTheMap()
 	{
 		OpenLobby();
-		OtherRoom("Ball", 6, 4);
+		// The room's first player already plays red: the prompt is hidden, the sides still take a pick and a switch.
+		PhotonServer.OpenRoom("Ball", 4, new Hashtable { { "map", 6 }, { "mode", 6 } },
+			playerProperties: new[] { new Hashtable { { "ping", 41 }, { PunTeams.TeamPlayerProp, (byte)PunTeams.Team.red } } });
 		Tab(6);
 		Join("Ball");
 		Assert.True(menu.menuRoomFootball.activeSelf);
-		Assert.True(menu.footballChooseSide.activeSelf);
-		Tap(menu.footballChooseSide, "Blue");
+		Assert.False(menu.footballChooseSide.activeSelf);
+		Tap(menu.menuRoomFootball, "Blue");
 		EngineHost.Run(2);
 		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());
 		Assert.Equal(new[] { "Me", "StartPlayerPingSmall 0" }, Texts(menu.gridPlayersFootballBlue));
-		Assert.False(menu.footballChooseSide.activeSelf);
-
+		Tap(menu.menuRoomFootball, "Red");
+		Assert.Equal(PunTeams.Team.blue, PhotonNetwork.player.GetTeam());   // not before the 1 s timer
 		EngineHost.Run(70);
+		Tap(menu.menuRoomFootball, "Red");
+		EngineHost.Run(2);
+		Assert.Equal(PunTeams.Team.red, PhotonNetwork.player.GetTeam());
+		Assert.Equal(new[] { "Player1", "StartPlayerPingSmall 41", "Me", "StartPlayerPingSmall 0" }, Texts(menu.gridPlayersFootballRed));
+
 		PhotonServer.AddPlayer("Third", null, new Hashtable { { "ping", 50 } });
 		EngineHost.Run(1);
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
