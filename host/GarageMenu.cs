@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// The Garage menu's own inspector values: the choose-name input submits to PhotonMenu.UpdateName, and each screen's
-// buttons, on the panel where the screen shows them, call the method the player presses.
+// The Garage menu's own inspector values: the choose-name input, on its panel, submits to PhotonMenu.UpdateName, and
+// each screen's buttons, on the panel where the screen shows them, call the method the player presses.
 public static partial class GarageScene
 {
 	// Menu.buttons by index, as UpdateNewServer and the settings' Update* methods enable them: the new-server panel's
@@ -11,6 +11,7 @@ public static partial class GarageScene
 
 	static partial void BuildMenuParts(Menu menu, PhotonMenu photonMenu, CarSelect carSelect)
 	{
+		photonMenu.chooseNameInput.transform.SetParent(photonMenu.chooseName.transform, false);
 		photonMenu.chooseNameInput.onSubmit.Add(new EventDelegate(photonMenu, "UpdateName"));
 		for (int i = 0; i < MenuButtons.Length; i++)
 		{
@@ -51,7 +52,9 @@ public static partial class GarageScene
 		menu.leaderboardArrowRight.SetActive(true);
 		Wire.Button(Prefabs.Child(menu.leaderboardMenu, "Close"), menu, "CloseProfileMenu");
 
-		// Choose name, then help: the control schemes by "upravlenie" (0 tilt, 1 arrows, 2 wheel).
+		// Choose name (a returning player renames from the main menu), then help: the control schemes by "upravlenie"
+		// (0 tilt, 1 arrows, 2 wheel).
+		Wire.Button(Prefabs.Child(menu.mainMenu, "Name"), photonMenu, "OpenChooseNameMenu");
 		Wire.Button(Prefabs.Child(photonMenu.chooseName, "OK"), photonMenu, "ChooseName");
 		for (int i = 0; i < 3; i++)
 		{

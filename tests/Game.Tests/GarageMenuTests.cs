@@ -317,8 +317,10 @@ public class GarageMenuTests : GameTest
 	{
 		var a = Account();
 		Garage();
-		pm.OpenChooseNameMenu();
-		Assert.True(pm.chooseName.activeSelf);
+		Assert.False(pm.chooseNameInput.gameObject.activeInHierarchy);
+		Tap(menu.mainMenu, "Name");
+		Assert.True(pm.chooseNameInput.gameObject.activeInHierarchy);
+		Assert.False(menu.mainMenu.activeSelf);
 		pm.chooseNameInput.value = "  Vasya [b]  Pupkin  ";
 		pm.chooseNameInput.Submit();
 		EngineHost.Run(2);
