@@ -879,6 +879,9 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 		{
 			PhotonNetwork.LeaveRoom();
 		}
+		if (PhotonNetwork.connected) {
+			PhotonNetwork.isMessageQueueRunning = false;
+		}
 		
 		// An interstitial shows on about 35% of exits when one is loaded and ads are not switched
 		// off. In that case the Garage loads from Update after the ad is shown.
@@ -888,9 +891,6 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 			Appodeal.show(Appodeal.INTERSTITIAL);
 		} 
 		else {
-			if (PhotonNetwork.connected) {
-				PhotonNetwork.isMessageQueueRunning = false;
-			}
 			SceneManager.LoadScene("Garage");
 		}
 	}

@@ -357,7 +357,12 @@ public class MatchCoreTests : GameTest, IDisposable
 		Assert.Contains("\"statvalue\":10", call.ParameterJson);
 		Assert.Equal((15, 10), ((int)ObscuredPrefs.GetInt("totaldistance"), (int)ObscuredPrefs.GetInt("monthdistance")));
 
-		// Back in the Garage, the world menu gets online again and lists the lobby's rooms.
+		WorldMenuListsAnotherRoom();
+	}
+
+	// Back in the Garage, the world menu gets online again and lists the lobby's rooms.
+	static void WorldMenuListsAnotherRoom()
+	{
 		PhotonServer.OpenRoom("Other", 10, new Hashtable { { "map", 4 }, { "mode", 4 } });
 		var menu = UnityEngine.Object.FindObjectOfType<Menu>();
 		Tap(menu.mainMenu, "World");
@@ -381,6 +386,7 @@ public class MatchCoreTests : GameTest, IDisposable
 	{
 		var m = MatchSetup.Enter(4);
 		SeedGarageOffer();
+		PhotonNetwork.autoJoinLobby = false;   // as the Garage's PhotonMenu left it
 		RollAlways(0.1);
 		ExitYes(m.UI);
 		Assert.Equal(AppodealAds.Unity.Api.Appodeal.INTERSTITIAL, Appodeal.Shown.Single().AdType);
@@ -388,6 +394,7 @@ public class MatchCoreTests : GameTest, IDisposable
 		EngineHost.Step();
 		Assert.Equal("Garage", SceneManager.GetActiveScene().name);
 		ForgetRoomlessFrameErrors();
+		WorldMenuListsAnotherRoom();
 
 		// Ads switched off: straight to the Garage.
 		EngineHost.Reset();
