@@ -56,6 +56,8 @@ public static partial class MatchScene
 		arcade.pointsToGo = mode == 0 ? 2 * Checkpoints.Length : Checkpoints.Length;
 		arcade.driftTimeToGo = 300;
 		arcade.driftTimePerPoint = 10;
+		// The waiting label is the button to watch the other cars once the own drift has ended (the code enables it).
+		Wire.Button(UIObject.instance.waitingLabel, UIObject.instance, "ChangeFollowCamera").enabled = false;
 
 		go.SetActive(true);
 	}

@@ -1,4 +1,5 @@
-// Stand-in for NGUI: a button; holds its event lists (a click is EventDelegate.Execute(onClick)) and its state.
+// Stand-in for NGUI: a button; holds its event lists (a click is EventDelegate.Execute(onClick)) and its state
+// (not enabled while the component is disabled).
 using System.Collections.Generic;
 
 public class UIButton : UIButtonColor
@@ -14,7 +15,7 @@ public class UIButton : UIButtonColor
 
     public bool isEnabled
     {
-        get { return mIsEnabled; }
+        get { return enabled && mIsEnabled; }
         set { mIsEnabled = value; }
     }
 }

@@ -60,6 +60,8 @@ public class ModeTests : GameTest
 		var arcade = GameArcadeManager.instance;
 		RemoteCars(m);
 		Ready(arcade, m);
+		var watchable = m.UI.waitingLabel.GetComponent<UIButton>();
+		Assert.False(watchable.isEnabled);
 
 		// One second at 20 m/s, 30 degrees off the car's heading, all wheels down: 1 x 20 x 30 / 50 = 12 points.
 		m.Car.GetComponent<Rigidbody>().velocity = Quaternion.Euler(0, 30, 0) * m.Car.transform.forward * 20;
@@ -79,6 +81,13 @@ public class ModeTests : GameTest
 		Touch(arcade, m.Lerp.trigger);
 		Assert.Equal(expected, PhotonNetwork.player.GetScore());
 		Assert.Equal("GameWaitingDrift", m.UI.waitingLabel.GetComponent<UILabel>().text);
+		// The own run has ended: the waiting label's button, disabled till now, watches the other cars in turn.
+		Assert.True(watchable.isEnabled);
+		int own = arcade.listCars.IndexOf(m.Lerp);
+		Tap(m.UI.waitingLabel);
+		Assert.Same(arcade.listCars[(own + 1) % 4].transform, CarCameras.instance.target);
+		Tap(m.UI.waitingLabel);
+		Assert.Same(arcade.listCars[(own + 2) % 4].transform, CarCameras.instance.target);
 
 		// The results wait for everyone's EndDriftRace; the best score is a remote player's.
 		for (int i = 0; i < 3; i++)
