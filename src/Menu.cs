@@ -1093,7 +1093,7 @@ public class Menu : MonoBehaviour {
     }
 
     public void ControlPlus() {
-        var r = ObscuredPrefs.GetInt("upravlenie");
+        var r = ObscuredPrefs.GetInt("upravlenie", 1);
         ObscuredPrefs.SetInt("upravlenie", ++r);
         GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder()
             .SetEventCategory("Settings")
@@ -1103,7 +1103,7 @@ public class Menu : MonoBehaviour {
     }
 
     public void ControlMinus() {
-        var r = ObscuredPrefs.GetInt("upravlenie");
+        var r = ObscuredPrefs.GetInt("upravlenie", 1);
         ObscuredPrefs.SetInt("upravlenie", --r);
         GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder()
             .SetEventCategory("Settings")
@@ -1383,6 +1383,7 @@ public class Menu : MonoBehaviour {
         Application.OpenURL("mailto:" + email + "?subject=" + subject + "&body=" + body);
     }
     void OnApplicationPause(bool pauseStatus) {
+        if (!pauseStatus) return;
         if (PhotonNetwork.inRoom) {
             menuRoom.SetActive(false);
             menuRoomFootball.SetActive(false);

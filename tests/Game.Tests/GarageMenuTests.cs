@@ -180,13 +180,17 @@ public class GarageMenuTests : GameTest
 	}
 
 	[Fact]
-	public void AntiAliasingOfAFreshInstallIsTheLevelTheMenuShows()
+	public void SettingsOfAFreshInstallChangeFromTheLevelsTheMenuShows()
 	{
 		Account();
 		Garage();
 		Tap(menu.scrolMenu[0], "Settings");
 		Assert.Equal("SettingsA1", menu.aa.text);
 		Assert.Equal(2, QualitySettings.antiAliasing);
+		Assert.Equal("SettingsCont1", menu.control.text);
+		Tap(menu.buttons[6].gameObject);
+		Assert.Equal(0, (int)ObscuredPrefs.GetInt("upravlenie"));
+		Assert.Equal("SettingsCont0", menu.control.text);
 	}
 
 	[Fact]

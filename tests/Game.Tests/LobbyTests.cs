@@ -188,6 +188,8 @@ public class LobbyTests : GameTest
 		Assert.False(menu.menuPassword.activeSelf);
 		Assert.Equal(new[] { "Player1", "41", "Me", "25" }, Texts(menu.gridPlayers));
 		Assert.Equal("StartWait2StartWaitPlayers", menu.inRoomWait.text);
+		menu.gameObject.SendMessage("OnApplicationPause", false);   // the app resumes: the player stays in the room
+		Assert.True(PhotonNetwork.inRoom && menu.menuRoom.activeSelf);
 		var other = PhotonServer.AddPlayer("Late", null, new Hashtable { { "ping", 70 } });
 		EngineHost.Run(2);
 		PhotonServer.RemovePlayer(other);
