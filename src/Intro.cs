@@ -280,6 +280,9 @@ public class Intro : MonoBehaviour
 	public void PlayfabLogin()
 	{
 		PlayFabSettings.TitleId = "YOUR_PLAYFAB_TITLE_ID";
+		#if UNITY_IOS
+			LoginWithGameCenter();
+		#else
 		if(Social.localUser.authenticated)
 		{
 			if(string.IsNullOrEmpty(SocialLogin.instance.AuthCode))
@@ -305,6 +308,7 @@ public class Intro : MonoBehaviour
 		{
 			LoginWithAndroidId();
 		}
+		#endif
 	}
 
 	void LoginWithGoogle()
