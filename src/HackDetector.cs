@@ -8,6 +8,7 @@ public class HackDetector: MonoBehaviour {
 		// object starts.
 		SpeedHackDetector.StartDetection (onSpeedHackDetected);
 		WallHackDetector.StartDetection (onWallHackDetected);
+		InjectionDetector.StartDetection (onInjectionHackDetected);
 	}
 	
 	void onSpeedHackDetected(){

@@ -24,4 +24,10 @@ namespace CodeStage.AntiCheat.Detectors
 
 		internal static void ResetStandIn() { callback = null; }
 	}
+
+	public static class InjectionDetector
+	{
+		// Nothing is injected into this process, so the callback is never called.
+		public static void StartDetection(Action detectionCallback) { }
+	}
 }
