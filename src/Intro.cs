@@ -511,6 +511,7 @@ public class Intro : MonoBehaviour
 
 	void GetPlayerData()
 	{
+		progressPlayer = 0;
 		List<string> stats = new List<string>{
 			"totalbombtime",
 			"totalcoins",
@@ -568,6 +569,8 @@ public class Intro : MonoBehaviour
 			ObscuredPrefs.SetInt("totalGoals", 0);
 			ObscuredPrefs.SetInt("totaldrift", 0);
 			ObscuredPrefs.SetInt("totalundefined", 0);
+			ObscuredPrefs.SetInt("totalturbo", 0);
+			ObscuredPrefs.SetInt("totalx2", 0);
 			foreach (var eachStat in pstatResult.Statistics)
 			{
 				ObscuredPrefs.SetInt(eachStat.StatisticName, eachStat.Value);
