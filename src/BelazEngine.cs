@@ -251,7 +251,8 @@ public class BelazEngine : Photon.MonoBehaviour
         }
         else
         {
-            // With no pedal pressed, all torques are cleared and the truck coasts.
+            // With no pedal pressed, all torques are cleared and the truck coasts unless the
+            // handbrake is held.
             rlWheelCollider.brakeTorque = 0;
             rrWheelCollider.brakeTorque = 0;
             rl2WheelCollider.brakeTorque = 0;
@@ -261,6 +262,15 @@ public class BelazEngine : Photon.MonoBehaviour
             rrWheelCollider.motorTorque = 0;
             rl2WheelCollider.motorTorque = 0;
             rr2WheelCollider.motorTorque = 0;
+        }
+
+        // The handbrake brakes the four driven wheels over whatever the pedals set.
+        if (handbrakeInput > 0)
+        {
+            rlWheelCollider.brakeTorque = brakeForce * handbrakeInput;
+            rrWheelCollider.brakeTorque = brakeForce * handbrakeInput;
+            rl2WheelCollider.brakeTorque = brakeForce * handbrakeInput;
+            rr2WheelCollider.brakeTorque = brakeForce * handbrakeInput;
         }
 
         // Only four visual wheels are aligned. The second rear colliders (rl2 and rr2) have no

@@ -244,6 +244,10 @@ public class MapPropsTests : GameTest
 		Assert.Equal(30000f, belaz.rlWheelCollider.motorTorque);
 		Assert.Equal(5f, belaz.flWheelCollider.steerAngle);
 		Assert.Equal(5f, belaz.frWheelCollider.steerAngle);
+		Input.SetKey(KeyCode.UpArrow, false);
+		Input.SetKey(KeyCode.Space, true);
+		EngineHost.Run(2);
+		Assert.Equal(15000f, belaz.rr2WheelCollider.brakeTorque);
 
 		var copy = RemoteCopy("Belaz", m.Remotes[0]).GetComponent<BelazEngine>();
 		EngineHost.Step();
