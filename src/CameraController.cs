@@ -92,7 +92,8 @@ public class CameraController : MonoBehaviour
     {
         foreach (Camera c in cameras)
         {
-            c.enabled = false;
+            if (c != null)
+                c.enabled = false;
         }
     }
 }
