@@ -663,6 +663,7 @@ public class BallView : Photon.MonoBehaviour
 
     void OnApplicationPause(bool pauseStatus)
     {
-        PhotonNetwork.Disconnect();
+        if (pauseStatus)
+            PhotonNetwork.Disconnect();
     }
 }

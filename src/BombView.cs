@@ -443,7 +443,8 @@ public class BombView : Photon.MonoBehaviour {
 
     void OnApplicationPause(bool pauseStatus)
     {
-        PhotonNetwork.Disconnect();
+        if (pauseStatus)
+            PhotonNetwork.Disconnect();
     }
 
     string NiceTime(float t)

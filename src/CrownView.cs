@@ -429,7 +429,8 @@ public class CrownView : Photon.MonoBehaviour
 
     void OnApplicationPause(bool pauseStatus)
     {
-        PhotonNetwork.Disconnect();
+        if (pauseStatus)
+            PhotonNetwork.Disconnect();
     }
 
     string NiceTime(float t)

@@ -327,7 +327,8 @@ public class KingView : Photon.MonoBehaviour {
 
 	//called when app loses focus and transitions into home
 	void OnApplicationPause(bool pauseStatus){
-		PhotonNetwork.Disconnect ();
+		if(pauseStatus)
+			PhotonNetwork.Disconnect ();
 	}
 	
 	private string NiceTime(float t){

@@ -255,6 +255,22 @@ public class ModeTests : GameTest
 		Assert.True(m.UI.disconnected.activeSelf);
 	}
 
+	// Unity sends OnApplicationPause(false) at start and on resume: only a pause leaves the match.
+	[Theory]
+	[InlineData(2)]
+	[InlineData(6)]
+	public void TheCrownAndFootballViewsLeaveTheMatchOnlyWhenTheAppPauses(int mode)
+	{
+		MatchSetup.Enter(mode, remotePlayers: 1);
+		var view = mode == 2 ? CrownView.instance.gameObject : BallView.instance.gameObject;
+		view.SendMessage("OnApplicationPause", false);
+		EngineHost.Step();
+		Assert.True(PhotonNetwork.connected && PhotonNetwork.inRoom);
+		view.SendMessage("OnApplicationPause", true);
+		EngineHost.Step();
+		Assert.False(PhotonNetwork.connected);
+	}
+
 	[Fact]
 	public void ThePlayerWhoBecomesMasterStartsTheCrownGameAndPlacesTheCrown()
 	{
