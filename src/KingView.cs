@@ -309,9 +309,9 @@ public class KingView : Photon.MonoBehaviour {
 
 					//Update currency
 					if(PlayFabClientAPI.IsClientLoggedIn()){
-						var request2 = new AddUserVirtualCurrencyRequest{VirtualCurrency = "RU", Amount = money};
-						PlayFabClientAPI.AddUserVirtualCurrency(request2, vcResult =>{
-							ObscuredPrefs.SetInt("rcount",vcResult.Balance);
+						var request2 = new ExecuteCloudScriptRequest{FunctionName = "EndRace", FunctionParameter = new {maxPlayers = PhotonNetwork.room.maxPlayers, place = i}};
+						PlayFabClientAPI.ExecuteCloudScript(request2, result =>{
+							ObscuredPrefs.SetInt("rcount",ObscuredPrefs.GetInt("rcount") + money);
 						}, error => {
 							Debug.Log(error.ErrorMessage);
 						});
