@@ -203,7 +203,7 @@ public class CrownView : Photon.MonoBehaviour
     [PunRPC]
     public void SetNewOwner(PhotonPlayer newOwner, double timestamp)
     {
-        LerpCar newCar = listCars.Find(x => x.photonView.owner == newOwner);
+        LerpCar newCar = Array.Find(FindObjectsOfType(typeof(LerpCar)) as LerpCar[], x => x.photonView.owner == newOwner);
         if (timestamp < lasttime)
             return;
 

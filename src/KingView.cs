@@ -180,7 +180,7 @@ public class KingView : Photon.MonoBehaviour {
 			return;
 		}
 		
-		LerpCar lc = listCars.Find(delegate(LerpCar x) {
+		LerpCar lc = System.Array.Find(FindObjectsOfType(typeof(LerpCar)) as LerpCar[], delegate(LerpCar x) {
 			return x.photonView.owner == newOwner;
 		});
 		

@@ -308,6 +308,21 @@ public class ModeTests : GameTest
 		Assert.Equal(crown.spawns.Select(s => s.position).OrderBy(p => p.x).ThenBy(p => p.z), used.OrderBy(p => p.x).ThenBy(p => p.z));
 	}
 
+	// A player's car and their taking of the crown arrive in one frame, before the car has started and joined the list.
+	[Fact]
+	public void TheCrownGoesToACarThatTookItBeforeItsFirstFrame()
+	{
+		var m = MatchSetup.Enter(2, remotePlayers: 1);
+		var crown = CrownView.instance;
+		var car = MatchSetup.RemoteCar(m.Remotes[0]);
+		Pass(crown, m.Remotes[0], m.Remotes[0]);
+		Assert.Same(car, crown.ownerCar);
+		Assert.True(car.myCrown.activeSelf);
+		EngineHost.Run(60);
+		Assert.Equal(1f, (float)car.timeWithCrown, 1);
+		Assert.Empty(EngineHost.ScriptExceptions);
+	}
+
 	[Fact]
 	public void TheBombOfAMasterWhoLeavesPassesToThePlayerLeft()
 	{
