@@ -12,6 +12,9 @@ public class ChangeOwner : Photon.MonoBehaviour {
 	bool allowToChange = true;
 
 	void Update () {
+		listCars.RemoveAll(car => car == null);
+		if(listCars.Count == 0)
+			return;
 		LerpCar myCar = listCars[0];
 
 		float dist = Vector3.Distance(myCar.transform.position, this.transform.position);
