@@ -220,7 +220,7 @@ public class BallView : Photon.MonoBehaviour
                 {
                     if (PhotonNetwork.GetPing() < 500) {
                         LerpCar clostestPlayer = listCars[0];
-                        float distanceFromClostestPlayer = Vector3.Distance(clostestPlayer.transform.position, transform.position);
+                        float distanceFromClostestPlayer = float.MaxValue;
                         float distanceFromPlayer;
                         foreach (LerpCar lerpCar in listCars)
                         {
