@@ -770,6 +770,6 @@ public class GameArcadeManager : Photon.MonoBehaviour
     }
     
     void OnApplicationPause (bool pauseStatus) {
-		PhotonNetwork.Disconnect ();
+		if (pauseStatus) PhotonNetwork.Disconnect ();
 	}
 }

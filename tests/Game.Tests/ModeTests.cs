@@ -272,6 +272,17 @@ public class ModeTests : GameTest
 	}
 
 	[Fact]
+	public void TheRaceLeavesTheRoomOnlyWhenTheAppPauses()
+	{
+		MatchSetup.Enter(0, remotePlayers: 1);
+		var arcade = GameArcadeManager.instance.gameObject;
+		arcade.SendMessage("OnApplicationPause", false);
+		Assert.True(PhotonNetwork.inRoom);
+		arcade.SendMessage("OnApplicationPause", true);
+		Assert.False(PhotonNetwork.connected);
+	}
+
+	[Fact]
 	public void ThePlayerWhoBecomesMasterStartsTheCrownGameAndPlacesTheCrown()
 	{
 		var m = MatchSetup.Enter(2, remotePlayers: 1, master: false);
