@@ -257,28 +257,18 @@ public class ModeTests : GameTest
 
 	// Unity sends OnApplicationPause(false) at start and on resume: only a pause leaves the match.
 	[Theory]
+	[InlineData(0)]
 	[InlineData(2)]
 	[InlineData(6)]
-	public void TheCrownAndFootballViewsLeaveTheMatchOnlyWhenTheAppPauses(int mode)
+	public void TheModeViewsLeaveTheMatchOnlyWhenTheAppPauses(int mode)
 	{
 		MatchSetup.Enter(mode, remotePlayers: 1);
-		var view = mode == 2 ? CrownView.instance.gameObject : BallView.instance.gameObject;
+		var view = mode == 0 ? GameArcadeManager.instance.gameObject : mode == 2 ? CrownView.instance.gameObject : BallView.instance.gameObject;
 		view.SendMessage("OnApplicationPause", false);
 		EngineHost.Step();
 		Assert.True(PhotonNetwork.connected && PhotonNetwork.inRoom);
 		view.SendMessage("OnApplicationPause", true);
 		EngineHost.Step();
-		Assert.False(PhotonNetwork.connected);
-	}
-
-	[Fact]
-	public void TheRaceLeavesTheRoomOnlyWhenTheAppPauses()
-	{
-		MatchSetup.Enter(0, remotePlayers: 1);
-		var arcade = GameArcadeManager.instance.gameObject;
-		arcade.SendMessage("OnApplicationPause", false);
-		Assert.True(PhotonNetwork.inRoom);
-		arcade.SendMessage("OnApplicationPause", true);
 		Assert.False(PhotonNetwork.connected);
 	}
 
