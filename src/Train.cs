@@ -71,7 +71,7 @@ public class Train : Photon.MonoBehaviour {
 		dif = nx - transform.position.x;
 
 		// A gap over 3 units snaps to the received x instead of steering.
-		if(dif > 3){
+		if(Mathf.Abs(dif) > 3){
 			transform.position = new Vector3(x, 100, -192);
 			dif = 0;
 		} 

@@ -355,6 +355,11 @@ public class MapPropsTests : GameTest
 		train.transform.position = new Vector3(501, 100, -192);
 		EngineHost.Step();
 		Assert.Equal(new Vector3(-450, 100, -192), train.transform.position);
+		// A master that has wrapped first leaves the train far ahead of it: that gap snaps too.
+		train.transform.position = new Vector3(499, 100, -192);
+		PhotonServer.DeliverRpc(train.photonView, master, "SetPosition", -449f);
+		EngineHost.Step();
+		Assert.Equal(new Vector3(-449, 100, -192), train.transform.position);
 	}
 
 	[Fact]
