@@ -66,7 +66,7 @@ public class Train : Photon.MonoBehaviour {
 		// Projects forward by latency. For example, x 100 with 0.1 s latency gives nx 102.
 		float nx = x + (velo * (float)latency);
 
-		if(x > 500) nx = x - 500;
+		if(nx > 500) nx = zeroPos.x + (nx - 500);
 
 		dif = nx - transform.position.x;
 
