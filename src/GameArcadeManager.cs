@@ -244,7 +244,7 @@ public class GameArcadeManager : Photon.MonoBehaviour
 	void FixedUpdate()
 	{
 		// Таймер
-		if (started)
+		if (started && PhotonNetwork.inRoom)
 		{
             myTimer = myTimer + Time.fixedDeltaTime;
 			if ((int)PhotonNetwork.room.customProperties["mode"] == 1 && myTimer >= driftTimeToGo)
