@@ -11,14 +11,14 @@ public class AspectRatioUI : MonoBehaviour
 
     public void SetAspectRatio()
     {
-        float num = (float)Screen.width;
-        float num2 = (float)Screen.height;
-        float num3 = num / num2;
-        if (num3 < 1.6f)
+        float width = Screen.width;
+        float height = Screen.height;
+        float aspect = width / height;
+        if (aspect < 1.6f)
         {
             // Below a 16:10 ratio the UI height grows to keep the width fixed. At 4:3 (1.333), 720
             // / 1.333 * 1.6 gives about 864.
-            base.GetComponent<UIRoot>().manualHeight = (int)((float)this.baseHeight / num3 * 1.6f);
+            base.GetComponent<UIRoot>().manualHeight = (int)(this.baseHeight / aspect * 1.6f);
         }
         else
         {

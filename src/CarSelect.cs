@@ -272,9 +272,9 @@ public class CarSelect : MonoBehaviour {
 		pumpPrice[0].GetComponent<UIButton>().isEnabled = true;
 		pumpPrice[1].GetComponent<UIButton>().isEnabled = true;
 		plateButton.isEnabled = true;
-		Dictionary<string, object> obj = new Dictionary<string, object>();
-		obj["error"] = (object)error.ErrorMessage;
-		PlayFab.ClientModels.WriteClientPlayerEventRequest req = new PlayFab.ClientModels.WriteClientPlayerEventRequest { EventName = "exception_car_select", Body = obj };
+		Dictionary<string, object> eventData = new Dictionary<string, object>();
+		eventData["error"] = error.ErrorMessage;
+		PlayFab.ClientModels.WriteClientPlayerEventRequest req = new PlayFab.ClientModels.WriteClientPlayerEventRequest { EventName = "exception_car_select", Body = eventData };
 		PlayFab.PlayFabClientAPI.WritePlayerEvent(req, (result) => { }, (er) => { Debug.Log(er.ErrorMessage); });
 		Debug.Log(error.ErrorMessage);
 	}
@@ -1409,12 +1409,11 @@ public class CarSelect : MonoBehaviour {
 		// Engine, brake and handle levels are wiped for skin indices 0 to 12 of every car before
 		// the server values are written. A level the server no longer reports therefore drops back
 		// to the default of 0. Other upgrade types are not wiped here.
-		string[] s = carObscured;
-		foreach (string u in s) {
+		foreach (string skinPrefix in carObscured) {
 			for (int i = 0; i <= 12; i++) {
-				ObscuredPrefs.DeleteKey(u + i + "engine");
-				ObscuredPrefs.DeleteKey(u + i + "brake");
-				ObscuredPrefs.DeleteKey(u + i + "handle");
+				ObscuredPrefs.DeleteKey(skinPrefix + i + "engine");
+				ObscuredPrefs.DeleteKey(skinPrefix + i + "brake");
+				ObscuredPrefs.DeleteKey(skinPrefix + i + "handle");
 			}
 		}
 		// Every key other than "vcresult" is taken as a prefs key name and stored as an int
@@ -1451,11 +1450,10 @@ public class CarSelect : MonoBehaviour {
 	void OnPlatesCallback (PlayFab.ClientModels.ExecuteCloudScriptResult result) {
 		plates_got = true;
 		SimpleJSON.JSONNode data = SimpleJSON.JSON.Parse(result.FunctionResult.ToString());
-		string[] s = carObscured;
-		foreach (string u in s) {
+		foreach (string skinPrefix in carObscured) {
 			for (int i = 0; i <= 12; i++) {
-				ObscuredPrefs.DeleteKey(u + i + "plate");
-				ObscuredPrefs.DeleteKey(u + i + "region");
+				ObscuredPrefs.DeleteKey(skinPrefix + i + "plate");
+				ObscuredPrefs.DeleteKey(skinPrefix + i + "region");
 			}
 		}
 		foreach (var k in data.Keys) {

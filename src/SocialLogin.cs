@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine;
 
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;

@@ -76,8 +76,8 @@ public class podpis : MonoBehaviour
         // the success callback of the PlayFab cloud script.
         if(!ObscuredPrefs.GetBool("podpiskaNew") && PlayFabClientAPI.IsClientLoggedIn())
         {
-            var request3 = new ExecuteCloudScriptRequest { FunctionName = "PodpiskaNewGet" };
-            PlayFabClientAPI.ExecuteCloudScript(request3, (result) =>
+            var request = new ExecuteCloudScriptRequest { FunctionName = "PodpiskaNewGet" };
+            PlayFabClientAPI.ExecuteCloudScript(request, (result) =>
             {
                 ObscuredPrefs.SetBool("podpiskaNew", true);
                 ObscuredPrefs.SetInt("rcount", ObscuredPrefs.GetInt("rcount") + 5000);
