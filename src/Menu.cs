@@ -422,12 +422,12 @@ public class Menu : MonoBehaviour {
             foreach (RoomInfo room in PhotonNetwork.GetRoomList()) {
                 if ((int) room.customProperties["mode"] == selectedMode) {
                     if (!ObscuredPrefs.GetBool("ShowFullRooms") && room.playerCount >= room.maxPlayers) continue;
-                    var item = (GameObject) NGUITools.AddChild(gridRooms, originalGridCell);
+                    var item = NGUITools.AddChild(gridRooms, originalGridCell);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     item.GetComponent<UILabel>().text = room.name;
 
-                    item = (GameObject) NGUITools.AddChild(gridRooms, originalGridCell);
+                    item = NGUITools.AddChild(gridRooms, originalGridCell);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     foreach (Mode mode in modes) {
@@ -439,12 +439,12 @@ public class Menu : MonoBehaviour {
                         }
                     }
 
-                    item = (GameObject) NGUITools.AddChild(gridRooms, originalGridCell);
+                    item = NGUITools.AddChild(gridRooms, originalGridCell);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     item.GetComponent<UILabel>().text = room.playerCount + "/" + room.maxPlayers;
 
-                    item = (GameObject) NGUITools.AddChild(gridRooms, originalGridCellButton);
+                    item = NGUITools.AddChild(gridRooms, originalGridCellButton);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     if (room.customProperties.ContainsKey("pass")) {
@@ -545,39 +545,39 @@ public class Menu : MonoBehaviour {
                 var blueCount = 0;
                 foreach (PhotonPlayer pl in PhotonNetwork.playerList) {
                     if (pl.GetTeam() == PunTeams.Team.none) {
-                        var item = (GameObject) NGUITools.AddChild(i < 6 ? gridPlayersFootballNone1 : gridPlayersFootballNone2, originalGridCell);
+                        var item = NGUITools.AddChild(i < 6 ? gridPlayersFootballNone1 : gridPlayersFootballNone2, originalGridCell);
                         item.name = "item" + (i++);
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = pl.name;
                         item.GetComponent<UILabel>().alignment = NGUIText.Alignment.Right;
                         item.GetComponent<UILabel>().fontSize = 28;
-                        item = (GameObject)NGUITools.AddChild(i < 6 ? gridPlayersFootballNone1 : gridPlayersFootballNone2, originalGridCell);
+                        item = NGUITools.AddChild(i < 6 ? gridPlayersFootballNone1 : gridPlayersFootballNone2, originalGridCell);
                         item.name = "item" + (i++);
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = Localization.Get("StartPlayerPingSmall") + " " + pl.customProperties["ping"];
                         item.GetComponent<UILabel>().alignment = NGUIText.Alignment.Left;
                         item.GetComponent<UILabel>().fontSize = 28;
                     } else if (pl.GetTeam() == PunTeams.Team.blue) {
-                        var item = (GameObject) NGUITools.AddChild(gridPlayersFootballBlue, originalGridCell);
+                        var item = NGUITools.AddChild(gridPlayersFootballBlue, originalGridCell);
                         item.name = "item" + (blueCount++);
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = pl.name;
                         item.GetComponent<UILabel>().alignment = NGUIText.Alignment.Left;
                         item.GetComponent<UILabel>().fontSize = 28;
-                        item = (GameObject)NGUITools.AddChild(gridPlayersFootballBlue, originalGridCell);
+                        item = NGUITools.AddChild(gridPlayersFootballBlue, originalGridCell);
                         item.name = "item";
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = Localization.Get("StartPlayerPingSmall") + " " + pl.customProperties["ping"];
                         item.GetComponent<UILabel>().alignment = NGUIText.Alignment.Left;
                         item.GetComponent<UILabel>().fontSize = 28;
                     } else if (pl.GetTeam() == PunTeams.Team.red) {
-                        var item = (GameObject) NGUITools.AddChild(gridPlayersFootballRed, originalGridCell);
+                        var item = NGUITools.AddChild(gridPlayersFootballRed, originalGridCell);
                         item.name = "item" + (redCount++);
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = pl.name;
                         item.GetComponent<UILabel>().alignment = NGUIText.Alignment.Left;
                         item.GetComponent<UILabel>().fontSize = 28;
-                        item = (GameObject)NGUITools.AddChild(gridPlayersFootballRed, originalGridCell);
+                        item = NGUITools.AddChild(gridPlayersFootballRed, originalGridCell);
                         item.name = "item";
                         item.tag = "Temp";
                         item.GetComponent<UILabel>().text = Localization.Get("StartPlayerPingSmall") + " " + pl.customProperties["ping"];
@@ -623,11 +623,11 @@ public class Menu : MonoBehaviour {
             if (PhotonNetwork.inRoom) {
                 var i = 0;
                 foreach (PhotonPlayer pl in PhotonNetwork.playerList) {
-                    var item = (GameObject)NGUITools.AddChild(gridPlayers, originalGridCell);
+                    var item = NGUITools.AddChild(gridPlayers, originalGridCell);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     item.GetComponent<UILabel>().text = pl.name;
-                    item = (GameObject)NGUITools.AddChild(gridPlayers, originalGridCell);
+                    item = NGUITools.AddChild(gridPlayers, originalGridCell);
                     item.name = "item" + (i++);
                     item.tag = "Temp";
                     item.GetComponent<UILabel>().text = pl.customProperties["ping"].ToString();
@@ -838,13 +838,13 @@ public class Menu : MonoBehaviour {
     }
 
     public void UnlinkAccount () {
-        var advReq = new LinkAndroidDeviceIDRequest {
+        var linkRequest = new LinkAndroidDeviceIDRequest {
             AndroidDeviceId = SystemInfo.deviceUniqueIdentifier,
             AndroidDevice = SystemInfo.deviceModel,
             OS = SystemInfo.operatingSystem,
             ForceLink = true
         };
-        PlayFabClientAPI.LinkAndroidDeviceID(advReq, linkresult => {
+        PlayFabClientAPI.LinkAndroidDeviceID(linkRequest, linkresult => {
             ObscuredPrefs.SetString ("udid", SystemInfo.deviceUniqueIdentifier);
             var request = new UnlinkGoogleAccountRequest { };
             PlayFabClientAPI.UnlinkGoogleAccount (request, unlinkresult => {
@@ -973,7 +973,7 @@ public class Menu : MonoBehaviour {
                 }
 
                 int i = 1;
-                var cl = false;
+                var ownClanListed = false;
                 foreach (SimpleJSON.JSONNode entry in clans.Childs) {
                     GameObject player = NGUITools.AddChild(gridLeaderboard, originalGridLeaderboard);
                     player.GetComponent<LeaderboardPlayer>().playerPlace.text = (i++).ToString();
@@ -981,7 +981,7 @@ public class Menu : MonoBehaviour {
                     player.GetComponent<LeaderboardPlayer>().playerScore.text = entry["score"].Value;
                     if (entry["id"].Value == ObscuredPrefs.GetString("clanId")) {
                         player.GetComponent<LeaderboardPlayer>().MyPlayer();
-                        cl = true;
+                        ownClanListed = true;
                     }
                 }
 
@@ -994,7 +994,7 @@ public class Menu : MonoBehaviour {
                         score = clan.totalscore;
                     }
 
-                    if (i > 1 && !cl) {
+                    if (i > 1 && !ownClanListed) {
                         var player = NGUITools.AddChild(gridLeaderboard, originalGridLeaderboard);
                         player.GetComponent<LeaderboardPlayer>().playerName.text = clan.clanId;
                         player.GetComponent<LeaderboardPlayer>().playerScore.text = score.ToString();
