@@ -504,15 +504,15 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
         {
             nameNA.SetActive(true);
             nameNA.GetComponent<Animation>().Play();
-            string pfid = ObscuredPrefs.GetString("playerName");
-            if (string.IsNullOrEmpty(pfid))
+            string pfName = ObscuredPrefs.GetString("playerName");
+            if (string.IsNullOrEmpty(pfName))
             {
-                pfid = ObscuredPrefs.GetString("PlayFabId");
+                pfName = ObscuredPrefs.GetString("PlayFabId");
             }
             // Formatting tags are removed before the name is put back into the input, so the
             // player edits plain text. A six-character colour tag survives, because the pattern
             // does not match it.
-            chooseNameInput.text = System.Text.RegularExpressions.Regex.Replace(pfid, @"(\[\w{1,5}\])|(\[\/\w{1}\])|(\[\w{7,}\])", string.Empty);
+            chooseNameInput.text = System.Text.RegularExpressions.Regex.Replace(pfName, @"(\[\w{1,5}\])|(\[\/\w{1}\])|(\[\w{7,}\])", string.Empty);
         }
     }
     #endregion
@@ -601,8 +601,8 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
             ObscuredPrefs.SetString("playerName", pfName);
         }, OnPlayfabError);
 
-        PlayFab.ClientModels.GetUserDataRequest request2 = new PlayFab.ClientModels.GetUserDataRequest();
-        PlayFab.PlayFabClientAPI.GetUserData(request2, (PlayFab.ClientModels.GetUserDataResult result) =>
+        PlayFab.ClientModels.GetUserDataRequest userDataRequest = new PlayFab.ClientModels.GetUserDataRequest();
+        PlayFab.PlayFabClientAPI.GetUserData(userDataRequest, (PlayFab.ClientModels.GetUserDataResult result) =>
         {
             if (result.Data.ContainsKey("podpiskaNew"))
             {
@@ -933,14 +933,14 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
                             // The join button is wired only when the friend's room appears in the
                             // local room list. That list also supplies the room's "pass" and
                             // "mode" properties.
-                            foreach (RoomInfo info2 in PhotonNetwork.GetRoomList())
+                            foreach (RoomInfo roomInfo in PhotonNetwork.GetRoomList())
                             {
-                                if (info2.name.Equals(item.Room))
+                                if (roomInfo.name.Equals(item.Room))
                                 {
                                     joinenabled = true;
                                     cell.GetComponent<FriendCell>().roomName.roomName = item.Room;
-                                    if (info2.customProperties.ContainsKey("pass")) cell.GetComponent<FriendCell>().roomName.roomPass = info2.customProperties["pass"].ToString();
-                                    if (info2.customProperties.ContainsKey("mode")) cell.GetComponent<FriendCell>().roomName.roomMode = (int)info2.customProperties["mode"];
+                                    if (roomInfo.customProperties.ContainsKey("pass")) cell.GetComponent<FriendCell>().roomName.roomPass = roomInfo.customProperties["pass"].ToString();
+                                    if (roomInfo.customProperties.ContainsKey("mode")) cell.GetComponent<FriendCell>().roomName.roomMode = (int)roomInfo.customProperties["mode"];
                                     EventDelegate joinDelegate = new EventDelegate(this.mn, "JoinRoom");
                                     EventDelegate.Parameter parParameter = new EventDelegate.Parameter(cell.GetComponent<FriendCell>().roomName, "room");
                                     joinDelegate.parameters.SetValue(parParameter, 0);
@@ -971,12 +971,12 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
         scrollFriends.gameObject.SetActive(false);
         friendRemove.SetActive(true);
         friendRemoveName.text = Localization.Get("FriendRemoveName") + player.playerName + "?";
-        EventDelegate buyDelegate = new EventDelegate(this, "FriendRemove");
+        EventDelegate removeDelegate = new EventDelegate(this, "FriendRemove");
         EventDelegate.Parameter parParameter = new EventDelegate.Parameter(player, "player");
-        buyDelegate.parameters.SetValue(parParameter, 0);
+        removeDelegate.parameters.SetValue(parParameter, 0);
 
         friendRemoveButton.onClick.Clear();
-        friendRemoveButton.onClick.Add(buyDelegate);
+        friendRemoveButton.onClick.Add(removeDelegate);
     }
 
     public void FriendRemove(PlayerName player)
@@ -1282,17 +1282,17 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
     {
         clanMember.SetActive(false);
         clanAdd.SetActive(true);
-        EventDelegate addDelegate1 = new EventDelegate(this, "CLAddSubmit");
-        EventDelegate.Parameter parParameter1 = new EventDelegate.Parameter(member, "member");
-        addDelegate1.parameters.SetValue(parParameter1, 0);
+        EventDelegate addDelegate = new EventDelegate(this, "CLAddSubmit");
+        EventDelegate.Parameter addParameter = new EventDelegate.Parameter(member, "member");
+        addDelegate.parameters.SetValue(addParameter, 0);
         clanAddButton.onClick.Clear();
-        clanAddButton.onClick.Add(addDelegate1);
+        clanAddButton.onClick.Add(addDelegate);
         // The discard button is wired to the kick submit, which also removes pending ids.
-        EventDelegate addDelegate = new EventDelegate(this, "CLKickSubmit");
-        EventDelegate.Parameter parParameter = new EventDelegate.Parameter(member, "member");
-        addDelegate.parameters.SetValue(parParameter, 0);
+        EventDelegate discardDelegate = new EventDelegate(this, "CLKickSubmit");
+        EventDelegate.Parameter discardParameter = new EventDelegate.Parameter(member, "member");
+        discardDelegate.parameters.SetValue(discardParameter, 0);
         clanDiscardButton.onClick.Clear();
-        clanDiscardButton.onClick.Add(addDelegate);
+        clanDiscardButton.onClick.Add(discardDelegate);
     }
 
     public void CLAddSubmit(MemberCell member)
@@ -1332,18 +1332,18 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
     {
         clanMember.SetActive(false);
         clanKick.SetActive(true);
-        EventDelegate addDelegate = new EventDelegate(this, "CLKickSubmit");
+        EventDelegate submitDelegate = new EventDelegate(this, "CLKickSubmit");
         EventDelegate.Parameter parParameter = new EventDelegate.Parameter(member, "member");
-        addDelegate.parameters.SetValue(parParameter, 0);
+        submitDelegate.parameters.SetValue(parParameter, 0);
         clanKickButton.onClick.Clear();
-        clanKickButton.onClick.Add(addDelegate);
+        clanKickButton.onClick.Add(submitDelegate);
 
-        addDelegate = new EventDelegate(this, "CLChangeSubmit");
+        submitDelegate = new EventDelegate(this, "CLChangeSubmit");
         // The same member parameter is reused for the change-admin button, so both buttons act on
         // one member.
-        addDelegate.parameters.SetValue(parParameter, 0);
+        submitDelegate.parameters.SetValue(parParameter, 0);
         clanChangeCLButton.onClick.Clear();
-        clanChangeCLButton.onClick.Add(addDelegate);
+        clanChangeCLButton.onClick.Add(submitDelegate);
     }
 
     public void CLKickSubmit(MemberCell member)
@@ -1500,38 +1500,38 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
                     // appends its own rows.
                     if (clanData.pending.Length <= 25)
                     {
-                        PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                        PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                         {
                             FunctionName = "GetMembersInfo",
                             FunctionParameter = new { clp = clanData.pending }
                         };
-                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, GetPendingInfoForAdmin, OnPlayfabError);
+                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, GetPendingInfoForAdmin, OnPlayfabError);
                     }
                     else
                     {
-                        List<string> clp1 = new List<string>();
+                        List<string> firstPending = new List<string>();
                         for (int i = 0; i < 25; i++)
                         {
-                            clp1.Add(clanData.pending[i]);
+                            firstPending.Add(clanData.pending[i]);
                         }
-                        PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                        PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                         {
                             FunctionName = "GetMembersInfo",
-                            FunctionParameter = new { clp = clp1.ToArray() }
+                            FunctionParameter = new { clp = firstPending.ToArray() }
                         };
-                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, GetPendingInfoForAdmin, OnPlayfabError);
+                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, GetPendingInfoForAdmin, OnPlayfabError);
                         if (clanData.pending.Length > 25)
                         {
-                            List<string> clp2 = new List<string>();
+                            List<string> otherPending = new List<string>();
                             for (int i = 25; i < clanData.pending.Length; i++)
                             {
-                                clp2.Add(clanData.pending[i]);
+                                otherPending.Add(clanData.pending[i]);
                             }
 
                             PlayFab.ClientModels.ExecuteCloudScriptRequest request2 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                             {
                                 FunctionName = "GetMembersInfo",
-                                FunctionParameter = new { clp = clp2.ToArray() }
+                                FunctionParameter = new { clp = otherPending.ToArray() }
                             };
                             PlayFab.PlayFabClientAPI.ExecuteCloudScript(request2, GetPendingInfoForAdmin, OnPlayfabError);
                         }
@@ -1542,45 +1542,45 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
                 {
                     if (clanData.members.Length <= 25)
                     {
-                        PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                        PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                         {
                             FunctionName = "GetMembersInfo",
                             FunctionParameter = new { clp = clanData.members }
                         };
-                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
+                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                         {
                             GetMembersInfoForAdmin(result, clanData.cl);
                         }, OnPlayfabError);
                     }
                     else
                     {
-                        List<string> cltemp1 = new List<string>();
+                        List<string> firstMembers = new List<string>();
                         for (int i = 0; i < 25; i++)
                         {
-                            cltemp1.Add(clanData.members[i]);
+                            firstMembers.Add(clanData.members[i]);
                         }
 
-                        PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                        PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                         {
                             FunctionName = "GetMembersInfo",
-                            FunctionParameter = new { clp = cltemp1.ToArray() }
+                            FunctionParameter = new { clp = firstMembers.ToArray() }
                         };
-                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
+                        PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                         {
                             GetMembersInfoForAdmin(result, clanData.cl);
                         }, OnPlayfabError);
                         if (clanData.members.Length > 25)
                         {
-                            List<string> cltemp2 = new List<string>();
+                            List<string> otherMembers = new List<string>();
                             for (int i = 25; i < clanData.members.Length; i++)
                             {
-                                cltemp2.Add(clanData.members[i]);
+                                otherMembers.Add(clanData.members[i]);
                             }
 
                             PlayFab.ClientModels.ExecuteCloudScriptRequest request2 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                             {
                                 FunctionName = "GetMembersInfo",
-                                FunctionParameter = new { clp = cltemp2.ToArray() }
+                                FunctionParameter = new { clp = otherMembers.ToArray() }
                             };
                             PlayFab.PlayFabClientAPI.ExecuteCloudScript(request2, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                             {
@@ -1597,45 +1597,45 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
 
                 if (clanData.members.Length <= 25)
                 {
-                    PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                    PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                     {
                         FunctionName = "GetMembersInfo",
                         FunctionParameter = new { clp = clanData.members }
                     };
-                    PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
+                    PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                     {
                         GetMembersInfoForMember(result, clanData.cl);
                     }, OnPlayfabError);
                 }
                 else
                 {
-                    List<string> cltemp1 = new List<string>();
+                    List<string> firstMembers = new List<string>();
                     for (int i = 0; i < 25; i++)
                     {
-                        cltemp1.Add(clanData.members[i]);
+                        firstMembers.Add(clanData.members[i]);
                     }
 
-                    PlayFab.ClientModels.ExecuteCloudScriptRequest request11 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
+                    PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                     {
                         FunctionName = "GetMembersInfo",
-                        FunctionParameter = new { clp = cltemp1.ToArray() }
+                        FunctionParameter = new { clp = firstMembers.ToArray() }
                     };
-                    PlayFab.PlayFabClientAPI.ExecuteCloudScript(request11, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
+                    PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                     {
                         GetMembersInfoForMember(result, clanData.cl);
                     }, OnPlayfabError);
                     if (clanData.members.Length > 25)
                     {
-                        List<string> cltemp2 = new List<string>();
+                        List<string> otherMembers = new List<string>();
                         for (int i = 25; i < clanData.members.Length; i++)
                         {
-                            cltemp2.Add(clanData.members[i]);
+                            otherMembers.Add(clanData.members[i]);
                         }
 
                         PlayFab.ClientModels.ExecuteCloudScriptRequest request2 = new PlayFab.ClientModels.ExecuteCloudScriptRequest()
                         {
                             FunctionName = "GetMembersInfo",
-                            FunctionParameter = new { clp = cltemp2.ToArray() }
+                            FunctionParameter = new { clp = otherMembers.ToArray() }
                         };
                         PlayFab.PlayFabClientAPI.ExecuteCloudScript(request2, (PlayFab.ClientModels.ExecuteCloudScriptResult result) =>
                         {
@@ -1649,8 +1649,8 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
 
     void GetPendingInfoForAdmin(PlayFab.ClientModels.ExecuteCloudScriptResult result)
     {
-        JSONNode request11JSON = JSON.Parse(result.FunctionResult.ToString());
-        foreach (JSONNode item in request11JSON["members"].Childs)
+        JSONNode response = JSON.Parse(result.FunctionResult.ToString());
+        foreach (JSONNode item in response["members"].Childs)
         {
             GameObject cell = NGUITools.AddChild(gridMembers, originalMemberCellAdmin);
             // Row name prefixes are "item0" for the admin, "item1" for members and "item2" for
@@ -1680,8 +1680,8 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
 
     void GetMembersInfoForAdmin(PlayFab.ClientModels.ExecuteCloudScriptResult result, string cl)
     {
-        JSONNode request11JSON = JSON.Parse(result.FunctionResult.ToString());
-        foreach (JSONNode item in request11JSON["members"].Childs)
+        JSONNode response = JSON.Parse(result.FunctionResult.ToString());
+        foreach (JSONNode item in response["members"].Childs)
         {
             GameObject cell = NGUITools.AddChild(gridMembers, originalMemberCellAdmin);
             cell.name = "item1" + item["TitleInfo"]["DisplayName"].Value;
@@ -1716,8 +1716,8 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
 
     void GetMembersInfoForMember(PlayFab.ClientModels.ExecuteCloudScriptResult result, string cl)
     {
-        JSONNode request11JSON = JSON.Parse(result.FunctionResult.ToString());
-        foreach (JSONNode item in request11JSON["members"].Childs)
+        JSONNode response = JSON.Parse(result.FunctionResult.ToString());
+        foreach (JSONNode item in response["members"].Childs)
         {
             GameObject cell = NGUITools.AddChild(gridMembers, originalMemberCell);
             cell.name = "item1" + item["TitleInfo"]["DisplayName"].Value;
