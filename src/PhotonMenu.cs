@@ -855,12 +855,12 @@ public class PhotonMenu : MonoBehaviour, IStoreListener
             PlayFab.PlayFabClientAPI.GetFriendsList(request, (PlayFab.ClientModels.GetFriendsListResult result) =>
             {
                 friendsResult = result.Friends;
-                List<string> getFriends = new List<string>();
+                List<string> friendIds = new List<string>();
                 foreach (PlayFab.ClientModels.FriendInfo friend in friendsResult)
                 {
-                    getFriends.Add(friend.FriendPlayFabId);
+                    friendIds.Add(friend.FriendPlayFabId);
                 }
-                friendsToFind = getFriends.ToArray();
+                friendsToFind = friendIds.ToArray();
                 FindFriends();
             }, OnPlayfabError);
         }
