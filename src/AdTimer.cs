@@ -19,13 +19,13 @@ public class AdTimer : MonoBehaviour
             this.binDate = ObscuredPrefs.GetLong("adBinary", 0L);
             // The saved DateTime binary marks the last ad. If no value is stored, the default 0
             // decodes to a time long past, so the cooldown is already over.
-            DateTime dateTime = DateTime.FromBinary(this.binDate).AddMinutes(59.99);
-            if (dateTime > DateTime.Now)
+            DateTime cooldownEnd = DateTime.FromBinary(this.binDate).AddMinutes(59.99);
+            if (cooldownEnd > DateTime.Now)
             {
-                TimeSpan timeSpan = dateTime.Subtract(DateTime.Now);
+                TimeSpan remaining = cooldownEnd.Subtract(DateTime.Now);
                 this.advert.SetActive(false);
                 // Minutes and seconds are not zero-padded, so five seconds appears as ":5".
-                base.GetComponent<UILabel>().text = Localization.Get("AdTimer") + timeSpan.Minutes + ":" + timeSpan.Seconds;
+                base.GetComponent<UILabel>().text = Localization.Get("AdTimer") + remaining.Minutes + ":" + remaining.Seconds;
             }
             else
             {
