@@ -40,9 +40,9 @@ public class CarnageView : Photon.MonoBehaviour
 	ObscuredBool started = false;
 	ObscuredBool died = false;
 	public ObscuredBool ended = false;
-	ObscuredInt hostPlayersReady = (ObscuredInt) 0;
-	ObscuredFloat blinkTime = (ObscuredFloat)0;
-	ObscuredFloat rocketCooldown = (ObscuredFloat)10;
+	ObscuredInt hostPlayersReady = 0;
+	ObscuredFloat blinkTime = 0;
+	ObscuredFloat rocketCooldown = 10;
 	bool rocketCooldownSoundPlayed;
 	int flamePeriod = 5;
 
@@ -140,46 +140,46 @@ public class CarnageView : Photon.MonoBehaviour
 	}
 
 	[PunRPC]
-	public void StartGame(int[] mine_s, int[] barrel_s, int flame_s, int saw_s, PhotonMessageInfo info)
+	public void StartGame(int[] mineIndexes, int[] barrelIndexes, int flameIndex, int sawIndex, PhotonMessageInfo info)
 	{
 		float lag = (float)(PhotonNetwork.time - info.timestamp);
 
 		started = true;
 		UIObject.instance.waitingLabel.SetActive(!started);
 
-		if(mine_s != null)
+		if(mineIndexes != null)
 		{
-			for(int i = 0; i < mine_s.Length && i < mines.Length; i++)
+			for(int i = 0; i < mineIndexes.Length && i < mines.Length; i++)
 			{
-				if(mine_s[i] < 0 || mine_s[i] >= mineSpawns.Length)
+				if(mineIndexes[i] < 0 || mineIndexes[i] >= mineSpawns.Length)
 				{
 					continue;
 				}
-				mines[i].transform.position = mineSpawns[mine_s[i]].position;
-				mines[i].transform.localRotation = mineSpawns[mine_s[i]].localRotation;
+				mines[i].transform.position = mineSpawns[mineIndexes[i]].position;
+				mines[i].transform.localRotation = mineSpawns[mineIndexes[i]].localRotation;
 			}
 		}
-		if(barrel_s != null)
+		if(barrelIndexes != null)
 		{
-			for(int j = 0; j < barrel_s.Length && j < barrels.Length; j++)
+			for(int j = 0; j < barrelIndexes.Length && j < barrels.Length; j++)
 			{
-				if(barrel_s[j] < 0 || barrel_s[j] >= barrelSpawns.Length)
+				if(barrelIndexes[j] < 0 || barrelIndexes[j] >= barrelSpawns.Length)
 				{
 					continue;
 				}
-				barrels[j].transform.position = barrelSpawns[barrel_s[j]].position;
-				barrels[j].transform.localRotation = barrelSpawns[barrel_s[j]].localRotation;
+				barrels[j].transform.position = barrelSpawns[barrelIndexes[j]].position;
+				barrels[j].transform.localRotation = barrelSpawns[barrelIndexes[j]].localRotation;
 			}
 		}
-		if(saw_s >= 0 && saw_s < sawSpawns.Length)
+		if(sawIndex >= 0 && sawIndex < sawSpawns.Length)
 		{
-			saw.transform.position = sawSpawns[saw_s].position;
-			saw.transform.localRotation = sawSpawns[saw_s].localRotation;
+			saw.transform.position = sawSpawns[sawIndex].position;
+			saw.transform.localRotation = sawSpawns[sawIndex].localRotation;
 		}
 		saw.GetComponent<Animation>()["Saw"].time = lag;
-		if(flame_s >= 0 && flame_s < flameSpawns.Length)
+		if(flameIndex >= 0 && flameIndex < flameSpawns.Length)
 		{
-			flame.transform.position = flameSpawns[flame_s].position;
+			flame.transform.position = flameSpawns[flameIndex].position;
 		}
 
 		if(lag > 0)
@@ -240,11 +240,11 @@ public class CarnageView : Photon.MonoBehaviour
 	public void UpdateListCars()
 	{
 		try {
-			var findObj = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
+			var cars = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
 			listCars = new List<LerpCar>();
-			foreach (var obj in findObj)
+			foreach (var car in cars)
 			{
-				listCars.Add(obj);
+				listCars.Add(car);
 			}
 			for(int i = listCars.Count; i < UIObject.instance.playerList.playerLables.Length; i++)
 			{
@@ -318,7 +318,7 @@ public class CarnageView : Photon.MonoBehaviour
 				rocketCooldown = 10;
 				rocketCooldownSoundPlayed = false;
 				UIObject.instance.rocketActive.SetActive(false);
-				killsForCarnage = (ObscuredInt)0;
+				killsForCarnage = 0;
 			}
 
 			if(blinkTime > 0)
@@ -532,7 +532,7 @@ public class CarnageView : Photon.MonoBehaviour
 					audio.Play();
 				}
 				item.SetGhost(true);
-				blinkTime = (ObscuredFloat)10;
+				blinkTime = 10;
 				item.currentPathObj = 100;				
 				item.minigun.GetComponent<Weapon>().MinigunReturn();
 				var exp = Instantiate(explosionParticle[ObscuredPrefs.GetInt("quality", 1)], item.transform.position, Quaternion.identity) as GameObject;

@@ -62,11 +62,11 @@ public class FreeplayView : Photon.MonoBehaviour
         else if ((int)PhotonNetwork.room.customProperties["mode"] == 5)
         {
             myTimer = 0f;
-            ObscuredInt num = ObscuredPrefs.GetInt("selectedCar");
-            ObscuredInt skin = ObscuredPrefs.GetInt("selectedSkin" + num);
+            ObscuredInt selectedCar = ObscuredPrefs.GetInt("selectedCar");
+            ObscuredInt skin = ObscuredPrefs.GetInt("selectedSkin" + selectedCar);
             GetComponent<AudioSource>().clip = policeSiren;
 
-            if (Menu.IsCop(num, skin))
+            if (Menu.IsCop(selectedCar, skin))
             {
                 isCop = true;
             }
@@ -98,8 +98,7 @@ public class FreeplayView : Photon.MonoBehaviour
                 foreach (GameObject go in map.GO)
                     go.SetActive(true);
 
-                Transform[] componentsInChildren3 = map.spawnGroup.GetComponentsInChildren<Transform>();
-                List<Transform> transformList = new List<Transform>((IEnumerable<Transform>)componentsInChildren3);
+                List<Transform> transformList = new List<Transform>(map.spawnGroup.GetComponentsInChildren<Transform>());
                 transformList.RemoveAt(0);
                 this.spawns = transformList.ToArray();
             }
@@ -125,7 +124,7 @@ public class FreeplayView : Photon.MonoBehaviour
 
             if ((int)PhotonNetwork.room.customProperties["mode"] == 4)
             {
-                if (PhotonNetwork.room.customProperties.ContainsKey("pass") & (int)PhotonNetwork.room.playerCount < 4)
+                if (PhotonNetwork.room.customProperties.ContainsKey("pass") & PhotonNetwork.room.playerCount < 4)
                     return;
 
                 myTimer += Time.deltaTime + (Time.deltaTime * (PhotonNetwork.room.playerCount - 1) / 6);
@@ -331,16 +330,15 @@ public class FreeplayView : Photon.MonoBehaviour
 
     void Spawn() // only master client
 	{
-        int num = old;
+        int index = old;
 
-        int num2 = spawns.Length;
-        while (num == old)
-            num = UnityEngine.Random.Range(0, num2);
+        while (index == old)
+            index = UnityEngine.Random.Range(0, spawns.Length);
 
-        old = num;
+        old = index;
         spawned = true;
 
-        photonView.RPC("SpawnNewCoin", PhotonTargets.All, num);
+        photonView.RPC("SpawnNewCoin", PhotonTargets.All, index);
     }
 
     [System.Serializable]
@@ -447,7 +445,7 @@ public class FreeplayView : Photon.MonoBehaviour
 	}
 	
 	[PunRPC]
-	public void SpawnNewCoin(int num)
+	public void SpawnNewCoin(int index)
 	{
         try
         {
@@ -462,9 +460,9 @@ public class FreeplayView : Photon.MonoBehaviour
                 jerrycan.SetActive(true);
                 jerrycanWaypoint.SetActive(true);
             }
-            old = num;
+            old = index;
             spawned = true;
-            transform.position = spawns[num].transform.position;
+            transform.position = spawns[index].transform.position;
         }
         catch (Exception e)
         {
@@ -553,8 +551,8 @@ public class FreeplayView : Photon.MonoBehaviour
 	public void UpdateListCars()
 	{
         listCars = new List<LerpCar>();
-        LerpCar[] ar = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
-        foreach (var car in ar)
+        LerpCar[] cars = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
+        foreach (var car in cars)
             listCars.Add(car);
     }
     
@@ -582,50 +580,50 @@ public class FreeplayView : Photon.MonoBehaviour
         }
         catch { }
 
-        GameObject[] array = GameObject.FindGameObjectsWithTag("Temp");
-        for (int i = 0; i < array.Length; i++)
-            NGUITools.Destroy(array[i]);
+        GameObject[] oldCells = GameObject.FindGameObjectsWithTag("Temp");
+        for (int i = 0; i < oldCells.Length; i++)
+            NGUITools.Destroy(oldCells[i]);
 
-        int num = 0;
+        int cellIndex = 0;
         foreach (var lerp in listCars)
         {
             if (lerp.photonView.owner == null)
                 continue;
 
             #region GridFrags
-            GameObject gameObject = NGUITools.AddChild(UIObject.instance.gridFrags, originalGridFragCell);
-            gameObject.name = "item" + num++;
-            gameObject.tag = "Temp";
-            gameObject.GetComponent<UILabel>().text = lerp.currentPathObj.ToString(); ;
+            GameObject cell = NGUITools.AddChild(UIObject.instance.gridFrags, originalGridFragCell);
+            cell.name = "item" + cellIndex++;
+            cell.tag = "Temp";
+            cell.GetComponent<UILabel>().text = lerp.currentPathObj.ToString();
 
             if((int)PhotonNetwork.room.customProperties["mode"] == 5)
             {
                 if (lerp.isCop)
-                    gameObject.GetComponent<UILabel>().color = Color.blue;
+                    cell.GetComponent<UILabel>().color = Color.blue;
                 else
-                    gameObject.GetComponent<UILabel>().color = Color.red;
+                    cell.GetComponent<UILabel>().color = Color.red;
                 
                 if (!lerp.isCop)
-                    gameObject.GetComponent<UILabel>().text += " / " + lerp.currentLap;
+                    cell.GetComponent<UILabel>().text += " / " + lerp.currentLap;
             }
             #endregion
             #region GridNames
-            gameObject = NGUITools.AddChild(UIObject.instance.gridFrags, originalGridNameCell);
-            gameObject.name = "item" + num++;
-            gameObject.tag = "Temp";
-            gameObject.GetComponent<UILabel>().text = (!string.IsNullOrEmpty(lerp.clan) ? 
+            cell = NGUITools.AddChild(UIObject.instance.gridFrags, originalGridNameCell);
+            cell.name = "item" + cellIndex++;
+            cell.tag = "Temp";
+            cell.GetComponent<UILabel>().text = (!string.IsNullOrEmpty(lerp.clan) ? 
                 "[b][[" + Clan.LevelToColor(lerp.clanLevel) + 
                 "]" + lerp.clan + 
                 "[ffffff]][/b]" : string.Empty) + 
                 lerp.photonView.owner.name;
 
-            gameObject.GetComponent<PlayerName>().playerID = lerp.photonView.owner.userId;
-            gameObject.GetComponent<PlayerName>().playerName = lerp.photonView.owner.name;
+            cell.GetComponent<PlayerName>().playerID = lerp.photonView.owner.userId;
+            cell.GetComponent<PlayerName>().playerName = lerp.photonView.owner.name;
 
             EventDelegate nextClick = new EventDelegate(CarSpawner.instance, "OpenFriendAdd");
-            EventDelegate.Parameter parameters = new EventDelegate.Parameter(gameObject.GetComponent<PlayerName>(), "player");
+            EventDelegate.Parameter parameters = new EventDelegate.Parameter(cell.GetComponent<PlayerName>(), "player");
             nextClick.parameters.SetValue(parameters, 0);
-            gameObject.GetComponent<UIButton>().onClick.Add(nextClick);
+            cell.GetComponent<UIButton>().onClick.Add(nextClick);
             #endregion
         }
 

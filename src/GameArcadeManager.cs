@@ -249,14 +249,14 @@ public class GameArcadeManager : Photon.MonoBehaviour
             myTimer = myTimer + Time.fixedDeltaTime;
 			if ((int)PhotonNetwork.room.customProperties["mode"] == 1 && myTimer >= driftTimeToGo)
 			{
-                int ptg;
+                int timeLimit;
 				if (pcount < pointsToGo)
 				{
-					ptg = driftTimeToGo + (pointsToGo - pcount - 1) * driftTimePerPoint;
+					timeLimit = driftTimeToGo + (pointsToGo - pcount - 1) * driftTimePerPoint;
 				}
 				else
 				{
-					ptg = driftTimeToGo;
+					timeLimit = driftTimeToGo;
 				}
 				if (!ended)
 				{
@@ -264,7 +264,7 @@ public class GameArcadeManager : Photon.MonoBehaviour
 				}
                 else if (ended)
 				{
-					UIObject.instance.waitingLabel.GetComponent<UILabel>().text = string.Format(Localization.Get("GameWaitingDrift"), Menu.NiceTime(ptg - (int)myTimer));
+					UIObject.instance.waitingLabel.GetComponent<UILabel>().text = string.Format(Localization.Get("GameWaitingDrift"), Menu.NiceTime(timeLimit - (int)myTimer));
 				    UIObject.instance.waitingLabel.GetComponent<UIButton>().enabled = true;
                 }
 			}
@@ -312,10 +312,10 @@ public class GameArcadeManager : Photon.MonoBehaviour
 
 	void Spawn()
 	{
-		int ptg = spawns.Length;
+		int spawnCount = spawns.Length;
 		int new_pos = old + 1;
 		
-		if (new_pos > ptg - 1) {
+		if (new_pos > spawnCount - 1) {
 			new_pos = 0;
 		}
 		old = new_pos;
@@ -329,10 +329,10 @@ public class GameArcadeManager : Photon.MonoBehaviour
 	{
 		try
 		{
-            LerpCar[] carPath = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
+            LerpCar[] cars = FindObjectsOfType(typeof(LerpCar)) as LerpCar[];
 			listCars = new List<LerpCar> ();
-			foreach (LerpCar path in carPath) {
-                listCars.Add(path);
+			foreach (LerpCar car in cars) {
+                listCars.Add(car);
             }
 		}
 		catch
@@ -458,19 +458,19 @@ public class GameArcadeManager : Photon.MonoBehaviour
 		}
 		else
 		{
-			int ptg;
+			int timeLimit;
 
 			if (pcount < pointsToGo)
 			{
-				ptg = driftTimeToGo + (pointsToGo - pcount - 1) * driftTimePerPoint;
+				timeLimit = driftTimeToGo + (pointsToGo - pcount - 1) * driftTimePerPoint;
 			}
 			else
 			{
-				ptg = driftTimeToGo;
+				timeLimit = driftTimeToGo;
 			}
-			UIObject.instance.waitingLabel.GetComponent<UILabel>().text = string.Format(Localization.Get("GameWaitingDrift"), Menu.NiceTime(ptg - (int)myTimer));
+			UIObject.instance.waitingLabel.GetComponent<UILabel>().text = string.Format(Localization.Get("GameWaitingDrift"), Menu.NiceTime(timeLimit - (int)myTimer));
 			UIObject.instance.waitingLabel.GetComponent<UIButton>().enabled = true;
-			if (myTimer >= ptg)
+			if (myTimer >= timeLimit)
 			{
 				Invoke("ShowDriftResults", 5);
 			}
