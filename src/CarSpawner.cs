@@ -382,32 +382,32 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 			} else {
 				speeding = false;
 			}
-			// randz is the tilt away from level: the pitch plus the roll, each folded into
+			// tilt is the angle away from level: the pitch plus the roll, each folded into
 			// -180..180 first. Bands above 25 degrees fill the stuck timer at different rates. For
 			// example, between 30 and 45 degrees it fills at one third of real time, so respTime 4
 			// takes 12 s. Below 10 degrees on the wheels the timer resets, and between 10 and 25
 			// it holds its value.
-			float randz = Mathf.Abs(xrot) + Mathf.Abs(zrot);
+			float tilt = Mathf.Abs(xrot) + Mathf.Abs(zrot);
 			
 			// Only the "over 60 degrees" band also needs low speed. A fast car that is rolling
 			// over falls to the 45 degree band and fills at 1/1.5 the rate.
-			if(randz > 60f && _cloneRigidbody.velocity.magnitude < 4f){
+			if(tilt > 60f && _cloneRigidbody.velocity.magnitude < 4f){
 				time += Time.deltaTime;
 			}
-			else if(randz > 45f){
+			else if(tilt > 45f){
 				time += Time.deltaTime / 1.5f;
 			}
-			else if(randz > 30f){
+			else if(tilt > 30f){
 				time += Time.deltaTime / 3;
 			}
-			else if(randz > 25f){
+			else if(tilt > 25f){
 				time += Time.deltaTime / 6;
 			}
 			else if(_cloneRigidbody.velocity.magnitude < 1f && !allwheelsdown){
 				time += Time.deltaTime;
 			}
 			
-			else if(randz < 10f){
+			else if(tilt < 10f){
 				time = 0;
 			}
 			if(time > respTime){
@@ -498,14 +498,14 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 		CarCameras.instance.GetComponent<Transform>().rotation = cam.rotation;
 	}
 
-	public void ChangeCamera2(int cc){
+	public void ChangeCamera2(int cameraIndex){
 		if(!clone){
 			return;
 		}
-		if(cc >= 0){
+		if(cameraIndex >= 0){
 			// This sets camPos one below the requested camera, because ChangeCamera increments it
 			// first. A request for camera 0 becomes -1, which then steps to 0.
-			camPos = cc = cc - 1;
+			camPos = cameraIndex - 1;
 		}
 		ChangeCamera();
 	}
@@ -595,12 +595,12 @@ public class CarSpawner : MonoBehaviour, IInterstitialAdListener {
 		if(!clone){
 			return;
 		}
-		bool bb = !clone.GetComponent<MobileArrowCarController>().TCS;
-		clone.GetComponent<MobileArrowCarController>().TCS = bb;
-		clone.GetComponent<MobileCarController>().TCS = bb;
-		clone.GetComponent<WheelCarController>().TCS = bb;
-		UIObject.instance.pointsMenu.tcsBtn.GetComponent<UIButton>().normalSprite = bb ? "TCSOn" : "TCSOff";
-		UIObject.instance.pointsMenu.tcsBtn.GetComponent<UISprite>().spriteName = bb ? "TCSOn" : "TCSOff";
+		bool tcsOn = !clone.GetComponent<MobileArrowCarController>().TCS;
+		clone.GetComponent<MobileArrowCarController>().TCS = tcsOn;
+		clone.GetComponent<MobileCarController>().TCS = tcsOn;
+		clone.GetComponent<WheelCarController>().TCS = tcsOn;
+		UIObject.instance.pointsMenu.tcsBtn.GetComponent<UIButton>().normalSprite = tcsOn ? "TCSOn" : "TCSOff";
+		UIObject.instance.pointsMenu.tcsBtn.GetComponent<UISprite>().spriteName = tcsOn ? "TCSOn" : "TCSOff";
 	}
 
 	public void ThrowSpikes(){
