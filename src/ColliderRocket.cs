@@ -17,10 +17,10 @@ public class ColliderRocket : MonoBehaviour {
 	}
 
 	public void Boom(){
-		GameObject obj = new GameObject ("rocketExplosion");
-		obj.transform.position = transform.position;
-		AudioSource source = obj.AddComponent<AudioSource> ();
-		AutoDestroy d = obj.AddComponent<AutoDestroy> ();
+		GameObject explosion = new GameObject ("rocketExplosion");
+		explosion.transform.position = transform.position;
+		AudioSource source = explosion.AddComponent<AudioSource> ();
+		explosion.AddComponent<AutoDestroy> ();
 		source.spatialBlend = 1;
 		source.minDistance = 5;
 		source.maxDistance = 100;
@@ -28,8 +28,8 @@ public class ColliderRocket : MonoBehaviour {
 		source.Play ();
 		// The saved quality setting indexes the particle array, so it must stay within that
 		// array's bounds. The default is 1.
-		GameObject o = Instantiate (CarnageView.instance.normalExplosionParticle [(int)CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("quality", 1)], transform.position, Quaternion.identity);
-		AutoDestroy dest = o.AddComponent<AutoDestroy> ();
+		GameObject particle = Instantiate (CarnageView.instance.normalExplosionParticle [CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("quality", 1)], transform.position, Quaternion.identity);
+		particle.AddComponent<AutoDestroy> ();
 		// Each client damages only its own car. Example: at distance 2.3, ceil(8 - 2.3) = 6, so
 		// the car loses 18 HP and the shooter gets 18 points.
 		float distance = (transform.position - CarSpawner.instance.clone.transform.position).magnitude;
@@ -47,10 +47,10 @@ public class ColliderRocket : MonoBehaviour {
 		// Only the shooter's client destroys mines and barrels in range, so each DestroyDamager
 		// RPC is sent once.
 		if (weapon.owner.IsLocal) {
-			foreach (GameObject obj1 in CarnageView.instance.mines) {
-				if (obj1 != null) {
-					if ((obj1.transform.position - transform.position).magnitude <= radius)
-						CarnageView.instance.photonView.RPC ("DestroyDamager", PhotonTargets.All, obj1.GetComponent<Damager> ().damagerId);
+			foreach (GameObject mine in CarnageView.instance.mines) {
+				if (mine != null) {
+					if ((mine.transform.position - transform.position).magnitude <= radius)
+						CarnageView.instance.photonView.RPC ("DestroyDamager", PhotonTargets.All, mine.GetComponent<Damager> ().damagerId);
 				}
 			}
 			foreach (GameObject barrel in CarnageView.instance.barrels) {

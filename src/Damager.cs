@@ -13,77 +13,77 @@ public class Damager : MonoBehaviour
 
   private void OnTriggerStay(Collider other)
   {
-    if (this.damagerType != Damager.DamagerType.flame || !(other.tag == "carBody") || !(bool) ((UnityEngine.Object) other.GetComponentInParent<PhotonView>()) || !other.GetComponentInParent<PhotonView>().isMine)
+    if (damagerType != DamagerType.flame || !(other.tag == "carBody") || !other.GetComponentInParent<PhotonView>() || !other.GetComponentInParent<PhotonView>().isMine)
       return;
     other.GetComponentInParent<LerpCar>().photonView.RPC("FlameCar", PhotonTargets.All);
   }
 
   private void OnTriggerEnter(Collider other)
   {
-    if (this.damagerType != Damager.DamagerType.mine || !(other.tag == "carBody") || !(bool) ((UnityEngine.Object) other.GetComponentInParent<PhotonView>()) || !other.GetComponentInParent<PhotonView>().isMine)
+    if (damagerType != DamagerType.mine || !(other.tag == "carBody") || !other.GetComponentInParent<PhotonView>() || !other.GetComponentInParent<PhotonView>().isMine)
       return;
-    CarnageView.instance.photonView.RPC("DestroyDamager", PhotonTargets.All, (object) this.damagerId);
+    CarnageView.instance.photonView.RPC("DestroyDamager", PhotonTargets.All, damagerId);
   }
 
   private void OnCollisionEnter(Collision collision)
   {
-    if (this.damagerType == Damager.DamagerType.barrel && collision.collider.tag == "Car" && (bool) ((UnityEngine.Object) collision.gameObject.GetComponentInParent<PhotonView>()) && collision.gameObject.GetComponentInParent<PhotonView>().isMine)
-      CarnageView.instance.photonView.RPC("DestroyDamager", PhotonTargets.All, (object) this.damagerId);
-    if (this.damagerType != Damager.DamagerType.saw || !(collision.collider.tag == "Car") || !(bool) ((UnityEngine.Object) collision.gameObject.GetComponentInParent<PhotonView>()) || !collision.gameObject.GetComponentInParent<PhotonView>().isMine)
+    if (damagerType == DamagerType.barrel && collision.collider.tag == "Car" && collision.gameObject.GetComponentInParent<PhotonView>() && collision.gameObject.GetComponentInParent<PhotonView>().isMine)
+      CarnageView.instance.photonView.RPC("DestroyDamager", PhotonTargets.All, damagerId);
+    if (damagerType != DamagerType.saw || !(collision.collider.tag == "Car") || !collision.gameObject.GetComponentInParent<PhotonView>() || !collision.gameObject.GetComponentInParent<PhotonView>().isMine)
       return;
     collision.collider.GetComponentInParent<LerpCar>().UpdateHP(-8);
-    CarnageView.instance.lastDamage = (PhotonPlayer) null;
+    CarnageView.instance.lastDamage = null;
   }
 
   public void Explode(PhotonPlayer player)
   {
-    this.playerDestroyed = player;
-    if (this.damagerType == Damager.DamagerType.mine)
+    playerDestroyed = player;
+    if (damagerType == DamagerType.mine)
     {
-      GameObject gameObject = new GameObject("detection");
-      gameObject.transform.position = this.transform.position;
-      AudioSource audioSource = gameObject.AddComponent<AudioSource>();
-      gameObject.AddComponent<AutoDestroy>();
+      GameObject detection = new GameObject("detection");
+      detection.transform.position = transform.position;
+      AudioSource audioSource = detection.AddComponent<AudioSource>();
+      detection.AddComponent<AutoDestroy>();
       audioSource.spatialBlend = 1f;
       audioSource.minDistance = 5f;
       audioSource.maxDistance = 100f;
       audioSource.clip = CarnageView.instance.detectionSound;
       audioSource.Play();
-      this.Invoke("DoIt", 0.2f);
+      Invoke("DoIt", 0.2f);
     }
     else
-      this.DoIt();
+      DoIt();
   }
 
   private void DoIt()
   {
-    float magnitude = (this.transform.position - CarSpawner.instance.clone.transform.position).magnitude;
-    if ((double) magnitude <= (double) this.radius)
+    float distance = (transform.position - CarSpawner.instance.clone.transform.position).magnitude;
+    if (distance <= radius)
     {
-      int num = Mathf.CeilToInt((float) ((double) this.radius - (double) magnitude));
-      CarSpawner.instance.clone.GetComponent<LerpCar>().UpdateHP(-num * this.damageMultiplier);
-      if ((object) this.playerDestroyed != (object) PhotonNetwork.player)
+      int damage = Mathf.CeilToInt(radius - distance);
+      CarSpawner.instance.clone.GetComponent<LerpCar>().UpdateHP(-damage * damageMultiplier);
+      if (playerDestroyed != PhotonNetwork.player)
       {
-        CarnageView.instance.lastDamage = this.playerDestroyed;
-        CarnageView.instance.photonView.RPC("AddPoints", this.playerDestroyed, (object) (num * this.damageMultiplier));
+        CarnageView.instance.lastDamage = playerDestroyed;
+        CarnageView.instance.photonView.RPC("AddPoints", playerDestroyed, damage * damageMultiplier);
       }
       else
-        CarnageView.instance.lastDamage = (PhotonPlayer) null;
+        CarnageView.instance.lastDamage = null;
       if (CarSpawner.instance.clone.GetComponent<LerpCar>().currentPathObj > 0)
-        CarSpawner.instance.clone.GetComponent<Rigidbody>().AddExplosionForce(this.force, this.transform.position, this.radius);
+        CarSpawner.instance.clone.GetComponent<Rigidbody>().AddExplosionForce(force, transform.position, radius);
     }
-    GameObject gameObject = new GameObject("explosion");
-    gameObject.transform.position = this.transform.position;
-    AudioSource audioSource = gameObject.AddComponent<AudioSource>();
-    gameObject.AddComponent<AutoDestroy>();
+    GameObject explosion = new GameObject("explosion");
+    explosion.transform.position = transform.position;
+    AudioSource audioSource = explosion.AddComponent<AudioSource>();
+    explosion.AddComponent<AutoDestroy>();
     audioSource.spatialBlend = 1f;
     audioSource.minDistance = 5f;
     audioSource.maxDistance = 100f;
     audioSource.clip = CarnageView.instance.explosionSound;
     audioSource.Play();
-    GameObject original = this.damagerType != Damager.DamagerType.barrel ? CarnageView.instance.mineExplosionParticle : CarnageView.instance.normalExplosionParticle[(int) ObscuredPrefs.GetInt("quality", 1)];
-    UnityEngine.Object.Instantiate<GameObject>(original, this.transform.position, Quaternion.identity).AddComponent<AutoDestroy>();
-    UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+    GameObject particle = damagerType != DamagerType.barrel ? CarnageView.instance.mineExplosionParticle : CarnageView.instance.normalExplosionParticle[ObscuredPrefs.GetInt("quality", 1)];
+    Instantiate(particle, transform.position, Quaternion.identity).AddComponent<AutoDestroy>();
+    Destroy(gameObject);
   }
 
   public enum DamagerType

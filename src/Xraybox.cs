@@ -85,8 +85,7 @@ public class Xraybox : Photon.MonoBehaviour
         if (pos.x == pos.x && rot.x == rot.x)
         {
             transform.position = pos;
-            Quaternion localRotation = Quaternion.Euler(rot);
-            transform.localRotation = localRotation;
+            transform.localRotation = Quaternion.Euler(rot);
            
         }
 

@@ -32,32 +32,27 @@ public class Xraysystem : Photon.MonoBehaviour
     /// </summary>
     private void Start()
     {
-        base.photonView.RPC("AskForQuest", PhotonTargets.MasterClient, new object[0]);
+        photonView.RPC("AskForQuest", PhotonTargets.MasterClient);
     }
 
     private void Update()
     {
-        if (!this.trackVisible)
+        if (!trackVisible)
         {
-            int num = 0;
-            Xraypoint[] xraypoints = this.xraypoints;
-            int i = 0;
-            int length = xraypoints.Length;
-            while (i < length)
+            int litPoints = 0;
+            foreach (Xraypoint xraypoint in xraypoints)
             {
-                Xraypoint xraypoint = xraypoints[i];
                 if (xraypoint.isOn)
                 {
-                    num++;
+                    litPoints++;
                 }
-                i++;
             }
             // Only the master broadcasts, so the reveal is sent once per frame at most and stops
             // once CallShowTrack sets trackVisible. Exactly three lit points are needed; a count
             // of four would never trigger.
-            if (num == 3 && PhotonNetwork.isMasterClient)
+            if (litPoints == 3 && PhotonNetwork.isMasterClient)
             {
-                base.photonView.RPC("CallShowTrack", PhotonTargets.All, new object[0]);
+                photonView.RPC("CallShowTrack", PhotonTargets.All);
                 GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Quest").SetEventAction("Pit").SetEventLabel("ShowTrack"));
             }
         }
@@ -68,15 +63,15 @@ public class Xraysystem : Photon.MonoBehaviour
     {
         if (this.telejkaDestroyed)
         {
-            base.photonView.RPC("CallDestroyTelejka", info.sender, new object[0]);
+            photonView.RPC("CallDestroyTelejka", info.sender);
         }
         if (this.trackVisible)
         {
-            base.photonView.RPC("CallShowTrack", info.sender, new object[0]);
+            photonView.RPC("CallShowTrack", info.sender);
         }
         if (this.belazSpawned)
         {
-            base.photonView.RPC("CallBelazSpawned", info.sender, new object[0]);
+            photonView.RPC("CallBelazSpawned", info.sender);
         }
     }
 
@@ -86,10 +81,8 @@ public class Xraysystem : Photon.MonoBehaviour
         Xraysystem.instance.gates.SetActive(false);
         this.telejkaDestroyed = true;
         UnityEngine.Object.Destroy(this.telejka);
-        Xraybox[] array = this.xrayboxes;
-        for (int i = 0; i < array.Length; i++)
+        foreach (Xraybox xraybox in xrayboxes)
         {
-            Xraybox xraybox = array[i];
             xraybox.StartInvoke();
         }
     }
@@ -115,14 +108,14 @@ public class Xraysystem : Photon.MonoBehaviour
 
     public void SpawnBelaz()
     {
-        GameObject gameObject = PhotonNetwork.Instantiate("Belaz", this.belazSpawn.position, this.belazSpawn.rotation, 0);
-        CarCameras.instance.target = gameObject.transform;
+        GameObject belaz = PhotonNetwork.Instantiate("Belaz", belazSpawn.position, belazSpawn.rotation, 0);
+        CarCameras.instance.target = belaz.transform;
         CarCameras.instance.distance = 15f;
         CarCameras.instance.height = 7f;
         CarCameras.instance.pitchAngle = -6f;
-        CarSpawner.instance.clone = gameObject;
-        CarSpawner.instance._cloneMass = gameObject.GetComponent<Rigidbody>().mass;
-        base.photonView.RPC("CallBelazSpawned", PhotonTargets.All, new object[0]);
+        CarSpawner.instance.clone = belaz;
+        CarSpawner.instance._cloneMass = belaz.GetComponent<Rigidbody>().mass;
+        photonView.RPC("CallBelazSpawned", PhotonTargets.All);
         GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Quest").SetEventAction("Pit").SetEventLabel("SpawnBelaz"));
     }
 }
