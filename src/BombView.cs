@@ -223,15 +223,15 @@ public class BombView : Photon.MonoBehaviour {
             debug3 = "New owner: " + newOwner.name;
             if (ended)
                 return;
-            LerpCar nO = null;
+            LerpCar newCar = null;
             foreach (LerpCar lc in listCars)
             {
                 if (lc != null && lc.photonView != null && lc.photonView.owner == newOwner)
                 {
-                    nO = lc;
+                    newCar = lc;
                 }
             }
-            if (nO == null)
+            if (newCar == null)
             {
                 debug4 = "Car not found";
                 return;
@@ -247,7 +247,7 @@ public class BombView : Photon.MonoBehaviour {
             }
             lasttime = timestamp;
             bombOwner = newOwner;
-            ownerCar = nO;
+            ownerCar = newCar;
             ownerCar.myBomb.SetActive(true);
             if (newOwner == PhotonNetwork.player)
             {
@@ -411,16 +411,16 @@ public class BombView : Photon.MonoBehaviour {
 
                     if (PlayFabClientAPI.IsClientLoggedIn())
                     {
-                        Dictionary<string, object> Body_ = new Dictionary<string, object>();
+                        Dictionary<string, object> body = new Dictionary<string, object>();
                         for (int i = 0; i < listCars.Count; i++)
                         {
-                            Body_[listCars[i].GetComponent<PhotonView>().owner.name] = SceneManager.GetActiveScene().name + NiceTime(Mathf.Round(listCars[i].timeWithCrown));
+                            body[listCars[i].GetComponent<PhotonView>().owner.name] = SceneManager.GetActiveScene().name + NiceTime(Mathf.Round(listCars[i].timeWithCrown));
                         }
 
                         WriteClientPlayerEventRequest request = new WriteClientPlayerEventRequest()
                         {
                             EventName = "finish_bomb",
-                            Body = Body_,
+                            Body = body,
                         };
                         PlayFabClientAPI.WritePlayerEvent(request, (result) =>
                         {

@@ -15,23 +15,23 @@ public class ChangeOwner : Photon.MonoBehaviour {
 		listCars.RemoveAll(car => car == null);
 		if(listCars.Count == 0)
 			return;
-		LerpCar myCar = listCars[0];
+		LerpCar nearestCar = listCars[0];
 
-		float dist = Vector3.Distance(myCar.transform.position, this.transform.position);
+		float dist = Vector3.Distance(nearestCar.transform.position, this.transform.position);
 		foreach (LerpCar car in listCars)
 		{
 			float tempDist = Vector3.Distance(car.transform.position, this.transform.position);
 			if(tempDist < dist)
 			{
 				dist = tempDist;
-				myCar = car;
+				nearestCar = car;
 			}
 		}
 
-		int findOwner = myCar.GetComponent<PhotonView>().owner.ID;
-		if(allowToChange && PhotonNetwork.player.ID == findOwner && !this.photonView.isMine)
+		int nearestOwnerId = nearestCar.GetComponent<PhotonView>().owner.ID;
+		if(allowToChange && PhotonNetwork.player.ID == nearestOwnerId && !this.photonView.isMine)
 		{
-			this.photonView.TransferOwnership(findOwner);
+			this.photonView.TransferOwnership(nearestOwnerId);
 			this.photonView.RPC("OwnerChanged", PhotonTargets.AllBuffered);
 		}
 

@@ -65,13 +65,13 @@ public class CrownView : Photon.MonoBehaviour
     }
     void CheckPlayers()
     {
-        if ((int)this.hostPlayersReady >= (int)PhotonNetwork.room.playerCount && PhotonNetwork.isMasterClient && !started && !ended)
-            photonView.RPC("StartGame", PhotonTargets.AllBuffered, new object[0]);
+        if ((int)hostPlayersReady >= PhotonNetwork.room.playerCount && PhotonNetwork.isMasterClient && !started && !ended)
+            photonView.RPC("StartGame", PhotonTargets.AllBuffered);
     }
     void CheckPlayersForce()
     {
         if (PhotonNetwork.isMasterClient && !started && !ended)
-            photonView.RPC("StartGame", PhotonTargets.AllBuffered, new object[0]);
+            photonView.RPC("StartGame", PhotonTargets.AllBuffered);
     }
     [PunRPC]
     public void StartGame()
@@ -84,16 +84,16 @@ public class CrownView : Photon.MonoBehaviour
     }
     void StartEngine()
     {
-        if ((bool)this.started)
+        if (started)
         {
-            for (int index = 0; index < this.listCars.Count; ++index)
+            for (int index = 0; index < listCars.Count; ++index)
             {
-                if (!((UnityEngine.Object)this.listCars[index] == (UnityEngine.Object)null))
+                if (listCars[index] != null)
                 {
-                    this.listCars[index].GetComponent<MobileArrowCarController>().gameStarted = true;
-                    this.listCars[index].GetComponent<MobileCarController>().gameStarted = true;
-                    this.listCars[index].GetComponent<WheelCarController>().gameStarted = true;
-                    this.listCars[index].GetComponent<PhotonCarConroller>().gameStarted = true;
+                    listCars[index].GetComponent<MobileArrowCarController>().gameStarted = true;
+                    listCars[index].GetComponent<MobileCarController>().gameStarted = true;
+                    listCars[index].GetComponent<WheelCarController>().gameStarted = true;
+                    listCars[index].GetComponent<PhotonCarConroller>().gameStarted = true;
                 }
             }
         }
@@ -104,7 +104,7 @@ public class CrownView : Photon.MonoBehaviour
         if (!this.started)
             return;
         this.started = false;
-        this.photonView.RPC("EndCrownGame", PhotonTargets.All, new object[0]);
+        photonView.RPC("EndCrownGame", PhotonTargets.All);
     }
 
     [PunRPC]

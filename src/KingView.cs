@@ -168,7 +168,7 @@ public class KingView : Photon.MonoBehaviour {
 	[PunRPC]
 	public void SetNewOwner(PhotonPlayer newOwner, double timestamp){
 		//let's check timestamps so that no mixup of late-packets happen
-		if(timestamp < (double)lasttime) return;
+		if(timestamp < lasttime) return;
 		lasttime = timestamp;
 		
 		if(ownerCar != null)

@@ -33,7 +33,7 @@ public class OfflineView : Photon.MonoBehaviour
 
         EasyFader.FadeOut(Color.black, 1f);
 
-        if ((int)(Menu.Level.Type)PhotonNetwork.room.customProperties["type"] == 0)
+        if ((Menu.Level.Type)PhotonNetwork.room.customProperties["type"] == Menu.Level.Type.time)
         {
             myLabels[1].text = Localization.Get("GamePoints") + " " + pcount + " / " + pointsToGo;
             Spawn();
@@ -125,7 +125,7 @@ public class OfflineView : Photon.MonoBehaviour
             myLabels[1].text = Localization.Get("GamePoints") + " " + pcount + " / " + pointsToGo;
             if (pcount >= pointsToGo)
             {
-                if ((int)(Menu.Level.Type)PhotonNetwork.room.customProperties["type"] == 0)
+                if ((Menu.Level.Type)PhotonNetwork.room.customProperties["type"] == Menu.Level.Type.time)
                 {
                     EndTime();
                 }

@@ -81,13 +81,13 @@ public class PlayerSpikesBlock : MonoBehaviour {
     /// </summary>
     public void UpdateFill()
     {
-        float tS = 0;
+        float fill = 0;
         if (speedMore5)
         {
             if (timeWaitSpikes > 0)
             {
                 // A zero cooldown makes this division produce NaN or infinity.
-                tS = (spikesCooldown - timeWaitSpikes) / spikesCooldown;
+                fill = (spikesCooldown - timeWaitSpikes) / spikesCooldown;
             }
         }
         else
@@ -97,18 +97,18 @@ public class PlayerSpikesBlock : MonoBehaviour {
             // 0.75.
             if (timeWaitBlock > blockCooldown * 2)
             {
-                tS = (blockCooldown * 3 - timeWaitBlock) / blockCooldown;
+                fill = (blockCooldown * 3 - timeWaitBlock) / blockCooldown;
             }
             else if (timeWaitBlock > blockCooldown)
             {
-                tS = (blockCooldown * 2 - timeWaitBlock) / blockCooldown;
+                fill = (blockCooldown * 2 - timeWaitBlock) / blockCooldown;
             }
             else if (timeWaitBlock > 0)
             {
-                tS = (blockCooldown - timeWaitBlock) / blockCooldown;
+                fill = (blockCooldown - timeWaitBlock) / blockCooldown;
             }
         }
 
-        background.fillAmount = Mathf.Clamp01(tS);
+        background.fillAmount = Mathf.Clamp01(fill);
     }
 }
