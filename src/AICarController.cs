@@ -17,7 +17,7 @@ public class AICarController : CarController {
     float maxBotThrottle = 0.95f;
 	float steerKoef = 1;
     float baseSteerInput;
-    int flag;
+    int sensorHits;
     bool reversing;
     float reverseTimer;
     public float waitToReverse = 2f;
@@ -60,9 +60,9 @@ public class AICarController : CarController {
         }
 
         Sensors();
-        // flag counts the sensors that saw an obstacle, and plain path steering is used only when
+        // sensorHits counts the sensors that saw an obstacle, and plain path steering is used only when
         // none did.
-        if (flag == 0)
+        if (sensorHits == 0)
             steerInput = baseSteerInput;
         // This runs last so a reverse phase overrides throttle, brake and steering.
         Reversing();
@@ -94,7 +94,7 @@ public class AICarController : CarController {
     }
 
     void Sensors() {
-        flag = 0;
+        sensorHits = 0;
         RaycastHit hit;
         Vector3 sensorStartPos = transform.position;
         // The front-corner rays add forward again, which gives forward*2 ± right, about 27° off
@@ -144,7 +144,7 @@ public class AICarController : CarController {
                 Vector3 hitCross = Vector3.Cross(hitVector, hit.normal);
                 float howMuch = 0;
                 if (hitCross.y > 0) {
-                    flag++;
+                    sensorHits++;
                     // Full 0.8 below 55°, fading linearly to 0 at 90°. At 72.5° it is 0.4.
                     if (hitAngle < 55)
                         howMuch -= 0.8f;
@@ -175,7 +175,7 @@ public class AICarController : CarController {
                 // Corner rays react only below 60°, with a weight of 0.1 that fades from 45° to
                 // 60°.
                 if (hitAngle < 60) {
-                    flag++;
+                    sensorHits++;
                     if (hitAngle < 45)
                         howMuch -= 0.1f;
                     else
@@ -201,7 +201,7 @@ public class AICarController : CarController {
                 Vector3 hitCross = Vector3.Cross(hitVector, hit.normal);
                 float howMuch = 0;
                 if (hitCross.y < 0) {
-                    flag++;
+                    sensorHits++;
                     if (hitAngle < 55)
                         howMuch += 0.8f;
                     else
@@ -224,7 +224,7 @@ public class AICarController : CarController {
                 Vector3 hitCross = Vector3.Cross(hitVector, hit.normal);
                 float howMuch = 0;
                 if (hitAngle < 60) {
-                    flag++;
+                    sensorHits++;
                     if (hitAngle < 45)
                         howMuch += 0.1f;
                     else
@@ -240,14 +240,14 @@ public class AICarController : CarController {
         }
 
         sensorStartPos = transform.position + transform.right * frontSensorSide;
-        // Side rays start beside the centre and count toward flag on any non-terrain hit.
+        // Side rays start beside the centre and count toward sensorHits on any non-terrain hit.
         if (Physics.Raycast(sensorStartPos, transform.right, out hit, sensorLengthSideway)) {//adjust position left and right:
             if (hit.transform.tag != "Terrain") {
                 Vector3 hitVector = sensorStartPos - hit.point;
                 float hitAngle = Vector3.Angle(hitVector, hit.normal);
                 Vector3 hitCross = Vector3.Cross(hitVector, hit.normal);
                 float howMuch = 0;
-                flag++;
+                sensorHits++;
                 // At 30° this pushes 0.3. The other branch is tiny: at most 0.045 at 0°.
                 if (hitCross.y < 0)
                     howMuch -= hitAngle * 0.01f;//move back left when close to right something!
@@ -268,7 +268,7 @@ public class AICarController : CarController {
                 float hitAngle = Vector3.Angle(hitVector, hit.normal);
                 Vector3 hitCross = Vector3.Cross(hitVector, hit.normal);
                 float howMuch = 0;
-                flag++;
+                sensorHits++;
                 if (hitCross.y > 0)
                     howMuch += hitAngle * 0.01f;//move back right when close to left something!
                 else

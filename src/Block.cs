@@ -62,15 +62,15 @@ public class Block : Photon.MonoBehaviour {
     }
 
     [PunRPC]
-    public void SetDestructTime(float obj)
+    public void SetDestructTime(float time)
     {
-        destructTimer = obj;
+        destructTimer = time;
     }
 
     [PunRPC]
-    public void SubstructHealth(float obj)
+    public void SubstructHealth(float damage)
     {
-        health -= obj;
+        health -= damage;
         if (health <= 0f && !rpcsent)
         {
             photonView.RPC("Die", photonView.owner);

@@ -25,15 +25,15 @@ public class Crane : Photon.MonoBehaviour
     }
 
     [PunRPC]
-    public void SetAnimation(float x)
+    public void SetAnimation(float masterTime)
     {
-        var y = _animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
-        // Ratio of local to master progress; a resync happens only outside 1% drift. With x of 0
-        // the ratio is infinite or NaN; NaN fails both tests and skips the resync.
-        var z = y / x;
-        if (z > 1.01f || z < 0.99f)
+        var localTime = _animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        // Ratio of local to master progress; a resync happens only outside 1% drift. With masterTime
+        // of 0 the ratio is infinite or NaN; NaN fails both tests and skips the resync.
+        var ratio = localTime / masterTime;
+        if (ratio > 1.01f || ratio < 0.99f)
         {
-            _animator.Play("Crane", 0, x);
+            _animator.Play("Crane", 0, masterTime);
         }
     }
 }

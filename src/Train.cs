@@ -72,7 +72,7 @@ public class Train : Photon.MonoBehaviour {
 
 		// A gap over 3 units snaps to the received x instead of steering.
 		if(Mathf.Abs(dif) > 3){
-			transform.position = new Vector3(x, 100, -192);
+			transform.position = new Vector3(x, zeroPos.y, zeroPos.z);
 			dif = 0;
 		} 
 	}
