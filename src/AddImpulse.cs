@@ -12,7 +12,7 @@ public class AddImpulse : MonoBehaviour
             Vector3 velocity = collision.gameObject.GetComponent<Rigidbody>().velocity;
             // Scales the colliding car's velocity, using one factor for both ground axes and
             // another for vertical. A zero factor cancels that direction.
-            Vector3 force = new Vector3(velocity.x * (float)this.horizontalImpulse, velocity.y * (float)this.verticalImpulse, velocity.z * (float)this.horizontalImpulse);
+            Vector3 force = new Vector3(velocity.x * horizontalImpulse, velocity.y * verticalImpulse, velocity.z * horizontalImpulse);
             base.gameObject.GetComponent<Rigidbody>().AddForce(force, ForceMode.Impulse);
         }
     }

@@ -18,110 +18,78 @@ public class TreeBlink : MonoBehaviour
         // stays lit until the next whole step of time.
         if ((int)time % 4 == 0)
         {
-            LensFlare[] array = this.flares1;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < flares1.Length; i++)
             {
-                LensFlare lensFlare = array[i];
-                lensFlare.enabled = true;
+                flares1[i].enabled = true;
             }
-            array = this.flares2;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < flares2.Length; j++)
             {
-                LensFlare lensFlare2 = array[j];
-                lensFlare2.enabled = false;
+                flares2[j].enabled = false;
             }
-            array = this.flares3;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < flares3.Length; k++)
             {
-                LensFlare lensFlare3 = array[k];
-                lensFlare3.enabled = false;
+                flares3[k].enabled = false;
             }
-            array = this.flares4;
-            for (int l = 0; l < array.Length; l++)
+            for (int l = 0; l < flares4.Length; l++)
             {
-                LensFlare lensFlare4 = array[l];
-                lensFlare4.enabled = false;
+                flares4[l].enabled = false;
             }
         }
         if ((int)time % 4 == 1)
         {
-            LensFlare[] array = this.flares1;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < flares1.Length; i++)
             {
-                LensFlare lensFlare = array[i];
-                lensFlare.enabled = false;
+                flares1[i].enabled = false;
             }
-            array = this.flares2;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < flares2.Length; j++)
             {
-                LensFlare lensFlare2 = array[j];
-                lensFlare2.enabled = true;
+                flares2[j].enabled = true;
             }
-            array = this.flares3;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < flares3.Length; k++)
             {
-                LensFlare lensFlare3 = array[k];
-                lensFlare3.enabled = false;
+                flares3[k].enabled = false;
             }
-            array = this.flares4;
-            for (int l = 0; l < array.Length; l++)
+            for (int l = 0; l < flares4.Length; l++)
             {
-                LensFlare lensFlare4 = array[l];
-                lensFlare4.enabled = false;
+                flares4[l].enabled = false;
             }
         }
         if ((int)time % 4 == 2)
         {
-            LensFlare[] array = this.flares1;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < flares1.Length; i++)
             {
-                LensFlare lensFlare = array[i];
-                lensFlare.enabled = false;
+                flares1[i].enabled = false;
             }
-            array = this.flares2;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < flares2.Length; j++)
             {
-                LensFlare lensFlare2 = array[j];
-                lensFlare2.enabled = false;
+                flares2[j].enabled = false;
             }
-            array = this.flares3;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < flares3.Length; k++)
             {
-                LensFlare lensFlare3 = array[k];
-                lensFlare3.enabled = true;
+                flares3[k].enabled = true;
             }
-            array = this.flares4;
-            for (int l = 0; l < array.Length; l++)
+            for (int l = 0; l < flares4.Length; l++)
             {
-                LensFlare lensFlare4 = array[l];
-                lensFlare4.enabled = false;
+                flares4[l].enabled = false;
             }
         }
         if ((int)time % 4 == 3)
         {
-            LensFlare[] array = this.flares1;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < flares1.Length; i++)
             {
-                LensFlare lensFlare = array[i];
-                lensFlare.enabled = false;
+                flares1[i].enabled = false;
             }
-            array = this.flares2;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < flares2.Length; j++)
             {
-                LensFlare lensFlare2 = array[j];
-                lensFlare2.enabled = false;
+                flares2[j].enabled = false;
             }
-            array = this.flares3;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < flares3.Length; k++)
             {
-                LensFlare lensFlare3 = array[k];
-                lensFlare3.enabled = false;
+                flares3[k].enabled = false;
             }
-            array = this.flares4;
-            for (int l = 0; l < array.Length; l++)
+            for (int l = 0; l < flares4.Length; l++)
             {
-                LensFlare lensFlare4 = array[l];
-                lensFlare4.enabled = true;
+                flares4[l].enabled = true;
             }
         }
         // Ten time units at double speed and then ten at quadruple speed, repeating every 20
