@@ -767,11 +767,11 @@ public class BelazEngine : Photon.MonoBehaviour
         {
             // A packet with the same timestamp as the last one is dropped, so a repeated update is
             // not applied twice.
-            if (tt == info.timestamp)
+            if (lastTimestamp == info.timestamp)
             {
                 return;
             }
-            tt = info.timestamp;
+            lastTimestamp = info.timestamp;
 
             // Fields are reset before reading, so a short read leaves zeros instead of old values.
             pos = Vector3.zero;
@@ -792,11 +792,6 @@ public class BelazEngine : Photon.MonoBehaviour
             stream.Serialize(ref steerInput);
             stream.Serialize(ref handbrakeInput);
             stream.Serialize(ref angVel);
-
-            throttleInput = throttleInput;
-            brakeInput = brakeInput;
-            steerInput = steerInput;
-            handbrakeInput = handbrakeInput;
 
             // Velocities are applied before the NaN and infinity checks, so they take effect even
             // when the rotation is rejected.
@@ -853,5 +848,5 @@ public class BelazEngine : Photon.MonoBehaviour
     /// <summary>
     /// Photon timestamp of the last update that was applied; used to drop duplicates.
     /// </summary>
-    private double tt;
+    private double lastTimestamp;
 }

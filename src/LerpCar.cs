@@ -60,7 +60,7 @@ public class LerpCar : Photon.MonoBehaviour
 
 	[HideInInspector] public Vector3 lastVelocity;
 
-	private double tt;
+	private double lastTimestamp;
 	private Vector3 pos;
 	private Vector3 vel;
 	private Vector3 angVel;
@@ -164,7 +164,7 @@ public class LerpCar : Photon.MonoBehaviour
 			cloneLine.transform.localPosition = new Vector3(0, 1.55f, 0);
 
 			int selectedSkin = int.Parse(GetComponent<CarSkin>().obscuredSelectedSkin);
-			int skin = photonView.isMine ? (int) ObscuredPrefs.GetInt("selectedSkin" + selectedSkin, 0) : (int) photonView.owner.customProperties["skin"]; 
+			int skin = photonView.isMine ? ObscuredPrefs.GetInt("selectedSkin" + selectedSkin, 0) : (int) photonView.owner.customProperties["skin"]; 
 			if (Menu.IsCop(selectedSkin, skin)) {
 				isCop = true;
 				if (policeFlash)
@@ -315,7 +315,7 @@ public class LerpCar : Photon.MonoBehaviour
 		if(((int) PhotonNetwork.room.customProperties["mode"]) == 7){
 			if(lastFlameContact + 3 > Time.time){
 				if(carOnFire == null){
-					carOnFire = (GameObject)Instantiate(CarnageView.instance.carOnFireParticle, transform.position + transform.up * 0.8f, Quaternion.identity, transform);
+					carOnFire = Instantiate(CarnageView.instance.carOnFireParticle, transform.position + transform.up * 0.8f, Quaternion.identity, transform);
 				}
 				carOnFire.GetComponent<ParticleSystem>().Play();
 			} else {
@@ -386,7 +386,7 @@ public class LerpCar : Photon.MonoBehaviour
 	}
 	
 	public void ThrowBlock() {		
-		GameObject block = PhotonNetwork.Instantiate("Block", transform.localPosition - transform.forward * 3.5f, transform.rotation, 0);
+		PhotonNetwork.Instantiate("Block", transform.localPosition - transform.forward * 3.5f, transform.rotation, 0);
 	}
 	
 	public void TirePuncture() {
@@ -439,9 +439,9 @@ public class LerpCar : Photon.MonoBehaviour
 		} else {
 			try
 			{
-				if(tt == info.timestamp) return;
+				if(lastTimestamp == info.timestamp) return;
 
-				tt = info.timestamp;
+				lastTimestamp = info.timestamp;
 				pos = Vector3.zero;
 				rot = Vector3.zero;
 				vel = Vector3.zero;
@@ -579,7 +579,7 @@ public class LerpCar : Photon.MonoBehaviour
 				asource.clip = CarnageView.instance.minigunHitSound;
 				asource.Play();
 				if(bulletSparks == null) {
-					bulletSparks = (GameObject)Instantiate(CarnageView.instance.bulletSparks, transform.position + dif, Quaternion.identity, transform);
+					bulletSparks = Instantiate(CarnageView.instance.bulletSparks, transform.position + dif, Quaternion.identity, transform);
 				}
 				bulletSparks.transform.localPosition = dif;
 
@@ -596,19 +596,19 @@ public class LerpCar : Photon.MonoBehaviour
 	} 
 
 	[PunRPC]
-	public void SetPath(int lap, int obj){
-		currentPathObj = obj;
+	public void SetPath(int lap, int pathObj){
+		currentPathObj = pathObj;
 		currentLap = lap;
 	}
 
 	[PunRPC]
-	public void SetCoins(int obj){
-		currentPathObj = obj;
+	public void SetCoins(int coins){
+		currentPathObj = coins;
 	}
 
 	[PunRPC]
-	public void SetBusted(int obj){
-		currentLap = obj;
+	public void SetBusted(int busted){
+		currentLap = busted;
 	}
 
 	[PunRPC]
