@@ -233,8 +233,8 @@ public class LerpCar : Photon.MonoBehaviour
 			if(waypointBomb)
 				waypointBomb.SetActive(false);
 			trigger.gameObject.layer = 17;
-			foreach(Collider go in colliders) {
-				go.gameObject.layer = 17;
+			foreach(Collider col in colliders) {
+				col.gameObject.layer = 17;
 			}
 		}
 
@@ -654,8 +654,8 @@ public class LerpCar : Photon.MonoBehaviour
 		}
 		trigger.gameObject.layer = isGhost ? 19 : defaultLayer;
 		triggerChase.gameObject.layer = isGhost ? 19 : 0;
-		foreach(Collider go in colliders) {
-			go.gameObject.layer = isGhost ? 19 : defaultLayer;
+		foreach(Collider col in colliders) {
+			col.gameObject.layer = isGhost ? 19 : defaultLayer;
 		}
 
 		if(carSkin.spawnObjects){
